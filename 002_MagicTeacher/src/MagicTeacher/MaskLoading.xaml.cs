@@ -1,0 +1,19 @@
+using MagicTeacher.Views.Labels.MagicBackground;
+using System.Windows;
+using System.Windows.Controls;
+using static BraneTor.BackgroundManager;
+
+namespace MagicTeacher
+{
+    /// <summary>
+    /// MaskLoading.xaml 的交互逻辑
+    /// </summary>
+    public partial class MaskLoading : UserControl
+    {
+        public MaskLoading()
+        {
+            // No logic beyond loading the markup.
+            InitializeComponent();
+        }
+    }
+}
