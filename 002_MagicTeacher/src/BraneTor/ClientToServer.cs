@@ -57,7 +57,7 @@ namespace BraneTor
             return UserMsgToServer.Instance.userInfo;
         }
 
-        public void SendMsg(string sUrl, string sPostData, IClientPost oPostResult, ServerReturnResult oServerReturnResult)
+        public void SendMsg<T>(string sUrl, string sPostData, IClientPost oPostResult, T oServerReturnResult) where T : ServerReturnResult
         {
             if (StartNetworkingSorting.Instance.isSuccess && !StartNetworkingSorting.Instance.isLocalMode)
             {
