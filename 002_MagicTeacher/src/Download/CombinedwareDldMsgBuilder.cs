@@ -15,6 +15,7 @@ namespace Download
     {
         private CombinedWareBean m_CombinedwareBean = null;
         private List<DldBaseResMsg> m_CoursewareMsgBuilders=null;
+        private int m_PendingBuilders = 0;
 
         public delegate void CombinedwareDldMsgBuilderDel(CoursewareBean oCoursewareBean);
         public event CombinedwareDldMsgBuilderDel OnCombinedwareDldMsgToCourseware = null;
@@ -29,12 +30,13 @@ namespace Download
             // Reset first so a reused builder never mixes lists. The completion event fires even
             // for a null bean, with an empty list.
             Reset();
+            m_PendingBuilders = 1;
             if (oBean != null)
             {
                 m_CombinedwareBean = oBean;
                 DoCreateMsg();
             }
-            DoMsgBuilderOver();//回调
+            if (--m_PendingBuilders == 0) DoMsgBuilderOver();//回调
         }
 
         protected override void Reset()
@@ -78,6 +80,7 @@ namespace Download
                         // not missed. The child's entries are appended to this list.
                         oMsgBuilder.OnMsgBuilderOver+=OnCoursewareMsgBuildOver;//回调
                         m_CoursewareMsgBuilders.Add(oMsgBuilder);
+                        m_PendingBuilders++;
                         oMsgBuilder.CreatMsg(oCoursewareBean);
                     }
 
@@ -130,6 +133,7 @@ namespace Download
         {
             // Appends, so entries from every child builder add up until Reset.
             m_DownloadInfos.AddRange(oDownloadInfos);
+            if (--m_PendingBuilders == 0) DoMsgBuilderOver();
         }                
     }
 }

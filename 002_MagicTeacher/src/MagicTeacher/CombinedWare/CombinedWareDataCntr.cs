@@ -591,6 +591,7 @@ namespace MagicTeacher.CombinedWare
             else
             {
                 oChapter = new CombinedWareChapterBean(oWareBean.unitId, "");
+                oBook.AddChapter(oChapter);
             }
 
             // New wares are always appended. An existing ware replaces only the first chapter

@@ -1,7 +1,5 @@
-using MagicTeacher.ExtendClass;
 using MagicTeacher.CombinedWare;
 using Download;
-using MagicTeacher.CombinedWare.net.bean;
 
 namespace MagicTeacher.CombinedWare
 {
@@ -71,6 +69,7 @@ namespace MagicTeacher.CombinedWare
                 coursewareBeanMsg = null;
             };
 
+            downloadResourcesCtr.OnDownloadError += () => { if (OnDownloadEnd != null) { OnDownloadEnd("Error"); } };
             downloadResourcesCtr.getDownloadManager.OnDownloadProgressChanged += (float s) => { if (OnDownloadProgressChanged != null) { OnDownloadProgressChanged(s); } };
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Download;
-using MagicTeacher.ExtendClass;
 using MagicTeacher.CombinedWare;
 
 namespace MagicTeacher.CombinedWare

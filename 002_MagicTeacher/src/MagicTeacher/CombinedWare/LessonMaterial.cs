@@ -3,8 +3,6 @@ using MagicTeacher.CompanionPPT;
 using MagicTeacher.MyResources;
 using Download;
 using MagicTeacher.Models.Utils.Beans;
-using MagicTeacher.Models.UserInfo;
-using CoreDll.User;
 using MagicTeacher.Models.PPT;
 using MagicTeacher.Models;
 using MagicTeacher.Views.Microlecture;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MagicTeacher.Src.Business.Server;
 
 namespace MagicTeacher.Views.CombinedWare
 {

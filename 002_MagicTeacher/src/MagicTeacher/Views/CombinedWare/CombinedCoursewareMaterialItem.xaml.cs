@@ -1,5 +1,4 @@
 using BraneTor;
-using MagicTeacher.Controllers;
 using MagicTeacher.CombinedWare;
 using MagicTeacher.Src.Utils.UIHelper;
 using System;

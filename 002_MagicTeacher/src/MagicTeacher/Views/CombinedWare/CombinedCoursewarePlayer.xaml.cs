@@ -10,7 +10,6 @@ using MagicTeacher.Views.Other.FloatingWindow;
 using CefSharp;
 using MagicTeacher.CombinedWare;
 using MagicTeacher.Models.PPT;
-using BraneTor.Models.Resources;
 
 namespace MagicTeacher.Views.CombinedWare
 {

@@ -7,22 +7,16 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using BraneTor;
-using MagicTeacher.Download;
+using Download;
 using MagicTeacher.Views.Courseware;
-using MagicTeacher.Views.LessonLocalResource.GridShowLessonCourseware.PerfectCourseware;
 using MagicTeacher.Src.Commons;
 using MagicTeacher.CombinedWare;
-using MagicTeacher.CombinedWare.Data;
 using MagicTeacher.Src.Utils.UIHelper;
-using MagicTeacher.Animation;
+using Animation;
 using MagicTeacher.MyResources;
-using MagicTeacher.CombinedWare.CombinedwareDownload;
 using MagicTeacher.Views.Other.CommonWindow;
 using Newtonsoft.Json;
-using MagicTeacher.Views.LessonLocalResource;
-using MagicTeacher.Views.LessonLocalResource.Courseware;
 using MagicTeacher.Src.Business.ThumbsUp;
-using MagicTeacher.CombinedWare.BusinessLogic;
 
 namespace MagicTeacher.Views.CombinedWare
 {
@@ -203,7 +197,7 @@ namespace MagicTeacher.Views.CombinedWare
 
             // The share page format takes the user id first and the combined ware id second.
             string sContent = string.Format(ChangeToServerUrl.GetUrlForCombinedWareSharePage(), ClientToServer.Instance.GetUserInfo().appUserID, m_CombinedBean.id);
-            wn.imgQRCode.Source = QRCodeManager.Instance.CreateQRCode(sContent);
+            wn.imgQRCode.Source = QRCodeManager.Instance.CreateQRCode(sContent, 300, 300);
 
             wn.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             wn.Owner = Window.GetWindow(this);

@@ -2288,7 +2288,7 @@ namespace MagicTeacher.Views.CombinedWare
                     oToServer.OnSuccess += OToServer_OnSuccess;
                     oToServer.OnFailed += OToServer_OnFailed;
                     GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 保存备新课 " + oBean.bookId + " " + sPhoneNumber + " " + oBean.title);
-                    oToServer.PublishCombinedWareToServer(oBean);
+                    oToServer.PublishCombinedWareToServer(oBean, true);
                 }
                 else
                 {
@@ -2296,7 +2296,7 @@ namespace MagicTeacher.Views.CombinedWare
                     oToServer.OnSuccess += OToServer_OnSuccessForEdit;
                     oToServer.OnFailed += OToServer_OnFailedForEdit;
                     GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 二次编辑并保存备课 " + oBean.bookId + " " + sPhoneNumber + " " + oBean.title);
-                    oToServer.PublishCombinedWareToServer(oBean);
+                    oToServer.PublishCombinedWareToServer(oBean, true);
                 }
 
                 // The sync request goes out right after the publish call returns. It does not wait

@@ -1,4 +1,3 @@
-using MagicTeacher.Src.Business.PowerPointWare;
 using MagicTeacher.Src.Utils.UIHelper;
 using MagicTeacher.CombinedWare;
 using System;

@@ -135,7 +135,7 @@ namespace MagicTeacher.Views.CombinedWare
                     return;
                 }
             }  
-            CoursewareCombination.GetInstance("", null).UpdateCombinationPanel(true);
+            CoursewareCombination.GetInstance("", null).UpdateCombinationPanel(true, false);
             var iCount = oCheckedMaterials.Count;
             // Nothing checked: only a prompt is shown and the folder is left unchanged.
             if(iCount == 0)

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using MagicTeacher.Model;
-using MagicTeacher.ModuleFunc;
 using MagicTeacher.CombinedWare;
 using UIHelper = MagicTeacher.Src.Utils.UIHelper;
 using MagicTeacher.Views.Widgets;

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using MagicTeacher.CombinedWare;
-using MagicTeacher.ExtendClass;
 
 namespace MagicTeacher.Src.Business.Other.Animation
 {
