@@ -155,6 +155,7 @@ namespace MagicTeacher.CombinedWare
         {
             JsonData oJson = new JsonData();
             oJson["List"] = new JsonData();
+            oJson["List"].SetJsonType(JsonType.Array);
             for (int i = 0; i < m_CachedWares.Count; i++)
             {
                 JsonData oWareJson = SaveOneCombinedWare(m_CachedWares[i]);

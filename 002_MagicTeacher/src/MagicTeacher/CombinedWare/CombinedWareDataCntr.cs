@@ -289,6 +289,7 @@ namespace MagicTeacher.CombinedWare
         {
             JsonData oJson = new JsonData();
             oJson[BookInfo] = new JsonData();
+            oJson[BookInfo].SetJsonType(JsonType.Array);
             foreach (var item in m_Books)
             {
                 JsonData oBookJson = new JsonData();

@@ -134,6 +134,7 @@ namespace MagicTeacher.CombinedWare
             // folder is written as an empty "list".
             LitJson.JsonData oJsonData = new LitJson.JsonData();
             oJsonData["list"] = new LitJson.JsonData();
+            oJsonData["list"].SetJsonType(LitJson.JsonType.Array);
             lock (m_Materials)
             {
                 for (int i = 0; i < m_Materials.Count; i++)
