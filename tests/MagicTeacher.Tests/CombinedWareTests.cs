@@ -15,8 +15,9 @@ using Xunit;
 namespace MagicTeacher.Tests
 {
     /// <summary>
-    /// Combined courseware: list sync, create, edit, like, delete, lesson folder and the combined
-    /// download list. Server replies come from a loopback listener on 127.0.0.1.
+    /// Combined courseware: list sync, create, edit, like and delete, with server replies from a
+    /// loopback listener on 127.0.0.1. Wares carry no resolved materials: resolving one reaches
+    /// MyResourcesContainer, whose view-typed field cannot load without WPF.
     /// </summary>
     public class CombinedWareTests
     {
@@ -42,7 +43,6 @@ namespace MagicTeacher.Tests
                 }
                 SetStatic(typeof(EnvironmentPath), "s_CombinedWarePath", sRoot + "/CombinedWare");
                 SetStatic(typeof(EnvironmentPath), "s_ThumbsupPath", sRoot + "/ThumbsUp");
-                SetStatic(typeof(EnvironmentPath), "s_MicrolecturePath", sRoot + "/Microlecture");
 
                 UserStaticData.userId = UserId;
                 UserMsgToServer.Instance.SetUserInfo(new UserInfo("老师", "", ""));
@@ -67,7 +67,7 @@ namespace MagicTeacher.Tests
         }
 
         /// <summary>
-        /// A loopback server answering every request with sReply, with the code pointed at it.
+        /// A loopback server answering every request with oReply, with the code pointed at it.
         /// </summary>
         private static Loopback Serve(Func<JsonData, string> oReply)
         {
@@ -92,11 +92,11 @@ namespace MagicTeacher.Tests
                 "\"unitIds\":{\"501\":{\"unitName\":\"第一单元\"" + sWares + "}}}}";
         }
 
-        private static string Ware(int nId, string sTitle, int nLikeNum = 3)
+        private static string Ware(int nId, string sTitle)
         {
             return ",\"w" + nId + "\":{\"combinationId\":" + nId + ",\"title\":\"" + sTitle + "\",\"teacher\":\"李老师\",\"backGroundPic\":1," +
                 "\"createTime\":\"2026-11-30 09:00:00\",\"updateTime\":\"2026-11-30 09:00:00\",\"isOpen\":2,\"desc\":\"简介\",\"design\":\"\",\"video\":\"\"," +
-                "\"likeNum\":" + nLikeNum + ",\"isDigest\":2,\"userId\":\"" + UserId + "\",\"userName\":\"\",\"userHeadUrl\":\"\"," +
+                "\"likeNum\":3,\"isDigest\":2,\"userId\":\"" + UserId + "\",\"userName\":\"\",\"userHeadUrl\":\"\"," +
                 "\"contentJson\":[]}";
         }
 
