@@ -1,5 +1,4 @@
 using MagicTeacher.Models.Utils.Beans;
-using MagicTeacher.Models.Utils.Communication.Messages;
 using MagicTeacher.Views.MyResources;
 using LitJson;
 using Microsoft.Win32;
@@ -114,6 +113,7 @@ namespace MagicTeacher.MyResources
 
         private UpLoadInfo m_CurUploadInfo;
         private TransportItem m_CurTransportItem;
+        private System.Threading.SemaphoreSlim m_RegisterSlot = new System.Threading.SemaphoreSlim(1);
 
         private static MyResourcesContainer s_Instance;
         private static MyResourcesContainer s_SharedInstance;
@@ -199,8 +199,9 @@ namespace MagicTeacher.MyResources
                     }
                     else
                     { 
-                    // The registration handlers read these fields when they fire, so they act on
-                    // whichever upload set them most recently.
+                    // One registration at a time: the reply handler releases the slot, so the
+                    // fields below belong to the upload whose reply arrives.
+                    m_RegisterSlot.Wait();
                     m_CurUploadInfo = oUploadInfo;
                     m_CurTransportItem = oItem;
 
@@ -254,6 +255,7 @@ namespace MagicTeacher.MyResources
             BraneTor.PromptingUser.Instance.ShowImageLine("覆盖上传", 3f);
             RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
             RenewalBooksToServer.Instance.OnFailure -= DoOnRenewFailure;
+            m_RegisterSlot.Release();
         }
         private void DoOnRenewFailure()
         {
@@ -261,6 +263,7 @@ namespace MagicTeacher.MyResources
             m_CurTransportItem.UploadFailure();
             RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
             RenewalBooksToServer.Instance.OnFailure -= DoOnRenewFailure;
+            m_RegisterSlot.Release();
         }
         private void DoOnAddSuccess()
         {
@@ -270,6 +273,7 @@ namespace MagicTeacher.MyResources
             BraneTor.PromptingUser.Instance.ShowImageLine("上传成功", 3f);
             AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
             AdditionMyResourceToServer.Instance.OnFailure -= DoOnAddFailure;
+            m_RegisterSlot.Release();
         }
         private void DoOnAddFailure()
         {
@@ -277,6 +281,7 @@ namespace MagicTeacher.MyResources
             m_CurTransportItem.UploadFailure();
             AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
             AdditionMyResourceToServer.Instance.OnFailure -= DoOnAddFailure;
+            m_RegisterSlot.Release();
         }
 
         /// <summary>
@@ -614,8 +619,8 @@ namespace MagicTeacher.MyResources
                 for (int i = 0; i < oBooks.Count; i++)
                 {
                     MyResourcesBookBean oBook = new MyResourcesBookBean(oBooks[i][BookID].ToString(),
-										  oBooks[i][MaxUpdateTime].ToString(),
-										  "0000-00-00 00:00:00");
+										  "",
+										  oBooks[i][MaxUpdateTime].ToString());
                     m_Books.Add(oBooks[i][BookID].ToString(), oBook);
                 }
             }

@@ -4,18 +4,14 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using BraneTor;
-using GoogleAnalytics;
 using MagicTeacher.Models;
 using MagicTeacher.Models.Utils.Beans;
-using MagicTeacher.Models.Utils.NativeConstant;
 using MagicTeacher.MyResources;
 using MagicTeacher.Src.Business.Other.Beans;
 using MagicTeacher.Src.Utils.Interfaces;
-using MagicTeacher.Views.SelfLearning;
 using MagicTeacher.Views.Widgets;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using BraneTor.CustomizedControl;
 
 namespace MagicTeacher.Views.MyResources
 {
@@ -123,7 +119,7 @@ namespace MagicTeacher.Views.MyResources
 				m_MyResourcesView.ScrollToUnitLabel(sUnitID);
 			}
 			m_CurtUnitId = sUnitID;
-			UserRecordBeans.instance.SetUnitID(UserRecordBeans.MicroCourseType, sUnitID);
+			UserRecordBeans.instance.SetUnitID(UserRecordBeans.MyResourceType, sUnitID);
 		}
 
 		private void DoScrollAreaUnitChanged(string sUnitID){
@@ -310,7 +306,7 @@ namespace MagicTeacher.Views.MyResources
 					string strFileEndType = strFileEndTypeTemp [strFileEndTypeTemp.Length - 1];
 
 					MyResourcesElementType eEleType = m_DataCtr.GetElementType(strFileEndType);
-					if(eEleType == MyResourcesElementType.PPT)
+					if(eEleType == MyResourcesElementType.Microlecture)
 						nResType = 1;
 					else if(eEleType == MyResourcesElementType.CompanionPPT)
 						nResType = 2;

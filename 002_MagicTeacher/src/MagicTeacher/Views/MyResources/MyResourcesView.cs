@@ -15,7 +15,7 @@ namespace MagicTeacher.Views.MyResources
     using System.Windows.Media;
     using System.Windows.Threading;
 
-    public class MyResourcesView : UserControl, IComponentConnector
+    public partial class MyResourcesView : UserControl
     {
         /// <summary>
         /// Row striping state is kept across chapters and across reloads, because it is never
@@ -41,18 +41,13 @@ namespace MagicTeacher.Views.MyResources
         /// </summary>
         private Dictionary<string, TextBlock> m_ChapterDic = new Dictionary<string, TextBlock>();
         public ScrollViewer m_ScrollViewer;
-        internal ScrollViewer scvItem;
-        internal StackPanel stpLoadItem;
-        internal StackPanel stpNoRes;
-        internal Button btnTransport;
-        internal Button btnTransportXP;
-        private bool _contentLoaded;
 
         public event UnitChangedHandler UnitChanged;
 
         public MyResourcesView()
         {
             this.InitializeComponent();
+            this.m_ScrollViewer = this.scvItem;
             this.m_ScrollBarChanging = false;
             this.m_CurUnitID = "";
             this.m_DataCtr = MyResourcesContainer.Instance;
@@ -69,43 +64,6 @@ namespace MagicTeacher.Views.MyResources
             }
         }
 
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/MagicTeacher;component/views/myresources/myresourcesview.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.scvItem = (ScrollViewer)target;
-                    this.scvItem.ScrollChanged += new ScrollChangedEventHandler(this.scvItem_ScrollChanged);
-                    return;
-                case 2:
-                    this.stpLoadItem = (StackPanel)target;
-                    return;
-                case 3:
-                    this.stpNoRes = (StackPanel)target;
-                    return;
-                case 4:
-                    this.btnTransport = (Button)target;
-                    this.btnTransport.Click += new RoutedEventHandler(this.btnTransport_Click);
-                    return;
-                case 5:
-                    this.btnTransportXP = (Button)target;
-                    this.btnTransportXP.Click += new RoutedEventHandler(this.btnTransport_Click);
-                    return;
-            }
-            this._contentLoaded = true;
-        }
 
 
 

@@ -1,6 +1,5 @@
 using MagicTeacher.Models.PPT;
 using MagicTeacher.MyResources;
-using MagicTeacher.Src.Base;
 using MagicTeacher.Src.Business.History;
 using MagicTeacher.Src.Utils.UIHelper;
 using MagicTeacher.Views.History;
@@ -19,6 +18,8 @@ using System.Windows.Threading;
 
 namespace MagicTeacher.Views.MyResources
 {
+    using CombinedWare = MagicTeacher.CombinedWare;
+
     /// <summary>
     /// 正在下载、缓存
     /// </summary>
@@ -335,7 +336,7 @@ namespace MagicTeacher.Views.MyResources
             {             
                 FullScreenWindow oVideoPlayWindow = new FullScreenWindow();
                 oVideoPlayWindow.Owner = MainWindow.instance;
-                oVideoPlayWindow.ShowAsFullScreen(sVideoUrl, sLocalVideoPath, false);//false是否增加上传时间
+                oVideoPlayWindow.ShowAsFullScreen(sVideoUrl, sLocalVideoPath, false, 0d, true);//false是否增加上传时间
                 GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_我的资源, " 播放 " + m_Bean.bookId, " " + BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum + "-视频-" + m_Bean.title);
             }
         }

@@ -6,17 +6,11 @@ using System.Linq;
 using System.IO;
 using System.Windows.Media.Animation;
 using MagicTeacher.MyResources;
-using MagicTeacher.Src.Models.MyResouces;
-using MagicTeacher.Src.Utils.SrcHelpers;
 using Download;
-using MagicTeacher.Src.UploadDownload;
 using MagicTeacher.Src.Utils;
 using MagicTeacher.CombinedWare;
-using MagicTeacher.Src.UIHelper;
 using MagicTeacher.Src.Utils.UIHelper;
-using MagicTeacher.Shadow;
 using MagicTeacher.Src.Business.History;
-using MagicTeacher.Src.Views.Popup;
 using MagicTeacher.Models.PPT;
 using MagicTeacher.Views.Microlecture;
 using Microsoft.Win32;
@@ -618,8 +612,8 @@ namespace MagicTeacher.Views.MyResources
         /// </summary>
         private void ShowMaskImage()
         {
-            // None passes 1 for the not-downloaded case, so the cache button shows.
-            if (m_ResourcesTpye == MyResourcesElementType.None)
+            // Video and None pass 1 for the not-downloaded case, so the cache button shows.
+            if (m_ResourcesTpye == MyResourcesElementType.None || m_ResourcesTpye == MyResourcesElementType.Microlecture)
             {
                 this.gridDownload.Visibility = Visibility.Hidden;
                 ItemBtnState(1, 2, 3);

@@ -364,7 +364,7 @@ namespace MagicTeacher.Views.MyResources
                 string nameType = m_NameType[m_NameType.Length - 1];
 
                 MyResourcesElementType resInfoType = m_DataCtr.GetElementType(nameType);
-                if (resInfoType == MyResourcesElementType.Resource8)
+                if (resInfoType == MyResourcesElementType.Microlecture)
                 {
                     m_ResType = 1;
                 }
