@@ -111,8 +111,7 @@ namespace MagicTeacher.MyResources
         private string m_RootFolderName;
         private string m_ConfigFile;
 
-        private UpLoadInfo m_CurUploadInfo;
-        private TransportItem m_CurTransportItem;
+        private WorkerArgs m_CurUpload;
         private System.Threading.SemaphoreSlim m_RegisterSlot = new System.Threading.SemaphoreSlim(1);
 
         private static MyResourcesContainer s_Instance;
@@ -199,11 +198,10 @@ namespace MagicTeacher.MyResources
                     }
                     else
                     { 
-                    // One registration at a time: the reply handler releases the slot, so the
-                    // fields below belong to the upload whose reply arrives.
+                    // One registration at a time: the reply handler releases the slot, so
+                    // m_CurUpload belongs to the upload whose reply arrives.
                     m_RegisterSlot.Wait();
-                    m_CurUploadInfo = oUploadInfo;
-                    m_CurTransportItem = oItem;
+                    m_CurUpload = new WorkerArgs { loadInfo = oUploadInfo, transportItem = oItem };
 
                     // The uploaded location replaces sUrl before registration, so the server is
                     // given the new URL.
@@ -249,8 +247,8 @@ namespace MagicTeacher.MyResources
         /// </summary>
         private void DoOnRenewSuccess()
         {
-            CopySource(m_CurUploadInfo);
-            m_CurTransportItem.UploadSuccess();
+            CopySource(m_CurUpload.loadInfo);
+            m_CurUpload.transportItem.UploadSuccess();
             MyResourcesMainView.GetInstance().UploadBookChange();
             BraneTor.PromptingUser.Instance.ShowImageLine("覆盖上传", 3f);
             RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
@@ -260,15 +258,15 @@ namespace MagicTeacher.MyResources
         private void DoOnRenewFailure()
         {
             BraneTor.PromptingUser.Instance.ShowImageLine("上传失败", 3f);
-            m_CurTransportItem.UploadFailure();
+            m_CurUpload.transportItem.UploadFailure();
             RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
             RenewalBooksToServer.Instance.OnFailure -= DoOnRenewFailure;
             m_RegisterSlot.Release();
         }
         private void DoOnAddSuccess()
         {
-            CopySource(m_CurUploadInfo);
-            m_CurTransportItem.UploadSuccess();
+            CopySource(m_CurUpload.loadInfo);
+            m_CurUpload.transportItem.UploadSuccess();
             MyResourcesMainView.GetInstance().UploadBookChange();
             BraneTor.PromptingUser.Instance.ShowImageLine("上传成功", 3f);
             AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
@@ -278,7 +276,7 @@ namespace MagicTeacher.MyResources
         private void DoOnAddFailure()
         {
             BraneTor.PromptingUser.Instance.ShowImageLine("添加资源失败!", 3f);
-            m_CurTransportItem.UploadFailure();
+            m_CurUpload.transportItem.UploadFailure();
             AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
             AdditionMyResourceToServer.Instance.OnFailure -= DoOnAddFailure;
             m_RegisterSlot.Release();

@@ -99,9 +99,9 @@ namespace MagicTeacher.MyResources
 
             // Sign only after every field is set. Anything added to jData after this call is not
             // in sSendData.
-            string sSendData = MagicTeacher.SignatureCtrl.GetSignature(ref jData);
+            string sSendData = SignatureCtrl.GetSignature(ref jData);
 
-            m_Url = MagicTeacher.ChangeToServerUrl.GetUrlForMyResourcesUpdateUserRes();
+            m_Url = ChangeToServerUrl.GetUrlForMyResourcesUpdateUserRes();
             ClientToServer.Instance.SendMsg(m_Url, sSendData, (IClientPost)this);
         }
 
