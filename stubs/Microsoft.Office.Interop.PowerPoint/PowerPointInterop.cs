@@ -1,0 +1,148 @@
+// Stand-in for the PowerPoint primary interop assembly. Microsoft PowerPoint, the host program,
+// is not served here, so
+// these objects keep the opened file and slide-show state the project's players use, start no
+// program and show no window (HWND is 0).
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Office.Core;
+
+namespace Microsoft.Office.Interop.PowerPoint
+{
+    public delegate void EApplication_SlideShowEndEventHandler(Presentation Pres);
+
+    public class Application
+    {
+        public Application()
+        {
+            Presentations = new Presentations(this);
+        }
+
+        public event EApplication_SlideShowEndEventHandler SlideShowEnd;
+
+        public Presentations Presentations { get; private set; }
+
+        /// <summary>
+        /// Quitting closes every open presentation.
+        /// </summary>
+        public void Quit()
+        {
+            foreach (Presentation oPresentation in new List<Presentation>(Presentations.Items))
+            {
+                oPresentation.Close();
+            }
+        }
+
+        internal void OnSlideShowEnd(Presentation oPresentation)
+        {
+            SlideShowEnd?.Invoke(oPresentation);
+        }
+    }
+
+    public class Presentations
+    {
+        private readonly Application m_App;
+
+        internal readonly List<Presentation> Items = new List<Presentation>();
+
+        internal Presentations(Application oApp)
+        {
+            m_App = oApp;
+        }
+
+        public int Count
+        {
+            get { return Items.Count; }
+        }
+
+        /// <summary>
+        /// A missing file fails, as the host program's open does.
+        /// </summary>
+        public Presentation Open(string FileName, MsoTriState ReadOnly = MsoTriState.msoFalse, MsoTriState Untitled = MsoTriState.msoFalse, MsoTriState WithWindow = MsoTriState.msoTrue)
+        {
+            if (!File.Exists(FileName))
+            {
+                throw new FileNotFoundException(FileName);
+            }
+            Presentation oPresentation = new Presentation(m_App, FileName);
+            Items.Add(oPresentation);
+            return oPresentation;
+        }
+    }
+
+    public class Presentation
+    {
+        private readonly Application m_App;
+
+        internal Presentation(Application oApp, string sFullName)
+        {
+            m_App = oApp;
+            FullName = sFullName;
+            SlideShowSettings = new SlideShowSettings(this);
+        }
+
+        public string FullName { get; private set; }
+
+        public SlideShowSettings SlideShowSettings { get; private set; }
+
+        /// <summary>
+        /// The running slide show, or null.
+        /// </summary>
+        public SlideShowWindow SlideShowWindow { get; internal set; }
+
+        /// <summary>
+        /// Closing a presentation in a slide show ends the show first.
+        /// </summary>
+        public void Close()
+        {
+            m_App.Presentations.Items.Remove(this);
+            if (SlideShowWindow != null)
+            {
+                SlideShowWindow = null;
+                m_App.OnSlideShowEnd(this);
+            }
+        }
+    }
+
+    public class SlideShowSettings
+    {
+        private readonly Presentation m_Presentation;
+
+        internal SlideShowSettings(Presentation oPresentation)
+        {
+            m_Presentation = oPresentation;
+        }
+
+        public SlideShowWindow Run()
+        {
+            m_Presentation.SlideShowWindow = new SlideShowWindow(m_Presentation);
+            return m_Presentation.SlideShowWindow;
+        }
+    }
+
+    public class SlideShowWindow
+    {
+        internal SlideShowWindow(Presentation oPresentation)
+        {
+            Presentation = oPresentation;
+        }
+
+        public Presentation Presentation { get; private set; }
+
+        public int HWND
+        {
+            get { return 0; }
+        }
+    }
+}
+
+namespace Microsoft.Office.Core
+{
+    /// <summary>
+    /// Office's three-state flag (from the Office core interop), as the PowerPoint members take it.
+    /// </summary>
+    public enum MsoTriState
+    {
+        msoTrue = -1,
+        msoFalse = 0
+    }
+}
