@@ -109,7 +109,7 @@ namespace Qiniu.Storage
                     File.Delete(sPath);
                 }
                 File.Move(sTempPath, sPath);
-                return new HttpResult((int)HttpCode.OK, "{\"hash\":\"" + BucketManager.Hash(sPath) + "\",\"key\":\"" + key + "\"}");
+                return new HttpResult((int)HttpCode.OK, "{\"hash\":\"" + BucketManager.Hash(sPath) + "\",\"key\":\"" + key.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}");
             }
             finally
             {
