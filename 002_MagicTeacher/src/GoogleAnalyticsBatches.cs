@@ -1,6 +1,5 @@
 using BraneTor;
 using MagicTeacher;
-using MagicTeacher.AnalyticsCtrl;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -151,9 +151,10 @@ namespace BraneTor
 
         /// <summary>
         /// Merges local increment entries (oDicList) into the server list oList, then sorts oList
-        /// newest first by create. On a resId match where the local create is not later than the
-        /// server one, status "1" replaces the server entry and any other status removes it.
-        /// Unparsable create text makes Convert.ToDateTime throw.
+        /// newest first by create. On a resId match where the local create is not earlier than the
+        /// server one, status "1" replaces the server entry and any other status removes it. An
+        /// unmatched local entry is added only with status "1". Unparsable create text makes
+        /// Convert.ToDateTime throw.
         /// </summary>
         public void MergeAndSort(List<CollectionBean> oDicList, ref List<CollectionBean> oList)
         {
@@ -168,7 +169,7 @@ namespace BraneTor
                         DateTime createDic = Convert.ToDateTime(oDicList[i].create);
                         DateTime createList = Convert.ToDateTime(oList[j].create);
                         int result = DateTime.Compare(createDic, createList);
-                        if (result <= 0)
+                        if (result >= 0)
                         {
                             if (oDicList[i].status == "1")
                             {
@@ -183,7 +184,7 @@ namespace BraneTor
                         break;
                     }
                 }
-                if (oDicList[i].status == "1" || find)
+                if (oDicList[i].status == "1" && !find)
                 {
                     oList.Add(oDicList[i]);
                 }

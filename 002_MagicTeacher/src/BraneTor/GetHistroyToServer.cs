@@ -156,25 +156,28 @@ namespace BraneTor
         /// <param name="oList">原始数据（会和上面数据合并）</param>
         public void MergeAndSort(List<HistoryTypeBean> oDicList, ref List<HistoryTypeBean> oList)
         {
-            // On a resId match where the local create is not later than the server one, the local
-            // entry replaces the server entry. Unparsable create text makes Convert.ToDateTime
-            // throw.
+            // On a resId match where the local create is not earlier than the server one, the local
+            // entry replaces the server entry; an unmatched local entry is added. Unparsable create
+            // text makes Convert.ToDateTime throw.
             for (int i = 0; i < oDicList.Count; i++)
             {
+                bool find = false;
                 for (int j = 0; j < oList.Count; j++)
                 {
                     if (oDicList[i].resId.Equals(oList[j].resId))
                     {
+                        find = true;
                         DateTime createDic = Convert.ToDateTime(oDicList[i].create);
                         DateTime createList = Convert.ToDateTime(oList[j].create);
                         int result = DateTime.Compare(createDic, createList);
-                        if (result <= 0)
+                        if (result >= 0)
                         {
                             oList[j] = oDicList[i];
                         }
                     }
                 }
-                oList.Add(oDicList[i]);
+                if (!find)
+                    oList.Add(oDicList[i]);
             }
             if (oList == null || oList.Count == 0)
             {

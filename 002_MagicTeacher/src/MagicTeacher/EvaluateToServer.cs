@@ -8,8 +8,6 @@ using LitJson;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.IO.Compression;
-using Tools;
-using MagicTeacher.Views.BlackBoard;
 
 namespace MagicTeacher
 {

@@ -1,4 +1,3 @@
-using MagicTeacher.Common;
 using System.Windows;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -6,22 +5,13 @@ using MagicTeacher.Src.Utils.UIHelper;
 using MagicTeacher.Views.Widgets;
 using BraneTor;
 using MagicTeacher.Views.Courseware;
-using MagicTeacher.Views.Repertoire;
 using MagicTeacher.Src.Business.Collection;
 using System.Collections.ObjectModel;
-using CefSharp.Wpf;
-using CefSharp;
 using System.Timers;
 using System.IO.Compression;
 using MagicTeacher.CombinedWare;
-using MagicTeacher.Src.Business.PowerPoint;
-using MagicTeacher.Common.Control;
-using MagicTeacher.Src.Business.Manager;
 using MagicTeacher.Src.Utils;
-using MagicTeacher.Src.Business.Server;
-using MagicTeacher.Src.Business.Security;
 using Newtonsoft.Json;
-using MagicTeacher.Src.Business.UIHelper;
 
 namespace MagicTeacher.Views.Collection
 {
@@ -89,7 +79,7 @@ namespace MagicTeacher.Views.Collection
                         courseItem.tbName.Text = oCoursewareBean.name;
                         // Width is measured at 16 px Microsoft YaHei to fit the name, so a font
                         // change in the item template must change these values too.
-                        courseItem.tbName.Width = UIHelper.VisualHelper.MeasureTextWidth(oCoursewareBean.name, 16, "Microsoft YaHei");
+                        courseItem.tbName.Width = VisualHelper.MeasureTextWidth(oCoursewareBean.name, 16, "Microsoft YaHei");
                         courseItem.tbKnowledgeTitle.Text = oCoursewareBean.knowledgeTitle;
                         courseItem.tbSectionTitle.Text = oCoursewareBean.subSectionTitle;
                         courseItem.Margin = new Thickness(0, 18, 40, 11);

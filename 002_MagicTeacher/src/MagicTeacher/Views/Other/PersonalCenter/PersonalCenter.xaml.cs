@@ -1,4 +1,3 @@
-using MagicTeacher.Common;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -17,7 +16,7 @@ namespace MagicTeacher.Views.Other.PersonalCenter
             InitializeComponent();
             Init();
 
-            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_个人中心);
+            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_个人中心, "", "");
         }
 
         /// <summary>

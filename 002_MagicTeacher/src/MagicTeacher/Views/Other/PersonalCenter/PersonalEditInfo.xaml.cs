@@ -1,4 +1,3 @@
-using MagicTeacher.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -80,7 +79,7 @@ namespace MagicTeacher.Views.Other.PersonalCenter
                 string sNickName = tbNickName.Text.Trim();
                 string sName = tbName.Text.Trim();
 
-                BraneTor.UserMsgToServer.Instance.userInfo.ChangeUserBaseInfo(sNickName, sName, m_Sex);
+                BraneTor.UserMsgToServer.Instance.userInfo.ChangeUserBaseInfo(sNickName, sName, m_Sex, null, null, null);
                 BraneTor.UserMsgToServer.Instance.userInfoToServer.UpdateUserBaseInfoToServer();
 
                 GoogleAnalytics.Instance.LogEventBatch("PC2.1_个人信息-保存信息修改");

@@ -1,5 +1,3 @@
-using Com.MileFen.SCIP;
-using MagicTeacher.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;

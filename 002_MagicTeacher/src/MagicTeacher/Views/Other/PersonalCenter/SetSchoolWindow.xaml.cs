@@ -1,6 +1,3 @@
-using MagicTeacher.Common;
-using MagicTeacher.Models.Common;
-using MagicTeacher.Models.teacher;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -8,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using MagicTeacher.Src.Networks.ToServer.PersonalCenterToServer;
 
 namespace MagicTeacher.Views.Other.PersonalCenter
 {
@@ -192,6 +190,7 @@ namespace MagicTeacher.Views.Other.PersonalCenter
 
         private void SendSchoolMsg()
         {
+            new SelectSchoolToServer().SendSchoolMsg(tbProvince.Text, tbCity.Text, tbArea.Text, tbSchool.Text);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Windows;
-using MagicTeacher.Common;
 
 namespace MagicTeacher.Views.Other.RewardPoints
 {

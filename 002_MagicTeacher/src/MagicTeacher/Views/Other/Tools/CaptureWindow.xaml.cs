@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using MagicTeacher.Src.Business.Other.Tools;
-using MagicTeacher.Src.Framework.Basis;
 using MagicTeacher.Src.Utils;
 using MagicTeacher.Src.Utils.UIHelper;
 using Microsoft.Win32;
@@ -79,7 +78,7 @@ namespace MagicTeacher.Views.Other.Tools
         {
             if (FileHelper.FileExists(sImagePath))
             {
-                CtrlHelper.ChangeBgByImage(gMain, sImagePath);
+                CtrlHelper.ChangeBgByImage(gMain, sImagePath, UriKind.RelativeOrAbsolute);
             }
         }
 

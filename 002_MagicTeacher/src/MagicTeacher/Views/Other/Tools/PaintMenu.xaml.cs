@@ -1,7 +1,5 @@
 using MagicTeacher.Models.PPT;
-using MagicTeacher.Src.Business.Other.FloatingWindow;
 using MagicTeacher.Src.Business.Other.Tools;
-using MagicTeacher.Src.Interface.Other.Tools;
 using MagicTeacher.Src.Utils.UIHelper;
 using System;
 using System.Windows;
@@ -131,9 +129,9 @@ namespace MagicTeacher.Views.Other.Tools
                 m_PictureWindow = null;
             }
             //若浮动窗口为置顶状态，则置顶菜单后顶掉浮动窗口，所以再次设置
-            if (FloatingWindow.instance.Topmost != true)
+            if (FloatingWindow.FloatingWindow.instance.Topmost != true)
             {
-                FloatingWindow.instance.Topmost = true;
+                FloatingWindow.FloatingWindow.instance.Topmost = true;
             }
         }
         /// <summary>
@@ -148,14 +146,14 @@ namespace MagicTeacher.Views.Other.Tools
                     {
                         if (null != PptOperator.GetInstance().lastPPT)
                         {
-                            if (FloatingWindow.instance.Topmost == true &&
+                            if (FloatingWindow.FloatingWindow.instance.Topmost == true &&
                                 eMode == ToolScreenMode.FullScreenMode)
                             {
                                 /*
                                     全屏模式下取消浮动窗口置顶，以防挡住PPT当前页面右下角的播放页码;
                                     尤其是翻页笔指点画笔按钮后，会出现PPT图片水印，导致鼠标事件无响应
                                  */
-                                FloatingWindow.instance.Topmost = false;
+                                FloatingWindow.FloatingWindow.instance.Topmost = false;
                             }
                             ToolDispatcher.instance.DoBeforeOpenTool(BatonPlayer.PPTPlayer, 
                                 PptOperator.GetInstance().lastPPT.filePath, eMode);

@@ -47,6 +47,7 @@ namespace MagicTeacher.Src.Business.Other.Beans
         {
             LitJson.JsonData s = new LitJson.JsonData();
             s["data"] = new LitJson.JsonData();
+            s["data"].SetJsonType(LitJson.JsonType.Array);
             foreach (KeyValuePair<string, UserRecordBean> kvp in m_UseRecordDict)
             {
                 LitJson.JsonData oItemData = new LitJson.JsonData();
@@ -125,7 +126,7 @@ namespace MagicTeacher.Src.Business.Other.Beans
         {
             string sPath = GetPath();
             string sJson = FileHelper.ReadText(sPath);
-            if (sJson != null)
+            if (!string.IsNullOrEmpty(sJson))
             {
                 LitJson.JsonData oData = LitJson.JsonMapper.ToObject(sJson);
                 if (oData == null)

@@ -1,0 +1,6 @@
+namespace MagicTeacher
+{
+    public delegate void MessageCenterDelegate();
+
+    public delegate void MessageCenterItemDelegate();
+}

@@ -1,0 +1,6 @@
+namespace MagicTeacher.Views.History
+{
+    public delegate void DoHistoryReturn();
+
+    public delegate void DoCheckBtn(object tag);
+}
