@@ -54,7 +54,7 @@ public class GoogleAnalytics
 
 		m_ide = ApplicationInfo.identifier;
 
-		m_GaB = new GoogleAnalyticsBatches();
+		m_GaB = GoogleAnalyticsBatches.Instance;
 	}
 
 	public void OnClickLogin()
