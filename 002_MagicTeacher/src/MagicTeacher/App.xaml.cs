@@ -22,6 +22,11 @@ namespace MagicTeacher
         public App()
         {
             instence = this;
+            DispatcherUnhandledException += (s, e) =>
+            {
+                e.Handled = true;
+                new Views.Other.Prompt.ExceptionDialog(e.Exception).ShowDialog();
+            };
         }
 
         protected override void OnStartup(StartupEventArgs e)
@@ -41,6 +46,7 @@ namespace MagicTeacher
             if (m_HasExited)
                 return;
             m_HasExited = true;
+            UserBehaviourDataCtr.Instence.QuitSave();
             if (OnAppOnExit != null)
                 OnAppOnExit();
         }
