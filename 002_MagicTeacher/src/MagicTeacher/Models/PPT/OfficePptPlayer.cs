@@ -3,6 +3,7 @@ namespace MagicTeacher.Models.PPT
     using System;
     using Microsoft.Office.Interop.PowerPoint;
     using System.Runtime.InteropServices;
+    using Microsoft.Office.Core;
 
 
     public class OfficePptPlayer : PptBasePlayer
@@ -11,6 +12,23 @@ namespace MagicTeacher.Models.PPT
         private Presentation m_Presentation;
         private SlideShowWindow m_ShowWindow;
         private SlideShowSettings m_ShowSettings;
+
+        /// <summary>
+        /// Opens the file read-only without an editing window, runs its slide show and keeps the
+        /// show window's handle. The end of any show in this application reaches OnSlideShowEnd.
+        /// </summary>
+        public override bool Open(string sFilePath)
+        {
+            filePath = sFilePath;
+            m_App = new Microsoft.Office.Interop.PowerPoint.Application();
+            m_App.SlideShowEnd += new EApplication_SlideShowEndEventHandler(OnSlideShowEnd);
+            m_Presentation = m_App.Presentations.Open(sFilePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+            m_ShowSettings = m_Presentation.SlideShowSettings;
+            m_ShowWindow = m_ShowSettings.Run();
+            m_HWND = m_ShowWindow.HWND;
+            m_Open = true;
+            return m_Open;
+        }
 
         /// <summary>
         /// Null presentations are ignored. Window updates go through the main window's dispatcher

@@ -13,6 +13,22 @@ namespace MagicTeacher.Models.PPT
         private SlideShowWindow m_ShowWindow;
 
         /// <summary>
+        /// Same steps as the Office player, through the WPS interop: open read-only without an
+        /// editing window, run the slide show, keep its window handle and hook the end of the show.
+        /// </summary>
+        public override bool Open(string sFilePath)
+        {
+            filePath = sFilePath;
+            m_App = new Application();
+            m_App.SlideShowEnd += new EApplication_SlideShowEndEventHandler(OnSlideShowEnd);
+            m_Presentation = m_App.Presentations.Open(sFilePath, Office.MsoTriState.msoTrue, Office.MsoTriState.msoFalse, Office.MsoTriState.msoFalse);
+            m_ShowWindow = m_Presentation.SlideShowSettings.Run();
+            m_HWND = m_ShowWindow.HWND;
+            m_Open = true;
+            return m_Open;
+        }
+
+        /// <summary>
         /// Same end-of-show handling as the Office player: clears m_Open, then restores the tool
         /// windows and focus on the UI dispatcher.
         /// </summary>

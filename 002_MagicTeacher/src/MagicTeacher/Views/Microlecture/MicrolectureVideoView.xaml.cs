@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MagicTeacher.Statistics;
 using System.Collections.Generic;
 using MagicTeacher.Microlecture;
 using System.Threading;
@@ -513,7 +512,7 @@ namespace MagicTeacher.Views.Microlecture
                               Thread.Sleep(5000);
                               Dispatcher.Invoke(new Action(() =>
                               {
-                                  gridCtr.Visibility = Visibility.Collapsed;
+                                  gridCtr.Visibility = Visibility.Hidden;
                               }));
                           }
                           catch (Exception)
