@@ -21,7 +21,7 @@ namespace MagicTeacher.Models.PPT
             filePath = sFilePath;
             m_App = new Application();
             m_App.SlideShowEnd += new EApplication_SlideShowEndEventHandler(OnSlideShowEnd);
-            m_Presentation = m_App.Presentations.Open(sFilePath, Office.MsoTriState.msoTrue, Office.MsoTriState.msoFalse, Office.MsoTriState.msoFalse);
+            m_Presentation = m_App.Presentations.Open(sFilePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
             m_ShowWindow = m_Presentation.SlideShowSettings.Run();
             m_HWND = m_ShowWindow.HWND;
             m_Open = true;
