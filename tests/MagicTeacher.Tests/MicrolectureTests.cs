@@ -272,6 +272,13 @@ namespace MagicTeacher.Tests
                 Assert.True(oOperator.IsSupported());
                 PptBasePlayer oPlayer = (PptBasePlayer)typeof(PptOperator).GetMethod("GetNewPPT", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oOperator, null);
                 Assert.IsType<WpsPptPlayer>(oPlayer);
+
+                // The chosen player opens the deck in its host and keeps the path it is found by again.
+                string sDeck = Path.Combine(Path.GetTempPath(), "mt-deck-" + Guid.NewGuid().ToString("N") + ".pptx");
+                File.WriteAllText(sDeck, "deck");
+                Assert.True(oPlayer.Open(sDeck));
+                Assert.Equal(sDeck, oPlayer.filePath);
+                File.Delete(sDeck);
             }
             finally
             {
