@@ -13,9 +13,17 @@ using Xunit;
 
 namespace MagicTeacher.Tests
 {
+    [CollectionDefinition("Microlecture serial", DisableParallelization = true)]
+    public class MicrolectureSerialCollection
+    {
+    }
+
     /// <summary>
     /// Micro-lecture and companion-PPT catalogues, the video download queue and the deck player choice.
+    /// They set the server address, the online state and, for offline login, local mode, which are
+    /// process-wide, so they run apart from other tests.
     /// </summary>
+    [Collection("Microlecture serial")]
     public class MicrolectureTests
     {
         private const string AppPaths = @"Software\Microsoft\Windows\CurrentVersion\App Paths";
@@ -23,12 +31,12 @@ namespace MagicTeacher.Tests
         /// <summary>
         /// The state a finished server discovery leaves: requests are sent.
         /// </summary>
-        internal static void SetOnline(bool bOnline)
+        private static void SetOnline(bool bOnline)
         {
             typeof(StartNetworkingSorting).GetProperty("isSuccess").GetSetMethod(true).Invoke(StartNetworkingSorting.Instance, new object[] { bOnline });
         }
 
-        internal static void ClearFolder(string sPath)
+        private static void ClearFolder(string sPath)
         {
             if (Directory.Exists(sPath))
                 Directory.Delete(sPath, true);
@@ -47,7 +55,7 @@ namespace MagicTeacher.Tests
                 + "\"b\":{\"microCourseId\":" + (nFirstId + 1) + ",\"title\":\"Lecture " + (nFirstId + 1) + "\",\"desc\":\"d\",\"imgUrl\":\"" + sBase + "img/b.png\",\"videoUrl\":\"" + sBase + "v/b.mp4\",\"duration\":\"02:00\",\"tipIds\":\"\"}}}}";
         }
 
-        internal static string DeckBook(int nUnitId, int nFirstId)
+        private static string DeckBook(int nUnitId, int nFirstId)
         {
             return "{\"timestamp\":\"1\",\"unitIds\":{\"" + nUnitId + "\":{\"unitName\":\"Unit " + nUnitId + "\","
                 + "\"a\":{\"pptId\":" + nFirstId + ",\"title\":\"Deck " + nFirstId + "\",\"pptUrl\":\"http://127.0.0.1:1/p/" + nFirstId + ".pptx\",\"pptKbs\":120}}}}";
@@ -286,26 +294,17 @@ namespace MagicTeacher.Tests
                 Registry.CurrentUser.DeleteSubKeyTree(AppPaths + @"\wpp.exe");
             }
         }
-    }
 
-    [CollectionDefinition("Offline mode", DisableParallelization = true)]
-    public class OfflineModeCollection
-    {
-    }
-
-    /// <summary>
-    /// Offline login switches the whole process to local mode, so this runs alone and switches back.
-    /// </summary>
-    [Collection("Offline mode")]
-    public class MicrolectureOfflineTests
-    {
+        /// <summary>
+        /// Offline login switches the whole process to local mode; the test switches back.
+        /// </summary>
         [Fact]
         public void PptCatalogue_OfflineLogin_LoadsLocalFiles()
         {
             CompanionPptContainer oCntr = CompanionPptContainer.Instance;
-            MicrolectureTests.ClearFolder(EnvironmentPath.persistentCompanionPptPath);
+            ClearFolder(EnvironmentPath.persistentCompanionPptPath);
             FileHelper.WriteJson(oCntr.GetConfigFile(), "{\"code\":0,\"msg\":\"\",\"data\":{\"maxId\":4,\"count\":1,\"list\":[{\"gradeCode\":\"pt-g2\",\"gradeTitle\":\"Book pt-g2\",\"url\":\"http://127.0.0.1:1/unused.json\",\"isValid\":1,\"pubId\":1}]}}");
-            FileHelper.WriteJson(EnvironmentPath.persistentCompanionPptPath + "/pt-g2/pt-g2.json", MicrolectureTests.DeckBook(820, 8201));
+            FileHelper.WriteJson(EnvironmentPath.persistentCompanionPptPath + "/pt-g2/pt-g2.json", DeckBook(820, 8201));
             int nEnds = 0;
             CompanionPptToServer.PptDataEnd oHandler = () => nEnds++;
             CompanionPptToServer.Instance.OnPptDataEnd += oHandler;
