@@ -11,38 +11,40 @@ using Xunit;
 
 namespace MagicTeacher.Tests
 {
+    [CollectionDefinition("MyResources serial", DisableParallelization = true)]
+    public class MyResourcesSerialCollection
+    {
+    }
+
     /// <summary>
     /// My Resources: the sync at login, the add/overwrite/move/delete requests, and the store they fill.
+    /// They set the server address, the user and the online state, which are process-wide, so they run apart.
     /// </summary>
+    [Collection("MyResources serial")]
     public class MyResourcesTests
     {
-        private static readonly object s_Lock = new object();
-        private static bool s_Ready;
+        private static bool s_PathSet;
 
         /// <summary>
-        /// The logged-in user 7, data under a temp folder, the server reachable.
+        /// The logged-in user 7, the server reachable, and (when the store is first made here) its files under a temp folder.
         /// </summary>
         private static MyResourcesContainer Store()
         {
-            lock (s_Lock)
+            if (!s_PathSet)
             {
-                if (!s_Ready)
-                {
-                    typeof(EnvironmentPath).GetField("s_MyResourcesPath", BindingFlags.NonPublic | BindingFlags.Static)
-                        .SetValue(null, Path.Combine(Path.GetTempPath(), "mt-myres-" + Guid.NewGuid().ToString("N")));
-                    UserStaticData.userId = "7";
-                    UserMsgToServer.Instance.SetUserInfo(new UserInfo("t", "", ""));
-                    typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
-                    s_Ready = true;
-                }
+                typeof(EnvironmentPath).GetField("s_MyResourcesPath", BindingFlags.NonPublic | BindingFlags.Static)
+                    .SetValue(null, Path.Combine(Path.GetTempPath(), "mt-myres-" + Guid.NewGuid().ToString("N")));
+                s_PathSet = true;
             }
+            UserStaticData.userId = "7";
+            UserMsgToServer.Instance.SetUserInfo(new UserInfo("t", "", ""));
+            typeof(StartNetworkingSorting).GetProperty("isSuccess").GetSetMethod(true).Invoke(StartNetworkingSorting.Instance, new object[] { true });
             return MyResourcesContainer.Instance;
         }
 
         private static string IndexFile()
         {
-            string sRoot = Store().GetResourcesDic("", "");
-            return sRoot.Substring(0, sRoot.Length - 2) + FileHelper.FileNameFromUrl(EnvironmentPath.persistentMyResourcesPath) + ".json";
+            return (string)typeof(MyResourcesContainer).GetField("m_ConfigFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Store());
         }
 
         /// <summary>
