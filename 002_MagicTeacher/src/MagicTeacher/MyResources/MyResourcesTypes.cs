@@ -12,7 +12,7 @@ namespace MagicTeacher.MyResources
     }
 
     /// <summary>
-    /// Type code sent with an upload picked through GetUploadInfoByDialog (2 = document).
+    /// Type code sent with an upload picked through GetUploadInfoByDialog; 2 is the document (PPT) code.
     /// </summary>
     public enum MyResourcesType
     {
