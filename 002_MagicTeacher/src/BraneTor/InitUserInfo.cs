@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 
-using VelvitorTeacher.Class.UserMsg;
 using BraneTor.UserData;
 
 namespace BraneTor {
@@ -141,7 +140,7 @@ namespace BraneTor {
             }
         }
 
-        public void ChangeUserBaseInfo(string sNickName, string sRealName, string sSex, string sGrade, string sShoolName,string sSchInvitCode)
+        public void ChangeUserBaseInfo(string sNickName, string sRealName, string sSex, string sGrade = "", string sShoolName = "",string sSchInvitCode = "")
         {
             if (!string.IsNullOrEmpty(sNickName))
                 nickName = sNickName;
@@ -249,7 +248,8 @@ namespace BraneTor {
 
         private void SetUserID(string sID)
         {
-            UserStaticData.userId = appUserID;
+            if (!string.IsNullOrEmpty(sID))
+                UserStaticData.userId = sID;
         }
     }
 

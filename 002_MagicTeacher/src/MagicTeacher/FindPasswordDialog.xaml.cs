@@ -338,7 +338,7 @@ namespace MagicTeacher
                 // The SMS is requested only after the picture code matches. m_MessageCode takes
                 // GetSMSCode's return value until tbMessageCode_TextChanged overwrites it with
                 // typed text.
-                m_MessageCode = smsCode.GetSMSCode(this.tbPhoneNum.Text, lblShowTime, btnGetMessageCode, null);//通过短信验证的方式，接受随机生成的验证码
+                m_MessageCode = smsCode.GetSMSCode(this.tbPhoneNum.Text, lblShowTime, btnGetMessageCode, this);//通过短信验证的方式，接受随机生成的验证码
             }
             else
             {

@@ -1,7 +1,5 @@
-using MagicTeacher.Views.Labels.MagicBackground;
 using System.Windows;
 using System.Windows.Controls;
-using static BraneTor.BackgroundManager;
 
 namespace MagicTeacher
 {

@@ -23,6 +23,7 @@ namespace MagicTeacher
 
         public void SetText(string sMsg, int nType = 0)
         {
+            tbMsg.Text = sMsg;
             OpenPPtLost.Visibility = Visibility.Hidden;
             if (nType == 0)
             {

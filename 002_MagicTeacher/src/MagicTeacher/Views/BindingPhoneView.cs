@@ -1,7 +1,5 @@
 namespace MagicTeacher.Views
 {
-    using CefSharp;
-    using CefSharp.Wpf;
     using System;
     using System.CodeDom.Compiler;
     using System.ComponentModel;
@@ -14,7 +12,7 @@ namespace MagicTeacher.Views
     using System.Windows.Input;
     using MagicTeacher.Componets;
 
-    public class BindingPhoneView : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class BindingPhoneView : UserControl
     {
         private BindingPhoneDelegate BindingPhone;
         /// <summary>
@@ -27,20 +25,6 @@ namespace MagicTeacher.Views
         private bool m_MessageCodeIsOk;
         private string m_UserPassWord;
         private string m_MessageCode;
-        internal TextBlock tbErrorHint1;
-        internal MyTextBox tbPhoneNum;
-        internal Button btnClearPhone;
-        internal TextBlock tbErrorHint2;
-        internal MyTextBox tbVerificationCode;
-        internal Label lblShowTime;
-        internal Button btnGetMessageCode;
-        internal TextBlock tbErrorHint3;
-        internal PasswordBox pwdPassword;
-        internal System.Windows.Controls.Image imgPassword;
-        internal Button btnClearPassword;
-        internal Button btnBinding;
-        internal Button btnToLogin;
-        private bool _contentLoaded;
 
         public event BindingPhoneDelegate ToLogin
         {
@@ -82,74 +66,6 @@ namespace MagicTeacher.Views
             this.btnClearPhone.Visibility = ((this.tbPhoneNum.Text.Length == 0) ? Visibility.Hidden : Visibility.Visible);
         }
 
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.tbErrorHint1 = (TextBlock) target;
-                    return;
-
-                case 2:
-                    this.tbPhoneNum = (MyTextBox) target;
-                    return;
-
-                case 3:
-                    this.btnClearPhone = (Button) target;
-                    this.btnClearPhone.Click += new RoutedEventHandler(this.btnClearPhone_Click);
-                    return;
-
-                case 4:
-                    this.tbErrorHint2 = (TextBlock) target;
-                    return;
-
-                case 5:
-                    this.tbVerificationCode = (MyTextBox) target;
-                    return;
-
-                case 6:
-                    this.lblShowTime = (Label) target;
-                    return;
-
-                case 7:
-                    this.btnGetMessageCode = (Button) target;
-                    this.btnGetMessageCode.Click += new RoutedEventHandler(this.btnGetMessageCode_Click);
-                    return;
-
-                case 8:
-                    this.tbErrorHint3 = (TextBlock) target;
-                    return;
-
-                case 9:
-                    this.pwdPassword = (PasswordBox) target;
-                    this.pwdPassword.LostFocus += new RoutedEventHandler(this.pwdPassword_LostFocus);
-                    this.pwdPassword.PasswordChanged += new RoutedEventHandler(this.pwdPassword_PasswordChanged);
-                    this.pwdPassword.GotFocus += new RoutedEventHandler(this.pwdPassword_GotFocus);
-                    return;
-
-                case 10:
-                    this.imgPassword = (System.Windows.Controls.Image) target;
-                    return;
-
-                case 11:
-                    this.btnClearPassword = (Button) target;
-                    this.btnClearPassword.Click += new RoutedEventHandler(this.btnClearPassword_Click);
-                    return;
-
-                case 12:
-                    this.btnBinding = (Button) target;
-                    this.btnBinding.Click += new RoutedEventHandler(this.btnBinding_Click);
-                    return;
-
-                case 13:
-                    this.btnToLogin = (Button) target;
-                    this.btnToLogin.Click += new RoutedEventHandler(this.btnToLogin_Click);
-                    return;
-            }
-            this._contentLoaded = true;
-        }
-
         private void btnToLogin_Click(object sender, RoutedEventArgs e)
         {
             // Subscribers to ToLogin receive the phone number as currently typed, which may be
@@ -157,17 +73,6 @@ namespace MagicTeacher.Views
             if (this.BindingPhone != null)
             {
                 this.BindingPhone(this.tbPhoneNum.Text);
-            }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/MagicTeacher;component/views/other/login/bindingphoneview.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
             }
         }
 
@@ -269,7 +174,7 @@ namespace MagicTeacher.Views
         private void btnGetMessageCode_Click(object sender, RoutedEventArgs e)
         {
             // The phone text is passed as typed, with no length check here.
-            new BraneTor.SmsCodeCon().GetSMSCode(tbPhoneNum.Text, this.lblShowTime, this.btnGetMessageCode, null);
+            new BraneTor.SmsCodeCon().GetSMSCode(tbPhoneNum.Text, this.lblShowTime, this.btnGetMessageCode, this);
         }
 
         private void tbPhoneNum_GotFocus(object sender, RoutedEventArgs e)

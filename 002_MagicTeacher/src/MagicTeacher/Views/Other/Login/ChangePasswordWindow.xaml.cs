@@ -232,7 +232,7 @@ namespace MagicTeacher.Views.Other.Login
         {
             if (m_VerificationCodeIsOk)
             {
-                m_MessageCode = new SmsCodeCon().GetSMSCode(tbPhoneNum.Text, lblShowTime, btnGetMessageCode, null);
+                m_MessageCode = new SmsCodeCon().GetSMSCode(tbPhoneNum.Text, lblShowTime, btnGetMessageCode, this);
             }
             else
             {
