@@ -97,6 +97,10 @@ public class ChangeToServerUrl
 
     public static string GetConstNewUrl()
     {
+        // 设置 MAGICTEACHER_DISCOVERY_URL 时向它请求服务器地址（例如本机测试服务器）
+        string sSettingUrl = System.Environment.GetEnvironmentVariable("MAGICTEACHER_DISCOVERY_URL");
+        if (!string.IsNullOrEmpty(sSettingUrl))
+            return sSettingUrl;
         if (s_IsForTestServer)
         {
             return "http://staging.coursehub.example:86/api/getApiOrgNew";

@@ -92,7 +92,7 @@ namespace BraneTor
         {
             LitJson.JsonData jData = new LitJson.JsonData();
             jData["type"] = "getApiOrgNew";            
-            jData["orgType"] = MagicTeacher.ChangeToServerUrl.getPublisherVersion.getOrgType;
+            jData["orgType"] = ChangeToServerUrl.getPublisherVersion.getOrgType;
             string sSendData = SignatureCtrl.GetSignature(ref jData);
 
             // Set before sending so that ClientPostResult routes the reply to ReadMsg. Only one
@@ -237,7 +237,7 @@ namespace BraneTor
         {
             LitJson.JsonData jData = new LitJson.JsonData();
             jData["type"] = "getApiOrgNew";
-            jData["orgType"] = MagicTeacher.ChangeToServerUrl.getPublisherVersion.getScanType;
+            jData["orgType"] = ChangeToServerUrl.getPublisherVersion.getScanType;
             string sSendData = SignatureCtrl.GetSignature(ref jData);
 
             m_ConnectSort = ConnectSort.Second;

@@ -113,7 +113,7 @@ namespace BraneTor
 
             //=== 登录：设置用户信息，保存到本地，进入主界面
             SetUserInfo();
-            LocalUserInfoController.Instance.SaveUserInfo(m_UserMsgToServer.userInfo);
+            LocalUserInfoController.Instance.SaveUserData(m_UserMsgToServer.userInfo);
             PromptingUser.Instance.Close();
             StartNetworkingSorting.Instance.GetCoursewareMsg();
         }

@@ -13,11 +13,8 @@ using System.Windows.Threading;
 using MagicTeacher.Views;
 using System.Windows.Media.Animation;
 using MagicTeacher.Views.Other.Login;
-using BraneTor.RequestEntity;
-using LogDll.LogHelper;
 using MagicTeacher.Views.Widgets;
 using System.Management;
-using MagicTeacher.Views.Widgets.Login;
 using CefSharp.Wpf;
 
 namespace MagicTeacher

@@ -1,7 +1,5 @@
 using BraneTor;
-using GoogleAnalyticsWrapper;
 using MagicTeacher.Views.CombinedWare;
-using NewMessageCenter;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -12,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using WPFMediaKit.DirectShow.Controls;
-using MessageInformation;
 
 namespace MagicTeacher.Views
 {

@@ -32,6 +32,7 @@ namespace MagicTeacher.Views.Widgets
         {
             InitializeComponent();
             StartNetworkingSorting.Instance.OnDoSomething += new StartNetworkingSorting.DoSomething(Instance_OnDoSomething);
+            UserMsgToServer.Instance.userLogonToServer.OnLoginFailedEvent += () => Dispatcher.BeginInvoke((Action)ActiveButton);
             SetAccount();
             SetLocalMode();
         }
