@@ -97,8 +97,8 @@ public class ChangeToServerUrl
 
     public static string GetConstNewUrl()
     {
-        // 设置 MAGICTEACHER_DISCOVERY_URL 时向它请求服务器地址（例如本机测试服务器）
-        string sSettingUrl = System.Environment.GetEnvironmentVariable("MAGICTEACHER_DISCOVERY_URL");
+        // 设置 MAGICTEACHER_SERVER 时向它请求服务器地址（例如本机测试服务器）
+        string sSettingUrl = System.Environment.GetEnvironmentVariable("MAGICTEACHER_SERVER");
         if (!string.IsNullOrEmpty(sSettingUrl))
             return sSettingUrl;
         if (s_IsForTestServer)

@@ -48,8 +48,8 @@ namespace BraneTor
             string datetime = string.Empty;
             try
             {
-                // 设置 MAGICTEACHER_TIME_URL 时从它读取网络时间（例如本机测试服务器）
-                string sTimeUrl = Environment.GetEnvironmentVariable("MAGICTEACHER_TIME_URL");
+                // 设置 MAGICTEACHER_TIME_SERVER 时从它读取网络时间（例如本机测试服务器）
+                string sTimeUrl = Environment.GetEnvironmentVariable("MAGICTEACHER_TIME_SERVER");
                 request = WebRequest.Create(string.IsNullOrEmpty(sTimeUrl) ? "https://www.baidu.com" : sTimeUrl);
                 // On a timeout after 3 s, or on any other failure, the local time string is
                 // returned, so the offset comes out near zero.
