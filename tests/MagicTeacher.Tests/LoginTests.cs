@@ -23,11 +23,31 @@ namespace MagicTeacher.Tests
             AppDomain oDomain = AppDomain.CreateDomain(oBody.Method.Name, null, oSetup);
             try
             {
-                oDomain.DoCallBack(oBody);
+                oDomain.SetData("body", oBody.Method.Name);
+                oDomain.DoCallBack(RunBody);
+                string sError = (string)oDomain.GetData("error");
+                if (sError != null)
+                    throw new Xunit.Sdk.XunitException(sError);
             }
             finally
             {
                 AppDomain.Unload(oDomain);
+            }
+        }
+
+        /// <summary>
+        /// Runs the named test body in the current domain and keeps its failure as text, which crosses domains.
+        /// </summary>
+        private static void RunBody()
+        {
+            string sBody = (string)AppDomain.CurrentDomain.GetData("body");
+            try
+            {
+                typeof(LoginTests).GetMethod(sBody, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                AppDomain.CurrentDomain.SetData("error", e.InnerException.ToString());
             }
         }
 
