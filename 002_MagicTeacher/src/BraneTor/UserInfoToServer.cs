@@ -130,8 +130,6 @@ namespace BraneTor
             if (string.IsNullOrEmpty(sNickName))
                 sNickName = Read(r, "app_user_wechatname");
             string sHeadUrl = Read(r, "app_user_headUrl");
-            if (m_IsAldaDexLogin && !string.IsNullOrEmpty(m_IsAldaDexHeadStr))
-                sHeadUrl = m_IsAldaDexHeadStr;
             string sPhone = Read(r, "app_user_phone");
             if (string.IsNullOrEmpty(sPhone))
                 sPhone = oOld.phoneNum;
