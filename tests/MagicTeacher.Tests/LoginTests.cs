@@ -339,10 +339,11 @@ namespace MagicTeacher.Tests
                 UserMsgToServer.Instance.SetUserInfo(null);
 
                 LocalUserInfoController.Instance.SetLocalModeUserData();
-                ManualResetEvent oMainWindow = WatchMainWindow();
-                new Thread(() => StartNetworkingSorting.Instance.LocalUserToMainWindow()) { IsBackground = true }.Start();
+                bool bMainWindow = false;
+                StartNetworkingSorting.Instance.OnToMainWindow += () => bMainWindow = true;
+                StartNetworkingSorting.Instance.LocalUserToMainWindow();
 
-                Assert.True(oMainWindow.WaitOne(10000), "OnToMainWindow was not raised");
+                Assert.True(bMainWindow, "OnToMainWindow was not raised");
                 Assert.True(StartNetworkingSorting.Instance.isLocalMode);
                 Assert.Equal(Phone, UserMsgToServer.Instance.userInfo.phoneNum);
                 Assert.Equal("706", UserMsgToServer.Instance.userInfo.appUserID);
