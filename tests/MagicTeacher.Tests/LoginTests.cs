@@ -487,6 +487,34 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
+        public void PlatformFirstLink_SendsThePlatformUser_ThenLogsInWithTheReturnedPassword()
+        {
+            Isolated(PlatformFirstLink);
+        }
+
+        private static void PlatformFirstLink()
+        {
+            using (Loopback oServer = Server((sPath, sBody) => "{\"type\":\"connectAction\",\"code\":\"0\",\"backData\":{\"pass\":\"platform1\"}}"))
+            {
+                string[] arrLogin = null;
+                ManualResetEvent oLinked = new ManualResetEvent(false);
+                StartNetworkingSorting.Instance.OnDoSomething += arrMsg => arrLogin = arrMsg;
+                WebLoadCtr.phoneNum = Phone;
+                WebLoadCtr.webUsername = "王老师";
+                PlatformFirstToServer oLink = new PlatformFirstToServer();
+                oLink.OnChangeResultSuccessEvent += () => { StartNetworkingSorting.Instance.WebDataLogin(); oLinked.Set(); };
+                oLink.ChangePasswordPost();
+
+                Tuple<string, string> oRequest = oServer.Next();
+                Assert.Equal("/eduyun/connectAction", oRequest.Item1);
+                Assert.Equal(Phone, (string)Json(oRequest)["userPhone"]);
+                Assert.Equal("王老师", (string)Json(oRequest)["userName"]);
+                Assert.True(oLinked.WaitOne(10000), "the link was not confirmed");
+                Assert.Equal(new[] { Phone, "platform1" }, arrLogin);
+            }
+        }
+
+        [Fact]
         public void Logout_TellsTheServerWhichUserAndDevice()
         {
             Isolated(Logout);
