@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MagicTeacher.Tests")]
-
 namespace MagicTeacher.CombinedWare
 {
     public enum CombindWareShowMode
