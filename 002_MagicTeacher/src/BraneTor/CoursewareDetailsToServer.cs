@@ -1,5 +1,4 @@
 using BraneTor;
-using UICommon.Utils;
 using System;
 using LitJson;
 

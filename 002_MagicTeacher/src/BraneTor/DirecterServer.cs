@@ -5,7 +5,6 @@ using System.Threading;
 using System.IO;
 using System.Collections.Generic;
 
-using SydatorAppUtils;
 using System.Text;
 
 namespace BraneTor

@@ -3,10 +3,8 @@ using System.Windows;
 using System.Diagnostics;
 using System.Drawing;
 
-using SydatorAppUtils;
 
 using LitJson;
-using BraneTor.Sockets;
 using System.Net.Sockets;
 using MagicTeacher.Src.Utils.UIHelper;
 

@@ -1,8 +1,6 @@
 using BraneTor;
 using Download;
 using LitJson;
-using MagicTeacher.ExtendClass;
-using UIViews.Loader;
 
 namespace MagicTeacher
 {

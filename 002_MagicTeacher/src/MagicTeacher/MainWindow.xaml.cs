@@ -800,7 +800,7 @@ namespace MagicTeacher
                 SearchResult oSearchResult = new SearchResult(gViewContent);
                 oSearchResult.BindingData(sContent);
                 m_CurrentView = oSearchResult;
-                oSearchResult.OnReturnClick += new SearchResultDelegate(DoReturn);
+                oSearchResult.OnReturnClick += new SearchResult.SearchResultDelegate(DoReturn);
                 this.AddContend(oSearchResult);
             }));
         }
@@ -1188,7 +1188,7 @@ namespace MagicTeacher
                                     // stored.
                                     for (int i = 0; i < oAddList.Count; i++)
                                     {
-                                        if (!oArrRightList.Contains(oAddList[i]))
+                                        if (oArrRightList.Contains(oAddList[i]))
                                         {
                                             LessonMaterialWarehouse.GetInstance().Delete(oAddList[i]);  //不符合课件的课件删除
                                         }

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using BraneTor;
 using MagicTeacher.Src.Utils.UIHelper;
 using MagicTeacher.Src.Business.History;
-using MagicTeacher.Src.Utils.OtherHelper;
 using Download;
 using System.Collections.Concurrent;
 

@@ -1,4 +1,3 @@
-using MagicTeacher.Models.Utils.Communication.Messages;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,6 @@ using Point = System.Drawing.Point;
 using System.IO;
 using System.Drawing;
 using ImageFormat = System.Drawing.Imaging.ImageFormat;
-using MagicTeacher.Src.UIs;
 using PixelFormat = System.Drawing.Imaging.PixelFormat;
 
 namespace MagicTeacher.Src.Utils.UIHelper
