@@ -1,3 +1,5 @@
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MagicTeacher.Tests")]
+
 namespace MagicTeacher
 {
     /// <summary>

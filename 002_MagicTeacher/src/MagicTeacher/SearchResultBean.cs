@@ -151,9 +151,12 @@ namespace MagicTeacher
                     oData = BraneTor.BookMessage.Instance.GetCourseware(sId);
                     break;
                 case ResultType.Microlecture:
-                    // Microlecture and PPT ids must be numeric; int.Parse throws FormatException
+                    // Microlecture, my-resource and PPT ids must be numeric; int.Parse throws FormatException
                     // otherwise. Courseware ids are passed on as strings.
                     oData = MagicTeacher.Microlecture.MicrolectureContainer.Instance.GetMicrolectureById(int.Parse(sId));
+                    break;
+                case ResultType.MyResource:
+                    oData = MagicTeacher.MyResources.MyResourcesContainer.Instance.GetResBean(int.Parse(sId));
                     break;
                 case ResultType.PPT:
                     oData = CompanionPPT.CompanionPptContainer.Instance.GetCompanionPptById(int.Parse(sId));

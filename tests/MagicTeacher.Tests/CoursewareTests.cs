@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using BraneTor;
+using Download;
+using MagicTeacher;
+using MagicTeacher.Models.Utils.Beans;
+using Xunit;
+
+namespace MagicTeacher.Tests
+{
+    // The courseware part below the views: catalogue, download queue, player socket, search,
+    // scan lookup and the courseware cache. Data goes to a temp folder set as the data path.
+    [Collection("Courseware")]
+    public class CoursewareTests
+    {
+        static readonly string s_Data;
+
+        static CoursewareTests()
+        {
+            s_Data = Path.Combine(Path.GetTempPath(), "mt-courseware-" + Guid.NewGuid().ToString("N"), "data");
+            Directory.CreateDirectory(s_Data);
+            const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(EnvironmentPath).GetField("s_LocalUnityPath", Flags).SetValue(null, s_Data);
+            typeof(EnvironmentPath).GetField("s_CoursewarePath", Flags).SetValue(null, "");
+            typeof(CoursewareCache).GetField("m_CoursewareCacheDirectory", Flags).SetValue(null, "");
+        }
+
+        // Serves fixed bodies by path on 127.0.0.1; other paths get 404.
+        sealed class Server : IDisposable
+        {
+            readonly HttpListener m_Listener = new HttpListener();
+            public readonly string url;
+            public readonly Dictionary<string, string> requests = new Dictionary<string, string>();
+            public Server(Dictionary<string, string> oBodies)
+            {
+                url = "http://127.0.0.1:" + FreePort();
+                m_Listener.Prefixes.Add(url + "/");
+                m_Listener.Start();
+                new Thread(() =>
+                {
+                    while (m_Listener.IsListening)
+                    {
+                        HttpListenerContext ctx;
+                        try { ctx = m_Listener.GetContext(); } catch { return; }
+                        string sBody;
+                        byte[] arr = new byte[0];
+                        lock (requests)
+                            requests[ctx.Request.Url.AbsolutePath] = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                        if (oBodies.TryGetValue(ctx.Request.Url.AbsolutePath, out sBody))
+                            arr = Encoding.UTF8.GetBytes(sBody);
+                        else
+                            ctx.Response.StatusCode = 404;
+                        ctx.Response.ContentLength64 = arr.Length;
+                        ctx.Response.OutputStream.Write(arr, 0, arr.Length);
+                        ctx.Response.Close();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+            public void Dispose() { m_Listener.Close(); }
+        }
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int n = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return n;
+        }
+
+        const string GradeReply = "{\"type\":\"getCourseUnitList\",\"code\":\"0\",\"data\":{\"maxUpdateTime\":\"2020-01-01 00:00:00\",\"list\":{" +
+            "\"gradeVolumes\":[{\"bookId\":\"torravio-sx-1-1\",\"name\":\"一年级上册\"},{\"bookId\":\"torravio-sx-1-2\",\"name\":\"一年级下册\"}]," +
+            "\"unitLists\":{\"torravio-sx-1-1\":[{\"unitId\":\"u1\",\"name\":\"第一单元\"}],\"torravio-sx-1-2\":[]}}}}";
+
+        static string Item(string sName, string sScene, string sPage, string sExtra = "")
+        {
+            return "{\"nameMsg\":\"" + sName + "\",\"sceneID\":\"" + sScene + "\",\"AR\":\"true\",\"isVideo\":\"false\",\"isFree\":\"true\"," +
+                "\"page\":\"" + sPage + "\",\"url\":\"http://127.0.0.1:1/" + sScene + ".b\",\"versionNum\":\"1\",\"order\":\"1\"" + sExtra + "}";
+        }
+
+        static readonly string BookJson = "{\"bookName\":\"一年级上册\",\"bookId\":\"torravio-sx-1-1\",\"timestamp\":\"1\",\"chapters\":{\"u1\":{" +
+            "\"1\":" + Item("数一数", "s1", "3", ",\"realCode\":\"01-1101-1-1\"") + ",\"2\":[],\"3\":" + Item("比多少", "s2", "12，13") +
+            ",\"capterName\":\"第一单元\"}}}";
+
+        static string LoadCatalogue()
+        {
+            GradeUnitToServer.Instance.ClientPostResult(GradeReply);
+            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/torravio-sx-1-1.json", BookJson } };
+            using (Server oServer = new Server(oBodies))
+            using (ManualResetEvent oDone = new ManualResetEvent(false))
+            {
+                oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + oServer.url + "/torravio-sx-1-1.json\"}]";
+                ChangeToServerUrl.SetServerUrl(oServer.url);
+                UserMsgToServer.Instance.SetUserInfo(new UserInfo("teacher", "", "union"));
+                typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
+                GetCoursewareToServer.BookMsgWaiting oEnd = () => oDone.Set();
+                GetCoursewareToServer.Instance.OnBookMsgWaitingRes += oEnd;
+                GetCoursewareToServer.Instance.Start();
+                Assert.True(oDone.WaitOne(15000));
+                GetCoursewareToServer.Instance.OnBookMsgWaitingRes -= oEnd;
+                return oServer.requests["/getPcBookConfig"];
+            }
+        }
+
+        [Fact]
+        public void Catalogue_FromServer_FillsBooksUnitsAndCourseware()
+        {
+            Assert.StartsWith("maxid=-1&userId=", LoadCatalogue());
+
+            List<BookBean> oBooks = BookMessage.Instance.GetBookBeanList();
+            Assert.Single(oBooks);
+            Assert.Equal("一年级上册", oBooks[0].bookName);
+            BookInfo oInfo = BookMessage.Instance.GetBookInfo("torravio-sx-1-1");
+            Assert.Equal("u1", oInfo.GetUnitBean()[0].unitId);
+            // The empty item "[]" is skipped; the real code names the first, the scene the second.
+            List<CoursewareBean> oList = oInfo.GetUnitBean()[0].coursewareBeanList;
+            Assert.Equal(new[] { "01-1101-1-1", "s2" }, oList.ConvertAll(b => b.realID).ToArray());
+            Assert.True(File.Exists(BookMessage.Instance.GetBookDirectoryPath() + "book.json"));
+            Assert.Same(oList[0], BookMessage.Instance.GetCourseware("01-1101-1-1"));
+        }
+
+        [Fact]
+        public void GradeUnitReply_WithEmptyList_KeepsBooks()
+        {
+            GradeUnitToServer.Instance.ClientPostResult(GradeReply);
+            GradeUnitToServer.Instance.ClientPostResult("{\"type\":\"getCourseUnitList\",\"code\":\"0\",\"data\":{\"maxUpdateTime\":\"x\",\"list\":[]}}");
+
+            Assert.Equal(2, BookInfoList.GetInstance().bookList.Count);
+            Assert.Equal("第一单元", BookInfoList.GetInstance().GetUnitBean("u1").unitName);
+        }
+
+        [Fact]
+        public void ScanPage_FindsCoursewareByExactPage()
+        {
+            LoadCatalogue();
+            BookInfo oInfo = BookMessage.Instance.GetBookInfo("torravio-sx-1-1");
+
+            // "3" is contained in "13" but only the page 3 item matches; "12，13" is split.
+            Assert.Equal("s1", oInfo.GetCoureswareInfos("3")[0].sceneName);
+            Assert.Single(oInfo.GetCoureswareInfos("3"));
+            Assert.Equal("s2", oInfo.GetCoureswareInfos("13")[0].sceneName);
+            Assert.Empty(oInfo.GetCoureswareInfos("4"));
+        }
+
+        static CoursewareBean Bean(string sScene, string sUrl)
+        {
+            return new CoursewareBean("n", sScene, true, false, false, "1", sUrl, 1, 1, false, true, "");
+        }
+
+        [Fact]
+        public void Download_Queue_SavesPackageAndMarksItDownloaded()
+        {
+            using (Server oServer = new Server(new Dictionary<string, string> { { "/pkg/scene-a.b", "package-bytes" } }))
+            using (ManualResetEvent oDone = new ManualResetEvent(false))
+            {
+                CoursewareBean oBean = Bean("scene-a", oServer.url + "/pkg/scene-a.b");
+                DldCoursewareMsgBuilder oBefore = new DldCoursewareMsgBuilder();
+                oBefore.CreatMsg(oBean);
+                Assert.Equal(1, oBefore.GetCount());
+
+                DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
+                oCtr.OnAllDownloadEnd += () => oDone.Set();
+                oCtr.CreatDownloadMsg(oBean);
+                Assert.True(oDone.WaitOne(15000));
+
+                string sFile = CoursewareCache.GetCoursewareCacheDirectory() + "scene-a/scene-a.b";
+                Assert.Equal("package-bytes", File.ReadAllText(sFile));
+                // The marker: nothing is left to fetch once the package is in the scene folder.
+                DldCoursewareMsgBuilder oAfter = new DldCoursewareMsgBuilder();
+                oAfter.CreatMsg(oBean);
+                Assert.Equal(0, oAfter.GetCount());
+            }
+        }
+
+        [Fact]
+        public void Download_MissingFile_IsNotFoundAndWritesNothing()
+        {
+            using (Server oServer = new Server(new Dictionary<string, string>()))
+            using (ManualResetEvent oDone = new ManualResetEvent(false))
+            {
+                string sPath = Path.Combine(s_Data, "nf", "x.b");
+                string sState = null;
+                HttpConnect oConnect = new HttpConnect(oServer.url + "/x.b", sPath, DownloadType.Video, s => { sState = s; oDone.Set(); });
+                oConnect.Connect();
+                Assert.True(oDone.WaitOne(15000));
+                Assert.Equal("NotFound", sState);
+                Assert.False(File.Exists(sPath));
+            }
+        }
+
+        [Fact]
+        public void DownloadedMarker_ResourceCourseware_NeedsListFilesAndPackage()
+        {
+            string sDir = CoursewareCache.GetCoursewareCacheDirectory() + "scene-r/";
+            CoursewareBean oBean = new CoursewareBean("n", "scene-r", true, false, false, "1", "http://127.0.0.1:1/scene-r.b", 1, 1, true, true, "");
+            oBean.SetNewVariable("", "", "", false, 1, "http://127.0.0.1:1/list-r.json", false);
+            Directory.CreateDirectory(sDir);
+            File.WriteAllText(sDir + "list-r.json", "[{\"url\":\"http://127.0.0.1:1/a.mp4\",\"versionNum\":\"1\"}]");
+            File.WriteAllText(sDir + "scene-r.b", "p");
+
+            Assert.False(new JudgeDownloadManage().IsAlreadyDownload(oBean));
+            File.WriteAllText(sDir + "a.mp4", "v");
+            Assert.True(new JudgeDownloadManage().IsAlreadyDownload(oBean));
+        }
+
+        [Fact]
+        public void Player_Socket_GreetsPassesPlayerMessagesAndSends()
+        {
+            List<string> oGot = new List<string>();
+            DirecterServer.Instance.OnCoursewarePlayerMsg += s => { lock (oGot) oGot.Add(s); };
+            using (TcpClient oClient = new TcpClient("127.0.0.1", DirecterServer.Instance.curPort))
+            {
+                NetworkStream oStream = oClient.GetStream();
+                byte[] arr = new byte[64];
+                Assert.Equal("Win", Encoding.ASCII.GetString(arr, 0, oStream.Read(arr, 0, arr.Length)));
+
+                Send(oStream, "hello");
+                Send(oStream, "UnityMin");
+                Send(oStream, "CollectionTrue");
+                for (int i = 0; i < 100 && !DirecterServer.Instance.isConnect; i++) Thread.Sleep(20);
+                DirecterServer.Instance.SendMessage("unityToMax");
+                Assert.Equal("unityToMax", Encoding.ASCII.GetString(arr, 0, oStream.Read(arr, 0, arr.Length)));
+            }
+            for (int i = 0; i < 100 && !oGot.Contains("Close"); i++) Thread.Sleep(20);
+            lock (oGot)
+            {
+                Assert.Equal(new[] { "UnityMin", "CollectionTrue", "Close" }, oGot.ToArray());
+            }
+        }
+
+        static void Send(NetworkStream oStream, string sMsg)
+        {
+            byte[] arr = Encoding.ASCII.GetBytes(sMsg);
+            oStream.Write(arr, 0, arr.Length);
+            Thread.Sleep(200);
+        }
+
+        [Fact]
+        public void Search_Reply_GroupsCoursewareByBook()
+        {
+            LoadCatalogue();
+            bool bRaised = false;
+            SearchToServerDelegate oRes = s => bRaised = true;
+            SearchToServer.getInstence.OnSearchRes += oRes;
+            SearchToServer.getInstence.ClientPostResult("{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
+                "{\"id\":\"s2\",\"bookCode\":\"torravio-sx-1-1\"},{\"id\":\"nope\",\"bookCode\":\"torravio-sx-1-2\"},{\"id\":\"s1\",\"bookCode\":\"\"}]," +
+                "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}");
+            SearchToServer.getInstence.OnSearchRes -= oRes;
+
+            Assert.True(bRaised);
+            Dictionary<ResultType, Dictionary<string, object>> oResult = SearchResultBean.GetInstance().result;
+            Assert.Single(oResult);
+            // Ids with no courseware and hits without a book code are left out.
+            List<object> oHits = (List<object>)oResult[ResultType.Courseware]["torravio-sx-1-1"];
+            Assert.Equal("s2", ((CoursewareBean)Assert.Single(oHits)).sceneName);
+            Assert.Single(oResult[ResultType.Courseware]);
+        }
+
+        [Fact]
+        public void Search_FailedReply_LeavesNoResult()
+        {
+            SearchResultBean.GetInstance().ParseNetJson("{\"type\":\"searchByKeyword\",\"code\":\"1\"}");
+            Assert.Empty(SearchResultBean.GetInstance().result);
+            SearchResultBean.GetInstance().ParseNetJson("not json");
+            Assert.Empty(SearchResultBean.GetInstance().result);
+        }
+
+        [Fact]
+        public void CoursewareCache_SizeAndClear()
+        {
+            string sDir = CoursewareCache.GetCoursewareCacheDirectory() + "cache-s/";
+            Directory.CreateDirectory(sDir + "sub");
+            File.WriteAllBytes(sDir + "a.b", new byte[512 * 1024]);
+            File.WriteAllBytes(sDir + "sub/b.b", new byte[512 * 1024]);
+
+            Assert.True(CoursewareCache.GetCoursewareCacheSize() >= 1.0f);
+            CoursewareCache.ClearCoursewareCache();
+            Assert.Equal(0f, CoursewareCache.GetCoursewareCacheSize());
+        }
+    }
+}
