@@ -241,18 +241,29 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void Search_Reply_GroupsCoursewareByBook()
+        public void Search_Keyword_PostsRequestAndGroupsCoursewareByBook()
         {
             LoadCatalogue();
-            bool bRaised = false;
-            SearchToServerDelegate oRes = s => bRaised = true;
-            SearchToServer.getInstence.OnSearchRes += oRes;
-            SearchToServer.getInstence.ClientPostResult("{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
+            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/api/searchByKeyword",
+                "{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
                 "{\"id\":\"s2\",\"bookCode\":\"torravio-sx-1-1\"},{\"id\":\"nope\",\"bookCode\":\"torravio-sx-1-2\"},{\"id\":\"s1\",\"bookCode\":\"\"}]," +
-                "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}");
-            SearchToServer.getInstence.OnSearchRes -= oRes;
+                "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}" } };
+            using (Server oServer = new Server(oBodies))
+            using (ManualResetEvent oDone = new ManualResetEvent(false))
+            {
+                string sGot = null;
+                SearchToServerDelegate oRes = s => { sGot = s; oDone.Set(); };
+                ChangeToServerUrl.SetServerUrl(oServer.url);
+                SearchToServer.getInstence.OnSearchRes += oRes;
+                SearchToServer.getInstence.SearchToServerPost("比");
+                Assert.True(oDone.WaitOne(15000));
+                SearchToServer.getInstence.OnSearchRes -= oRes;
 
-            Assert.True(bRaised);
+                Assert.Equal("比", sGot);
+                LitJson.JsonData oSent = LitJson.JsonMapper.ToObject(oServer.requests["/api/searchByKeyword"]);
+                Assert.Equal("searchByKeyword", oSent["type"].ToString());
+                Assert.Equal("比", oSent["keyword"].ToString());
+            }
             Dictionary<ResultType, Dictionary<string, object>> oResult = SearchResultBean.GetInstance().result;
             Assert.Single(oResult);
             // Ids with no courseware and hits without a book code are left out.

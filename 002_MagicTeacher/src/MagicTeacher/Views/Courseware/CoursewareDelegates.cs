@@ -7,7 +7,7 @@ namespace MagicTeacher.Views.Courseware
     public delegate void SelectCoursewareDelegate(CoursewareBean oCoursewareBean);
 }
 
-namespace MagicTeacher.Views
+namespace MagicTeacher.Views.Widgets
 {
     public delegate void EndInitDataHandler();
 }
