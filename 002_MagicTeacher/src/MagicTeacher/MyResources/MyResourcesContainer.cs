@@ -1,5 +1,4 @@
 using MagicTeacher.Models.Utils.Beans;
-using MagicTeacher.Models.Utils.Communication.Messages;
 using MagicTeacher.Views.MyResources;
 using LitJson;
 using Microsoft.Win32;
@@ -112,8 +111,8 @@ namespace MagicTeacher.MyResources
         private string m_RootFolderName;
         private string m_ConfigFile;
 
-        private UpLoadInfo m_CurUploadInfo;
-        private TransportItem m_CurTransportItem;
+        private WorkerArgs m_CurUpload;
+        private System.Threading.SemaphoreSlim m_RegisterSlot = new System.Threading.SemaphoreSlim(1);
 
         private static MyResourcesContainer s_Instance;
         private static MyResourcesContainer s_SharedInstance;
@@ -199,10 +198,10 @@ namespace MagicTeacher.MyResources
                     }
                     else
                     { 
-                    // The registration handlers read these fields when they fire, so they act on
-                    // whichever upload set them most recently.
-                    m_CurUploadInfo = oUploadInfo;
-                    m_CurTransportItem = oItem;
+                    // One registration at a time: the reply handler releases the slot, so
+                    // m_CurUpload belongs to the upload whose reply arrives.
+                    m_RegisterSlot.Wait();
+                    m_CurUpload = new WorkerArgs { loadInfo = oUploadInfo, transportItem = oItem };
 
                     // The uploaded location replaces sUrl before registration, so the server is
                     // given the new URL.
@@ -248,35 +247,39 @@ namespace MagicTeacher.MyResources
         /// </summary>
         private void DoOnRenewSuccess()
         {
-            CopySource(m_CurUploadInfo);
-            m_CurTransportItem.UploadSuccess();
+            CopySource(m_CurUpload.loadInfo);
+            m_CurUpload.transportItem.UploadSuccess();
             MyResourcesMainView.GetInstance().UploadBookChange();
             BraneTor.PromptingUser.Instance.ShowImageLine("覆盖上传", 3f);
             RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
             RenewalBooksToServer.Instance.OnFailure -= DoOnRenewFailure;
+            m_RegisterSlot.Release();
         }
         private void DoOnRenewFailure()
         {
             BraneTor.PromptingUser.Instance.ShowImageLine("上传失败", 3f);
-            m_CurTransportItem.UploadFailure();
+            m_CurUpload.transportItem.UploadFailure();
             RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
             RenewalBooksToServer.Instance.OnFailure -= DoOnRenewFailure;
+            m_RegisterSlot.Release();
         }
         private void DoOnAddSuccess()
         {
-            CopySource(m_CurUploadInfo);
-            m_CurTransportItem.UploadSuccess();
+            CopySource(m_CurUpload.loadInfo);
+            m_CurUpload.transportItem.UploadSuccess();
             MyResourcesMainView.GetInstance().UploadBookChange();
             BraneTor.PromptingUser.Instance.ShowImageLine("上传成功", 3f);
             AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
             AdditionMyResourceToServer.Instance.OnFailure -= DoOnAddFailure;
+            m_RegisterSlot.Release();
         }
         private void DoOnAddFailure()
         {
             BraneTor.PromptingUser.Instance.ShowImageLine("添加资源失败!", 3f);
-            m_CurTransportItem.UploadFailure();
+            m_CurUpload.transportItem.UploadFailure();
             AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
             AdditionMyResourceToServer.Instance.OnFailure -= DoOnAddFailure;
+            m_RegisterSlot.Release();
         }
 
         /// <summary>
@@ -614,8 +617,8 @@ namespace MagicTeacher.MyResources
                 for (int i = 0; i < oBooks.Count; i++)
                 {
                     MyResourcesBookBean oBook = new MyResourcesBookBean(oBooks[i][BookID].ToString(),
-										  oBooks[i][MaxUpdateTime].ToString(),
-										  "0000-00-00 00:00:00");
+										  "",
+										  oBooks[i][MaxUpdateTime].ToString());
                     m_Books.Add(oBooks[i][BookID].ToString(), oBook);
                 }
             }

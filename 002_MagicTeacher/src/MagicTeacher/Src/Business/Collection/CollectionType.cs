@@ -1,10 +1,13 @@
 namespace MagicTeacher.Src.Business.Collection
 {
     /// <summary>
-    /// Type keys of the collection store; the name is the key.
+    /// The four list keys of the favourites files; ToString gives the key.
     /// </summary>
     public enum CollectionType
     {
-        course
+        course,
+        microCourse,
+        ppt,
+        userResources,
     }
 }
