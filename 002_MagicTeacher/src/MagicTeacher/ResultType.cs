@@ -1,5 +1,3 @@
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MagicTeacher.Tests")]
-
 namespace MagicTeacher
 {
     /// <summary>
