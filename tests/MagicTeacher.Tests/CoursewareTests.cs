@@ -30,47 +30,15 @@ namespace MagicTeacher.Tests
             typeof(CoursewareCache).GetField("m_CoursewareCacheDirectory", Flags).SetValue(null, "");
         }
 
-        // Serves fixed bodies by path on 127.0.0.1; other paths get 404.
-        sealed class Server : IDisposable
+        // Answers from a table of bodies by path; an unknown path gets an empty body.
+        static Loopback Serve(Dictionary<string, string> oBodies)
         {
-            readonly HttpListener m_Listener = new HttpListener();
-            public readonly string url;
-            public readonly Dictionary<string, string> requests = new Dictionary<string, string>();
-            public Server(Dictionary<string, string> oBodies)
-            {
-                url = "http://127.0.0.1:" + FreePort();
-                m_Listener.Prefixes.Add(url + "/");
-                m_Listener.Start();
-                new Thread(() =>
-                {
-                    while (m_Listener.IsListening)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = m_Listener.GetContext(); } catch { return; }
-                        string sBody;
-                        byte[] arr = new byte[0];
-                        lock (requests)
-                            requests[ctx.Request.Url.AbsolutePath] = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                        if (oBodies.TryGetValue(ctx.Request.Url.AbsolutePath, out sBody))
-                            arr = Encoding.UTF8.GetBytes(sBody);
-                        else
-                            ctx.Response.StatusCode = 404;
-                        ctx.Response.ContentLength64 = arr.Length;
-                        ctx.Response.OutputStream.Write(arr, 0, arr.Length);
-                        ctx.Response.Close();
-                    }
-                }) { IsBackground = true }.Start();
-            }
-            public void Dispose() { m_Listener.Close(); }
+            return new Loopback((sPath, sBody) => { string s; return oBodies.TryGetValue(sPath, out s) ? s : ""; });
         }
 
-        static int FreePort()
+        static string Base(Loopback oServer)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int n = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return n;
+            return oServer.Url.TrimEnd('/');
         }
 
         const string GradeReply = "{\"type\":\"getCourseUnitList\",\"code\":\"0\",\"data\":{\"maxUpdateTime\":\"2020-01-01 00:00:00\",\"list\":{" +
@@ -91,11 +59,11 @@ namespace MagicTeacher.Tests
         {
             GradeUnitToServer.Instance.ClientPostResult(GradeReply);
             Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/torravio-sx-1-1.json", BookJson } };
-            using (Server oServer = new Server(oBodies))
+            using (Loopback oServer = Serve(oBodies))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
-                oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + oServer.url + "/torravio-sx-1-1.json\"}]";
-                ChangeToServerUrl.SetServerUrl(oServer.url);
+                oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/torravio-sx-1-1.json\"}]";
+                ChangeToServerUrl.SetServerUrl(Base(oServer));
                 UserMsgToServer.Instance.SetUserInfo(new UserInfo("teacher", "", "union"));
                 typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
                 GetCoursewareToServer.BookMsgWaiting oEnd = () => oDone.Set();
@@ -103,7 +71,9 @@ namespace MagicTeacher.Tests
                 GetCoursewareToServer.Instance.Start();
                 Assert.True(oDone.WaitOne(15000));
                 GetCoursewareToServer.Instance.OnBookMsgWaitingRes -= oEnd;
-                return oServer.requests["/getPcBookConfig"];
+                Tuple<string, string> oRequest = oServer.Next();
+                Assert.Equal("/getPcBookConfig", oRequest.Item1);
+                return oRequest.Item2;
             }
         }
 
@@ -155,10 +125,10 @@ namespace MagicTeacher.Tests
         [Fact]
         public void Download_Queue_SavesPackageAndMarksItDownloaded()
         {
-            using (Server oServer = new Server(new Dictionary<string, string> { { "/pkg/scene-a.b", "package-bytes" } }))
+            using (Loopback oServer = Serve(new Dictionary<string, string> { { "/pkg/scene-a.b", "package-bytes" } }))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
-                CoursewareBean oBean = Bean("scene-a", oServer.url + "/pkg/scene-a.b");
+                CoursewareBean oBean = Bean("scene-a", oServer.Url + "pkg/scene-a.b");
                 DldCoursewareMsgBuilder oBefore = new DldCoursewareMsgBuilder();
                 oBefore.CreatMsg(oBean);
                 Assert.Equal(1, oBefore.GetCount());
@@ -178,18 +148,22 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void Download_MissingFile_IsNotFoundAndWritesNothing()
+        public void Download_Unreachable_StopsQueueWithErrorAndWritesNothing()
         {
-            using (Server oServer = new Server(new Dictionary<string, string>()))
-            using (ManualResetEvent oDone = new ManualResetEvent(false))
+            TcpListener oPort = new TcpListener(IPAddress.Loopback, 0);
+            oPort.Start();
+            int nPort = ((IPEndPoint)oPort.LocalEndpoint).Port;
+            oPort.Stop();
+            using (ManualResetEvent oError = new ManualResetEvent(false))
             {
-                string sPath = Path.Combine(s_Data, "nf", "x.b");
-                string sState = null;
-                HttpConnect oConnect = new HttpConnect(oServer.url + "/x.b", sPath, DownloadType.Video, s => { sState = s; oDone.Set(); });
-                oConnect.Connect();
-                Assert.True(oDone.WaitOne(15000));
-                Assert.Equal("NotFound", sState);
-                Assert.False(File.Exists(sPath));
+                bool bEnd = false;
+                DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
+                oCtr.OnDownloadError += () => oError.Set();
+                oCtr.OnAllDownloadEnd += () => bEnd = true;
+                oCtr.CreatDownloadMsg(Bean("scene-x", "http://127.0.0.1:" + nPort + "/scene-x.b"));
+                Assert.True(oError.WaitOne(15000));
+                Assert.False(bEnd);
+                Assert.False(File.Exists(CoursewareCache.GetCoursewareCacheDirectory() + "scene-x/scene-x.b"));
             }
         }
 
@@ -248,19 +222,21 @@ namespace MagicTeacher.Tests
                 "{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
                 "{\"id\":\"s2\",\"bookCode\":\"torravio-sx-1-1\"},{\"id\":\"nope\",\"bookCode\":\"torravio-sx-1-2\"},{\"id\":\"s1\",\"bookCode\":\"\"}]," +
                 "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}" } };
-            using (Server oServer = new Server(oBodies))
+            using (Loopback oServer = Serve(oBodies))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
                 string sGot = null;
                 SearchToServerDelegate oRes = s => { sGot = s; oDone.Set(); };
-                ChangeToServerUrl.SetServerUrl(oServer.url);
+                ChangeToServerUrl.SetServerUrl(Base(oServer));
                 SearchToServer.getInstence.OnSearchRes += oRes;
                 SearchToServer.getInstence.SearchToServerPost("比");
                 Assert.True(oDone.WaitOne(15000));
                 SearchToServer.getInstence.OnSearchRes -= oRes;
 
                 Assert.Equal("比", sGot);
-                LitJson.JsonData oSent = LitJson.JsonMapper.ToObject(oServer.requests["/api/searchByKeyword"]);
+                Tuple<string, string> oRequest = oServer.Next();
+                Assert.Equal("/api/searchByKeyword", oRequest.Item1);
+                LitJson.JsonData oSent = LitJson.JsonMapper.ToObject(oRequest.Item2);
                 Assert.Equal("searchByKeyword", oSent["type"].ToString());
                 Assert.Equal("比", oSent["keyword"].ToString());
             }
