@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using LitJson;
-using MagicTeacher.ViewModels.LoginSystem;
 
 namespace BraneTor
 {

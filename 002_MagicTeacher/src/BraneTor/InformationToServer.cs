@@ -1,5 +1,3 @@
-using System;
-
 namespace BraneTor
 {
     /// <summary>
@@ -27,17 +25,7 @@ namespace BraneTor
         {
             if (string.IsNullOrEmpty(sRes))
                 return;
-            LitJson.JsonData jd = null;
-            try
-            {
-                jd = LitJson.JsonMapper.ToObject(sRes);
-            }
-            catch (Exception)
-            {
-                jd = null;
-            }
-            if (jd == null)
-                return;
+            LitJson.JsonData jd = LitJson.JsonMapper.ToObject(sRes);
             bool bNew = InformationManager.ReadMsg(jd) && InformationManager.HasUnreadMsg();
             if (OnInformationServerRes != null)
                 OnInformationServerRes(bNew ? "1" : "0");
