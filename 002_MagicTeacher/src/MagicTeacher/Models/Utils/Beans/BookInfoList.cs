@@ -1,7 +1,7 @@
-using MagicTeacher.Models.Utils.Communication.Messages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LitJson;
 
 namespace MagicTeacher.Models.Utils.Beans
 {
