@@ -38,6 +38,8 @@ namespace MagicTeacher
         protected override void OnExit(ExitEventArgs e)
         {
             RaiseExit();
+            if (CefSharp.Cef.IsInitialized)
+                CefSharp.Cef.Shutdown();
             base.OnExit(e);
         }
 
