@@ -1,12 +1,17 @@
-// Stand-in for the PowerPoint primary interop assembly. Microsoft PowerPoint, the host program,
-// is not served here, so
+// Stand-in for the PowerPoint primary interop assembly and, built with WPS defined, for WPS's
+// presentation interop (namespace PowerPoint, PowerPoint-compatible names). Neither host program
+// (Microsoft PowerPoint, WPS) is served here, so
 // these objects keep the opened file and slide-show state the project's players use, start no
 // program and show no window (HWND is 0).
 using System.Collections.Generic;
 using System.IO;
+#if WPS
+namespace PowerPoint
+#else
 using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
+#endif
 {
     public delegate void EApplication_SlideShowEndEventHandler(Presentation Pres);
 
@@ -133,12 +138,14 @@ namespace Microsoft.Office.Interop.PowerPoint
             get { return 0; }
         }
     }
+#if !WPS
 }
 
 namespace Microsoft.Office.Core
 {
+#endif
     /// <summary>
-    /// Office's three-state flag (from the Office core interop), as the PowerPoint members take it.
+    /// The three-state flag (Office's from its core interop; WPS's in its own namespace), as the presentation members take it.
     /// </summary>
     public enum MsoTriState
     {
