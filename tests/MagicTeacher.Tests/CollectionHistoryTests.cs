@@ -13,31 +13,15 @@ using Xunit;
 namespace MagicTeacher.Tests
 {
     /// <summary>
-    /// Favourites, history, the last book per tab, messages and the usage and analytics files, each
-    /// in a fresh data folder with a logged-in user, the server replies coming from a loopback
-    /// listener.
+    /// Favourites, history, the last book per tab, messages and the usage and analytics files, with
+    /// a logged-in user, the server replies coming from a loopback listener.
     /// </summary>
     public class CollectionHistoryTests
     {
-        /// <summary>
-        /// One data folder for the class: the request singletons keep the paths they first saw.
-        /// </summary>
-        private static readonly string m_Root = Path.Combine(Path.GetTempPath(), "mt-collection-" + Guid.NewGuid().ToString("N"));
-
         public CollectionHistoryTests()
         {
-            Directory.CreateDirectory(m_Root);
-            // The data folder is cached in EnvironmentPath; point it and every path built from it here.
-            foreach (FieldInfo f in typeof(EnvironmentPath).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-            {
-                if (f.FieldType == typeof(string))
-                    f.SetValue(null, string.Empty);
-            }
-            typeof(EnvironmentPath).GetField("s_LocalUnityPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, m_Root);
-            BraneTor.UserData.UserStaticData.userId = "7";
-            UserMsgToServer.Instance.SetUserInfo(new UserInfo("", "", "", "13800000000", "", "7"));
-            // Start-up has reached the server, and the stores are loaded for this user, as after a login.
-            typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
+            // The stores are loaded for the logged-in user, as after a login.
+            TestData.LogIn();
             CollectionManager.Instance.Init();
             HistoryManager.Instance.Init();
         }
@@ -189,7 +173,7 @@ namespace MagicTeacher.Tests
         public void AnalyticsBatch_UnsentHitsAreSavedAndSentAtTheNextStart()
         {
             new GAMsgNotReachable("").WriteMsg("v=1&t=event&ea=click");
-            string sFile = Path.Combine(m_Root + "/GA/", "GAMsg.txt");
+            string sFile = Path.Combine(TestData.Root + "/GA/", "GAMsg.txt");
             Assert.True(File.Exists(sFile));
             using (Loopback oServer = new Loopback((p, b) => ""))
             {
@@ -213,7 +197,7 @@ namespace MagicTeacher.Tests
             oCtr.LeaveCourseware(oBean);
             oCtr.QuitSave();
 
-            string sFile = m_Root + "/DIYAnalytics/CoursewareUserD.m";
+            string sFile = TestData.Root + "/DIYAnalytics/CoursewareUserD.m";
             string sSaved = File.ReadAllText(sFile);
             Assert.Contains("\"courseCode\":\"01-1101-2-1\"", sSaved);
             Assert.Contains("\"playTimes\":1", sSaved);

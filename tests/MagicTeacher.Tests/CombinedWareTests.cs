@@ -21,7 +21,7 @@ namespace MagicTeacher.Tests
     /// </summary>
     public class CombinedWareTests
     {
-        private const string UserId = "7001";
+        private const string UserId = TestData.UserId;
         private const string BookId = "cwb1";
 
         private static readonly object s_Lock = new object();
@@ -29,25 +29,13 @@ namespace MagicTeacher.Tests
 
         public CombinedWareTests()
         {
+            TestData.LogIn();
             lock (s_Lock)
             {
                 if (s_Ready)
                 {
                     return;
                 }
-                string sRoot = Path.Combine(Path.GetTempPath(), "cwtests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(sRoot);
-                if (string.IsNullOrEmpty((string)typeof(EnvironmentPath).GetField("s_LocalUnityPath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)))
-                {
-                    SetStatic(typeof(EnvironmentPath), "s_LocalUnityPath", sRoot);
-                }
-                SetStatic(typeof(EnvironmentPath), "s_CombinedWarePath", sRoot + "/CombinedWare");
-                SetStatic(typeof(EnvironmentPath), "s_ThumbsupPath", sRoot + "/ThumbsUp");
-
-                UserStaticData.userId = UserId;
-                UserMsgToServer.Instance.SetUserInfo(new UserInfo("老师", "", ""));
-                typeof(StartNetworkingSorting).GetProperty("isSuccess").GetSetMethod(true).Invoke(StartNetworkingSorting.Instance, new object[] { true });
-
                 // The catalogue: book cwb1 holds units 501 and 502.
                 BookInfoList.GetInstance().ReadServerJson(JsonMapper.ToObject(
                     "{\"type\":\"getCourseUnitList\",\"code\":0,\"data\":{\"maxUpdateTime\":\"2026-01-01 00:00:00\",\"list\":{" +
@@ -60,11 +48,6 @@ namespace MagicTeacher.Tests
         }
 
         #region loopback
-
-        private static void SetStatic(Type oType, string sField, object oValue)
-        {
-            oType.GetField(sField, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, oValue);
-        }
 
         /// <summary>
         /// A loopback server answering every request with oReply, with the code pointed at it.

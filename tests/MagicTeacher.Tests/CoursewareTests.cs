@@ -14,20 +14,12 @@ using Xunit;
 namespace MagicTeacher.Tests
 {
     // The courseware part below the views: catalogue, download queue, player socket, search,
-    // scan lookup and the courseware cache. Data goes to a temp folder set as the data path.
-    [Collection("Courseware")]
+    // scan lookup and the courseware cache, in the shared temp data folder.
     public class CoursewareTests
     {
-        static readonly string s_Data;
-
-        static CoursewareTests()
+        public CoursewareTests()
         {
-            s_Data = Path.Combine(Path.GetTempPath(), "mt-courseware-" + Guid.NewGuid().ToString("N"), "data");
-            Directory.CreateDirectory(s_Data);
-            const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            typeof(EnvironmentPath).GetField("s_LocalUnityPath", Flags).SetValue(null, s_Data);
-            typeof(EnvironmentPath).GetField("s_CoursewarePath", Flags).SetValue(null, "");
-            typeof(CoursewareCache).GetField("m_CoursewareCacheDirectory", Flags).SetValue(null, "");
+            TestData.LogIn();
         }
 
         // Answers from a table of bodies by path; an unknown path gets an empty body.
@@ -64,8 +56,6 @@ namespace MagicTeacher.Tests
             {
                 oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/torravio-sx-1-1.json\"}]";
                 ChangeToServerUrl.SetServerUrl(Base(oServer));
-                UserMsgToServer.Instance.SetUserInfo(new UserInfo("teacher", "", "union"));
-                typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
                 GetCoursewareToServer.BookMsgWaiting oEnd = () => oDone.Set();
                 GetCoursewareToServer.Instance.OnBookMsgWaitingRes += oEnd;
                 GetCoursewareToServer.Instance.Start();

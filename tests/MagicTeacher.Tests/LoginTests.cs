@@ -58,7 +58,7 @@ namespace MagicTeacher.Tests
         private static Loopback Server(Func<string, string, string> oReply)
         {
             Loopback oServer = new Loopback(oReply);
-            typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
+            TestData.Online();
             ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
             return oServer;
         }

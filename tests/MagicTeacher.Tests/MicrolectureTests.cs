@@ -13,27 +13,16 @@ using Xunit;
 
 namespace MagicTeacher.Tests
 {
-    [CollectionDefinition("Microlecture serial", DisableParallelization = true)]
-    public class MicrolectureSerialCollection
-    {
-    }
-
     /// <summary>
     /// Micro-lecture and companion-PPT catalogues, the video download queue and the deck player choice.
-    /// They set the server address, the online state and, for offline login, local mode, which are
-    /// process-wide, so they run apart from other tests.
     /// </summary>
-    [Collection("Microlecture serial")]
     public class MicrolectureTests
     {
         private const string AppPaths = @"Software\Microsoft\Windows\CurrentVersion\App Paths";
 
-        /// <summary>
-        /// The state a finished server discovery leaves: requests are sent.
-        /// </summary>
-        private static void SetOnline(bool bOnline)
+        public MicrolectureTests()
         {
-            typeof(StartNetworkingSorting).GetProperty("isSuccess").GetSetMethod(true).Invoke(StartNetworkingSorting.Instance, new object[] { bOnline });
+            TestData.Online();
         }
 
         private static void ClearFolder(string sPath)
@@ -72,7 +61,6 @@ namespace MagicTeacher.Tests
             {
                 sBase = oServer.Url;
                 ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-                SetOnline(true);
                 ManualResetEvent oEnd = new ManualResetEvent(false);
                 GetMicrolectureToServer.MicrolectureDataEnd oHandler = () => oEnd.Set();
                 GetMicrolectureToServer.Instance.OnMicrolectureDataEnd += oHandler;
@@ -112,7 +100,6 @@ namespace MagicTeacher.Tests
             using (Loopback oServer = new Loopback((sPath, sBody) => Catalogue(9, "mt-g2", "http://127.0.0.1:1/unused.json")))
             {
                 ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-                SetOnline(true);
                 ManualResetEvent oEnd = new ManualResetEvent(false);
                 GetMicrolectureToServer.MicrolectureDataEnd oHandler = () => oEnd.Set();
                 GetMicrolectureToServer.Instance.OnMicrolectureDataEnd += oHandler;
@@ -145,7 +132,6 @@ namespace MagicTeacher.Tests
             {
                 sBase = oServer.Url;
                 ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-                SetOnline(true);
                 ManualResetEvent oEnd = new ManualResetEvent(false);
                 CompanionPptToServer.PptDataEnd oHandler = () => oEnd.Set();
                 CompanionPptToServer.Instance.OnPptDataEnd += oHandler;

@@ -11,34 +11,17 @@ using Xunit;
 
 namespace MagicTeacher.Tests
 {
-    [CollectionDefinition("MyResources serial", DisableParallelization = true)]
-    public class MyResourcesSerialCollection
-    {
-    }
-
     /// <summary>
     /// My Resources: the sync at login, the add/overwrite/move/delete requests, and the store they fill.
-    /// They set the server address, the user and the online state, which are process-wide, so they run apart.
     /// </summary>
-    [Collection("MyResources serial")]
     public class MyResourcesTests
     {
-        private static bool s_PathSet;
-
         /// <summary>
-        /// The logged-in user 7, the server reachable, and (when the store is first made here) its files under a temp folder.
+        /// The store, with user 7 logged in and the server reachable.
         /// </summary>
         private static MyResourcesContainer Store()
         {
-            if (!s_PathSet)
-            {
-                typeof(EnvironmentPath).GetField("s_MyResourcesPath", BindingFlags.NonPublic | BindingFlags.Static)
-                    .SetValue(null, Path.Combine(Path.GetTempPath(), "mt-myres-" + Guid.NewGuid().ToString("N")));
-                s_PathSet = true;
-            }
-            UserStaticData.userId = "7";
-            UserMsgToServer.Instance.SetUserInfo(new UserInfo("t", "", ""));
-            typeof(StartNetworkingSorting).GetProperty("isSuccess").GetSetMethod(true).Invoke(StartNetworkingSorting.Instance, new object[] { true });
+            TestData.LogIn();
             return MyResourcesContainer.Instance;
         }
 
