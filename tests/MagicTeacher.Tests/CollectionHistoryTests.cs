@@ -52,9 +52,8 @@ namespace MagicTeacher.Tests
                 + "{\"bookCode\":\"b1\",\"resId\":\"r1\",\"create\":\"" + Stamp(9) + "\",\"status\":\"1\"},"
                 + "{\"bookCode\":\"b1\",\"resId\":\"r3\",\"create\":\"" + Stamp(8) + "\",\"status\":\"1\"}],"
                 + "\"microCourse\":[],\"ppt\":[],\"userResources\":[]}}";
-            using (Loopback oServer = new Loopback((p, b) => sReply))
+            using (Loopback oServer = TestData.Serve((p, b) => sReply))
             {
-                ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
                 ManualResetEvent oEnd = new ManualResetEvent(false);
                 GetCollectionToServer.Instance.OnLoadEnd = () => oEnd.Set();
                 GetCollectionToServer.Instance.GetInformation();
@@ -85,9 +84,8 @@ namespace MagicTeacher.Tests
         {
             CollectionManager.Instance.ClickCollectionBtn("ppt", "b2", "p1");
             HistoryManager.Instance.AddHistory(HistoryType.ppt, "b2", "p1");
-            using (Loopback oServer = new Loopback((p, b) => "{\"code\":\"0\"}"))
+            using (Loopback oServer = TestData.Serve((p, b) => "{\"code\":\"0\"}"))
             {
-                ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
                 AddCollectionToServer.Instance.AddCollectionInfoToServer();
                 AddHistoryToServer.Instance.AddHistoryInfoToServer();
                 List<Tuple<string, string>> oRequests = new List<Tuple<string, string>> { oServer.Next(), oServer.Next() };
@@ -112,9 +110,8 @@ namespace MagicTeacher.Tests
                 + "{\"bookCode\":\"b1\",\"resId\":\"c1\",\"create\":\"" + Stamp(3) + "\"},"
                 + "{\"bookCode\":\"b1\",\"resId\":\"c9\",\"create\":\"" + Stamp(2) + "\"}],"
                 + "\"microCourse\":[],\"ppt\":[],\"userResources\":[]}}";
-            using (Loopback oServer = new Loopback((p, b) => sReply))
+            using (Loopback oServer = TestData.Serve((p, b) => sReply))
             {
-                ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
                 ManualResetEvent oEnd = new ManualResetEvent(false);
                 GetHistroyToServer.Instance.OnLoadEnd = () => oEnd.Set();
                 GetHistroyToServer.Instance.GetInformation();
@@ -156,9 +153,8 @@ namespace MagicTeacher.Tests
             InformationToServer oInformation = ClientToServer.Instance.informationToServer;
             InformationToServer.InformationServerRes oHandler = s => { sRes = s; oEnd.Set(); };
             oInformation.OnInformationServerRes += oHandler;
-            using (Loopback oServer = new Loopback((p, b) => sReply))
+            using (Loopback oServer = TestData.Serve((p, b) => sReply))
             {
-                ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
                 oInformation.GetUserMsgList();
                 Assert.True(oEnd.WaitOne(10000));
             }

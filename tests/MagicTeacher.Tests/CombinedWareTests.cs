@@ -54,9 +54,7 @@ namespace MagicTeacher.Tests
         /// </summary>
         private static Loopback Serve(Func<JsonData, string> oReply)
         {
-            Loopback oServer = new Loopback((sPath, sBody) => oReply(JsonMapper.ToObject(sBody)));
-            ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-            return oServer;
+            return TestData.Serve((sPath, sBody) => oReply(JsonMapper.ToObject(sBody)));
         }
 
         private static JsonData NextRequest(Loopback oServer, string sApi)

@@ -22,10 +22,10 @@ namespace MagicTeacher.Tests
             TestData.LogIn();
         }
 
-        // Answers from a table of bodies by path; an unknown path gets an empty body.
+        // Answers from a table of bodies by path, an unknown path getting an empty body; the program is pointed at it.
         static Loopback Serve(Dictionary<string, string> oBodies)
         {
-            return new Loopback((sPath, sBody) => { string s; return oBodies.TryGetValue(sPath, out s) ? s : ""; });
+            return TestData.Serve((sPath, sBody) => { string s; return oBodies.TryGetValue(sPath, out s) ? s : ""; });
         }
 
         static string Base(Loopback oServer)
@@ -55,7 +55,6 @@ namespace MagicTeacher.Tests
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
                 oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/torravio-sx-1-1.json\"}]";
-                ChangeToServerUrl.SetServerUrl(Base(oServer));
                 GetCoursewareToServer.BookMsgWaiting oEnd = () => oDone.Set();
                 GetCoursewareToServer.Instance.OnBookMsgWaitingRes += oEnd;
                 GetCoursewareToServer.Instance.Start();
@@ -217,7 +216,6 @@ namespace MagicTeacher.Tests
             {
                 string sGot = null;
                 SearchToServerDelegate oRes = s => { sGot = s; oDone.Set(); };
-                ChangeToServerUrl.SetServerUrl(Base(oServer));
                 SearchToServer.getInstence.OnSearchRes += oRes;
                 SearchToServer.getInstence.SearchToServerPost("比");
                 Assert.True(oDone.WaitOne(15000));

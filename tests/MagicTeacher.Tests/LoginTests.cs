@@ -57,10 +57,8 @@ namespace MagicTeacher.Tests
         /// </summary>
         private static Loopback Server(Func<string, string, string> oReply)
         {
-            Loopback oServer = new Loopback(oReply);
             TestData.Online();
-            ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-            return oServer;
+            return TestData.Serve(oReply);
         }
 
         /// <summary>

@@ -25,6 +25,25 @@ namespace MagicTeacher.Tests
             TestData.Online();
         }
 
+        /// <summary>
+        /// Runs the lecture catalogue sync and waits for its end.
+        /// </summary>
+        private static void SyncLectures()
+        {
+            ManualResetEvent oEnd = new ManualResetEvent(false);
+            GetMicrolectureToServer.MicrolectureDataEnd oHandler = () => oEnd.Set();
+            GetMicrolectureToServer.Instance.OnMicrolectureDataEnd += oHandler;
+            try
+            {
+                GetMicrolectureToServer.Instance.PrepareData();
+                Assert.True(oEnd.WaitOne(20000));
+            }
+            finally
+            {
+                GetMicrolectureToServer.Instance.OnMicrolectureDataEnd -= oHandler;
+            }
+        }
+
         private static void ClearFolder(string sPath)
         {
             if (Directory.Exists(sPath))
@@ -56,23 +75,11 @@ namespace MagicTeacher.Tests
             MicrolectureContainer oCntr = MicrolectureContainer.Instance;
             ClearFolder(EnvironmentPath.persistentMicrolecturePath);
             string sBase = null;
-            using (Loopback oServer = new Loopback((sPath, sBody) =>
+            using (Loopback oServer = TestData.Serve((sPath, sBody) =>
                 sPath == "/api/getMicroConfig" ? Catalogue(5, "mt-g1", sBase + "books/mt-g1.json") : LectureBook(710, 7101, sBase)))
             {
                 sBase = oServer.Url;
-                ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-                ManualResetEvent oEnd = new ManualResetEvent(false);
-                GetMicrolectureToServer.MicrolectureDataEnd oHandler = () => oEnd.Set();
-                GetMicrolectureToServer.Instance.OnMicrolectureDataEnd += oHandler;
-                try
-                {
-                    GetMicrolectureToServer.Instance.PrepareData();
-                    Assert.True(oEnd.WaitOne(20000));
-                }
-                finally
-                {
-                    GetMicrolectureToServer.Instance.OnMicrolectureDataEnd -= oHandler;
-                }
+                SyncLectures();
 
                 JsonData oRequest = JsonMapper.ToObject(oServer.Next().Item2);
                 Assert.Equal("getMicroConfig", (string)oRequest["type"]);
@@ -97,21 +104,9 @@ namespace MagicTeacher.Tests
             ClearFolder(EnvironmentPath.persistentMicrolecturePath);
             FileHelper.WriteJson(oCntr.GetConfigFile(), Catalogue(9, "mt-g2", "http://127.0.0.1:1/unused.json"));
             FileHelper.WriteJson(EnvironmentPath.persistentMicrolecturePath + "/mt-g2/mt-g2.json", LectureBook(720, 7201, "http://127.0.0.1:1/"));
-            using (Loopback oServer = new Loopback((sPath, sBody) => Catalogue(9, "mt-g2", "http://127.0.0.1:1/unused.json")))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => Catalogue(9, "mt-g2", "http://127.0.0.1:1/unused.json")))
             {
-                ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-                ManualResetEvent oEnd = new ManualResetEvent(false);
-                GetMicrolectureToServer.MicrolectureDataEnd oHandler = () => oEnd.Set();
-                GetMicrolectureToServer.Instance.OnMicrolectureDataEnd += oHandler;
-                try
-                {
-                    GetMicrolectureToServer.Instance.PrepareData();
-                    Assert.True(oEnd.WaitOne(20000));
-                }
-                finally
-                {
-                    GetMicrolectureToServer.Instance.OnMicrolectureDataEnd -= oHandler;
-                }
+                SyncLectures();
 
                 Assert.Equal(9, (int)JsonMapper.ToObject(oServer.Next().Item2)["maxId"]);
                 Tuple<string, string> oMore;
@@ -127,11 +122,10 @@ namespace MagicTeacher.Tests
             CompanionPptContainer oCntr = CompanionPptContainer.Instance;
             ClearFolder(EnvironmentPath.persistentCompanionPptPath);
             string sBase = null;
-            using (Loopback oServer = new Loopback((sPath, sBody) =>
+            using (Loopback oServer = TestData.Serve((sPath, sBody) =>
                 sPath == "/api/getCoursePptConfig" ? Catalogue(3, "pt-g1", sBase + "books/pt-g1.json") : DeckBook(810, 8101)))
             {
                 sBase = oServer.Url;
-                ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
                 ManualResetEvent oEnd = new ManualResetEvent(false);
                 CompanionPptToServer.PptDataEnd oHandler = () => oEnd.Set();
                 CompanionPptToServer.Instance.OnPptDataEnd += oHandler;

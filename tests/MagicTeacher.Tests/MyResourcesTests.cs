@@ -67,18 +67,11 @@ namespace MagicTeacher.Tests
             return BookList("2026-02-02 10:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11), Res(502, "b.pptx", 2, 11)), Unit(12, "Unit 2"));
         }
 
-        private static Loopback Server(Func<string, string, string> oReply)
-        {
-            Loopback oServer = new Loopback(oReply);
-            ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-            return oServer;
-        }
-
         [Fact]
         public void SyncAtLogin_SendsTheSavedUpdateTimes_ThenLoadsAndCachesTheChangedBook()
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00") + "," + Book("B2", "2026-01-05 00:00:00"));
-            using (Loopback oServer = Server((sPath, sBody) => sPath.EndsWith("getUpdateBooksList")
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => sPath.EndsWith("getUpdateBooksList")
                 ? "{\"code\":0,\"msg\":\"\",\"data\":{\"updatedBookList\":[" + Book("B1", "2026-02-02 10:00:00") + "]}}"
                 : TwoResources()))
             {
@@ -114,7 +107,7 @@ namespace MagicTeacher.Tests
         public void SyncAtLogin_EndsTheRoundWhenTheServerRefuses()
         {
             SavedIndex(Book("B1", "2026-01-01 00:00:00"));
-            using (Loopback oServer = Server((sPath, sBody) => "{\"code\":1,\"msg\":\"busy\"}"))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => "{\"code\":1,\"msg\":\"busy\"}"))
             {
                 AutoResetEvent oEnd = new AutoResetEvent(false);
                 GetBookResourceToServer.MyResourcesDataEnd oOnEnd = () => oEnd.Set();
@@ -132,7 +125,7 @@ namespace MagicTeacher.Tests
         public void AddUsersRes_RegistersTheUploadedFile_AndTakesTheServersList()
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
-            using (Loopback oServer = Server((sPath, sBody) => BookList("2026-02-03 09:00:00", Unit(11, "Unit 1", Res(503, "c.mp4", 1, 11)))))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => BookList("2026-02-03 09:00:00", Unit(11, "Unit 1", Res(503, "c.mp4", 1, 11)))))
             {
                 UpLoadInfo oInfo = new UpLoadInfo { sTitle = "c.mp4", sUrl = "http://res.example/7/c.mp4", sSize = "2048", sIsOpen = "2", sResType = "1" };
                 AutoResetEvent oDone = new AutoResetEvent(false);
@@ -161,7 +154,7 @@ namespace MagicTeacher.Tests
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
-            using (Loopback oServer = Server((sPath, sBody) => "{\"code\":3,\"msg\":\"full\"}"))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => "{\"code\":3,\"msg\":\"full\"}"))
             {
                 AutoResetEvent oFailed = new AutoResetEvent(false);
                 AdditionMyResourceToServer.AddResourceFail oOnFailure = () => oFailed.Set();
@@ -181,7 +174,7 @@ namespace MagicTeacher.Tests
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             string sReply = BookList("2026-02-04 09:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11).Replace("/7/a.mp4", "/7/new/a.mp4")));
-            using (Loopback oServer = Server((sPath, sBody) => sReply))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => sReply))
             {
                 UpLoadInfo oInfo = new UpLoadInfo { sResId = "501", sUrl = "http://res.example/7/new/a.mp4", sSize = "4096", sResType = "1", bIsCover = true };
                 AutoResetEvent oDone = new AutoResetEvent(false);
@@ -207,7 +200,7 @@ namespace MagicTeacher.Tests
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
             string sReply = BookList("2026-02-05 09:00:00", Unit(11, "Unit 1", Res(502, "b.pptx", 2, 11)), Unit(12, "Unit 2", Res(501, "a.mp4", 1, 12)));
-            using (Loopback oServer = Server((sPath, sBody) => sReply))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => sReply))
             {
                 AutoResetEvent oDone = new AutoResetEvent(false);
                 ChangeMyResourceToServer.ChangeMyResourceSuccess oOnSuccess = () => oDone.Set();
@@ -234,7 +227,7 @@ namespace MagicTeacher.Tests
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
-            using (Loopback oServer = Server((sPath, sBody) => BookList("2026-02-06 09:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11)))))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => BookList("2026-02-06 09:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11)))))
             {
                 AutoResetEvent oDone = new AutoResetEvent(false);
                 RemoveMyResourceToServer.RemoveMyResourceSuccess oOnSuccess = () => oDone.Set();

@@ -36,6 +36,16 @@ namespace MagicTeacher.Tests
         }
 
         /// <summary>
+        /// A loopback server answering with reply(path, body), with the program pointed at it.
+        /// </summary>
+        public static Loopback Serve(Func<string, string, string> reply)
+        {
+            Loopback oServer = new Loopback(reply);
+            ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
+            return oServer;
+        }
+
+        /// <summary>
         /// The data folder in place and the server found, as ReadMsg leaves it.
         /// </summary>
         public static void Online()
