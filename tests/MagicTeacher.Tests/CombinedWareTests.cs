@@ -57,13 +57,6 @@ namespace MagicTeacher.Tests
             return TestData.Serve((sPath, sBody) => oReply(JsonMapper.ToObject(sBody)));
         }
 
-        private static JsonData NextRequest(Loopback oServer, string sApi)
-        {
-            Tuple<string, string> oRequest = oServer.Next();
-            Assert.Equal("/api/" + sApi, oRequest.Item1);
-            return JsonMapper.ToObject(oRequest.Item2);
-        }
-
         /// <summary>
         /// A book list reply: unit 501 with the given wares.
         /// </summary>
@@ -139,7 +132,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.PublishCombinedWareToServer(oBean, true);
 
-                oRequest = NextRequest(oServer, "addCourseCombination");
+                oRequest = TestData.NextRequest(oServer, "addCourseCombination");
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.Equal(BookId, (string)oRequest["bookId"]);
@@ -180,7 +173,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.PublishCombinedWareToServer(oBean, true);
 
-                Assert.Equal(42, (int)NextRequest(oServer, "editCourseCombination")["jsonData"][0]["combinationId"]);
+                Assert.Equal(42, (int)TestData.NextRequest(oServer, "editCourseCombination")["jsonData"][0]["combinationId"]);
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.True(bAudit);
@@ -202,7 +195,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.ThumbUpCombinedWareToServer(oBean);
 
-                Assert.Equal("77", (string)NextRequest(oServer, "likeCombination")["combinationId"]);
+                Assert.Equal("77", (string)TestData.NextRequest(oServer, "likeCombination")["combinationId"]);
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.Equal(8, oBean.likeNum);
@@ -242,7 +235,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.DeleteCombinedWareToServer(oBean);
 
-                oRequest = NextRequest(oServer, "delCourseCombination");
+                oRequest = TestData.NextRequest(oServer, "delCourseCombination");
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.Equal("44", (string)oRequest["combinationIds"]);

@@ -82,9 +82,7 @@ namespace MagicTeacher.Tests
                 bool bEnded = oEnd.WaitOne(10000);
                 GetBookResourceToServer.Instance.OnMyResourcesDataEnd -= oOnEnd;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/getUpdateBooksList", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/getUpdateBooksList");
                 Assert.Equal("getUpdateBooksList", (string)oSent["type"]);
                 Assert.Equal("7", (string)oSent["userId"]);
                 Assert.Equal("B1", (string)oSent["bookInfo"][0]["bookId"]);
@@ -135,9 +133,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 AdditionMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/addUsersRes", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/addUsersRes");
                 Assert.Equal("B1", (string)oSent["bookId"]);
                 Assert.Equal("c.mp4", (string)oSent["jsonData"][0]["title"]);
                 Assert.Equal("http://res.example/7/c.mp4", (string)oSent["jsonData"][0]["url"]);
@@ -184,9 +180,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 RenewalBooksToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/editUsersRes", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/editUsersRes");
                 Assert.Equal("501", (string)oSent["jsonData"][0]["resId"]);
                 Assert.Equal("http://res.example/7/new/a.mp4", (string)oSent["jsonData"][0]["url"]);
                 Assert.True(bDone);
@@ -209,9 +203,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 ChangeMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/changeUsersRes", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/changeUsersRes");
                 Assert.Equal("B1", (string)oSent["bookId"]);
                 Assert.Equal("501", (string)oSent["jsonData"][0]["resId"]);
                 Assert.Equal("12", (string)oSent["jsonData"][0]["unitId"]);
@@ -236,9 +228,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 RemoveMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/delUsersRes", oAsk.Item1);
-                Assert.Equal("502", (string)JsonMapper.ToObject(oAsk.Item2)["userResIds"]);
+                Assert.Equal("502", (string)TestData.NextRequest(oServer, "userRes/delUsersRes")["userResIds"]);
                 Assert.True(bDone);
                 Assert.Null(oStore.GetResBean(502));
                 Assert.NotNull(oStore.GetResBean(501));

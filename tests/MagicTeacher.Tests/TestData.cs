@@ -3,6 +3,8 @@ using System.IO;
 using System.Reflection;
 using BraneTor;
 using BraneTor.UserData;
+using LitJson;
+using Xunit;
 
 namespace MagicTeacher.Tests
 {
@@ -43,6 +45,16 @@ namespace MagicTeacher.Tests
             Loopback oServer = new Loopback(reply);
             ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
             return oServer;
+        }
+
+        /// <summary>
+        /// The body of the next request, which must be for /api/sApi.
+        /// </summary>
+        public static JsonData NextRequest(Loopback oServer, string sApi)
+        {
+            Tuple<string, string> oRequest = oServer.Next();
+            Assert.Equal("/api/" + sApi, oRequest.Item1);
+            return JsonMapper.ToObject(oRequest.Item2);
         }
 
         /// <summary>
