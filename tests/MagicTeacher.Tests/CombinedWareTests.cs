@@ -21,7 +21,7 @@ namespace MagicTeacher.Tests
     /// </summary>
     public class CombinedWareTests
     {
-        private const string UserId = "7001";
+        private const string UserId = TestData.UserId;
         private const string BookId = "cwb1";
 
         private static readonly object s_Lock = new object();
@@ -29,25 +29,13 @@ namespace MagicTeacher.Tests
 
         public CombinedWareTests()
         {
+            TestData.LogIn();
             lock (s_Lock)
             {
                 if (s_Ready)
                 {
                     return;
                 }
-                string sRoot = Path.Combine(Path.GetTempPath(), "cwtests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(sRoot);
-                if (string.IsNullOrEmpty((string)typeof(EnvironmentPath).GetField("s_LocalUnityPath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)))
-                {
-                    SetStatic(typeof(EnvironmentPath), "s_LocalUnityPath", sRoot);
-                }
-                SetStatic(typeof(EnvironmentPath), "s_CombinedWarePath", sRoot + "/CombinedWare");
-                SetStatic(typeof(EnvironmentPath), "s_ThumbsupPath", sRoot + "/ThumbsUp");
-
-                UserStaticData.userId = UserId;
-                UserMsgToServer.Instance.SetUserInfo(new UserInfo("老师", "", ""));
-                typeof(StartNetworkingSorting).GetProperty("isSuccess").GetSetMethod(true).Invoke(StartNetworkingSorting.Instance, new object[] { true });
-
                 // The catalogue: book cwb1 holds units 501 and 502.
                 BookInfoList.GetInstance().ReadServerJson(JsonMapper.ToObject(
                     "{\"type\":\"getCourseUnitList\",\"code\":0,\"data\":{\"maxUpdateTime\":\"2026-01-01 00:00:00\",\"list\":{" +
@@ -61,26 +49,12 @@ namespace MagicTeacher.Tests
 
         #region loopback
 
-        private static void SetStatic(Type oType, string sField, object oValue)
-        {
-            oType.GetField(sField, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, oValue);
-        }
-
         /// <summary>
         /// A loopback server answering every request with oReply, with the code pointed at it.
         /// </summary>
         private static Loopback Serve(Func<JsonData, string> oReply)
         {
-            Loopback oServer = new Loopback((sPath, sBody) => oReply(JsonMapper.ToObject(sBody)));
-            ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-            return oServer;
-        }
-
-        private static JsonData NextRequest(Loopback oServer, string sApi)
-        {
-            Tuple<string, string> oRequest = oServer.Next();
-            Assert.Equal("/api/" + sApi, oRequest.Item1);
-            return JsonMapper.ToObject(oRequest.Item2);
+            return TestData.Serve((sPath, sBody) => oReply(JsonMapper.ToObject(sBody)));
         }
 
         /// <summary>
@@ -158,7 +132,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.PublishCombinedWareToServer(oBean, true);
 
-                oRequest = NextRequest(oServer, "addCourseCombination");
+                oRequest = TestData.NextRequest(oServer, "addCourseCombination");
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.Equal(BookId, (string)oRequest["bookId"]);
@@ -199,7 +173,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.PublishCombinedWareToServer(oBean, true);
 
-                Assert.Equal(42, (int)NextRequest(oServer, "editCourseCombination")["jsonData"][0]["combinationId"]);
+                Assert.Equal(42, (int)TestData.NextRequest(oServer, "editCourseCombination")["jsonData"][0]["combinationId"]);
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.True(bAudit);
@@ -221,7 +195,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.ThumbUpCombinedWareToServer(oBean);
 
-                Assert.Equal("77", (string)NextRequest(oServer, "likeCombination")["combinationId"]);
+                Assert.Equal("77", (string)TestData.NextRequest(oServer, "likeCombination")["combinationId"]);
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.Equal(8, oBean.likeNum);
@@ -261,7 +235,7 @@ namespace MagicTeacher.Tests
             {
                 oToServer.DeleteCombinedWareToServer(oBean);
 
-                oRequest = NextRequest(oServer, "delCourseCombination");
+                oRequest = TestData.NextRequest(oServer, "delCourseCombination");
                 Assert.True(oDone.WaitOne(10000));
             }
             Assert.Equal("44", (string)oRequest["combinationIds"]);

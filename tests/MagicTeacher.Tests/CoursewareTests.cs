@@ -14,26 +14,18 @@ using Xunit;
 namespace MagicTeacher.Tests
 {
     // The courseware part below the views: catalogue, download queue, player socket, search,
-    // scan lookup and the courseware cache. Data goes to a temp folder set as the data path.
-    [Collection("Courseware")]
+    // scan lookup and the courseware cache, in the shared temp data folder.
     public class CoursewareTests
     {
-        static readonly string s_Data;
-
-        static CoursewareTests()
+        public CoursewareTests()
         {
-            s_Data = Path.Combine(Path.GetTempPath(), "mt-courseware-" + Guid.NewGuid().ToString("N"), "data");
-            Directory.CreateDirectory(s_Data);
-            const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            typeof(EnvironmentPath).GetField("s_LocalUnityPath", Flags).SetValue(null, s_Data);
-            typeof(EnvironmentPath).GetField("s_CoursewarePath", Flags).SetValue(null, "");
-            typeof(CoursewareCache).GetField("m_CoursewareCacheDirectory", Flags).SetValue(null, "");
+            TestData.LogIn();
         }
 
-        // Answers from a table of bodies by path; an unknown path gets an empty body.
+        // Answers from a table of bodies by path, an unknown path getting an empty body; the program is pointed at it.
         static Loopback Serve(Dictionary<string, string> oBodies)
         {
-            return new Loopback((sPath, sBody) => { string s; return oBodies.TryGetValue(sPath, out s) ? s : ""; });
+            return TestData.Serve((sPath, sBody) => { string s; return oBodies.TryGetValue(sPath, out s) ? s : ""; });
         }
 
         static string Base(Loopback oServer)
@@ -63,9 +55,6 @@ namespace MagicTeacher.Tests
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
                 oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/torravio-sx-1-1.json\"}]";
-                ChangeToServerUrl.SetServerUrl(Base(oServer));
-                UserMsgToServer.Instance.SetUserInfo(new UserInfo("teacher", "", "union"));
-                typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
                 GetCoursewareToServer.BookMsgWaiting oEnd = () => oDone.Set();
                 GetCoursewareToServer.Instance.OnBookMsgWaitingRes += oEnd;
                 GetCoursewareToServer.Instance.Start();
@@ -227,7 +216,6 @@ namespace MagicTeacher.Tests
             {
                 string sGot = null;
                 SearchToServerDelegate oRes = s => { sGot = s; oDone.Set(); };
-                ChangeToServerUrl.SetServerUrl(Base(oServer));
                 SearchToServer.getInstence.OnSearchRes += oRes;
                 SearchToServer.getInstence.SearchToServerPost("比");
                 Assert.True(oDone.WaitOne(15000));

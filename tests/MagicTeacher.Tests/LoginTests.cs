@@ -57,10 +57,8 @@ namespace MagicTeacher.Tests
         /// </summary>
         private static Loopback Server(Func<string, string, string> oReply)
         {
-            Loopback oServer = new Loopback(oReply);
-            typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, true);
-            ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-            return oServer;
+            TestData.Online();
+            return TestData.Serve(oReply);
         }
 
         /// <summary>

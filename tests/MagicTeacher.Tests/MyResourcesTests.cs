@@ -11,34 +11,17 @@ using Xunit;
 
 namespace MagicTeacher.Tests
 {
-    [CollectionDefinition("MyResources serial", DisableParallelization = true)]
-    public class MyResourcesSerialCollection
-    {
-    }
-
     /// <summary>
     /// My Resources: the sync at login, the add/overwrite/move/delete requests, and the store they fill.
-    /// They set the server address, the user and the online state, which are process-wide, so they run apart.
     /// </summary>
-    [Collection("MyResources serial")]
     public class MyResourcesTests
     {
-        private static bool s_PathSet;
-
         /// <summary>
-        /// The logged-in user 7, the server reachable, and (when the store is first made here) its files under a temp folder.
+        /// The store, with user 7 logged in and the server reachable.
         /// </summary>
         private static MyResourcesContainer Store()
         {
-            if (!s_PathSet)
-            {
-                typeof(EnvironmentPath).GetField("s_MyResourcesPath", BindingFlags.NonPublic | BindingFlags.Static)
-                    .SetValue(null, Path.Combine(Path.GetTempPath(), "mt-myres-" + Guid.NewGuid().ToString("N")));
-                s_PathSet = true;
-            }
-            UserStaticData.userId = "7";
-            UserMsgToServer.Instance.SetUserInfo(new UserInfo("t", "", ""));
-            typeof(StartNetworkingSorting).GetProperty("isSuccess").GetSetMethod(true).Invoke(StartNetworkingSorting.Instance, new object[] { true });
+            TestData.LogIn();
             return MyResourcesContainer.Instance;
         }
 
@@ -84,18 +67,11 @@ namespace MagicTeacher.Tests
             return BookList("2026-02-02 10:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11), Res(502, "b.pptx", 2, 11)), Unit(12, "Unit 2"));
         }
 
-        private static Loopback Server(Func<string, string, string> oReply)
-        {
-            Loopback oServer = new Loopback(oReply);
-            ChangeToServerUrl.SetServerUrl(oServer.Url.TrimEnd('/'));
-            return oServer;
-        }
-
         [Fact]
         public void SyncAtLogin_SendsTheSavedUpdateTimes_ThenLoadsAndCachesTheChangedBook()
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00") + "," + Book("B2", "2026-01-05 00:00:00"));
-            using (Loopback oServer = Server((sPath, sBody) => sPath.EndsWith("getUpdateBooksList")
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => sPath.EndsWith("getUpdateBooksList")
                 ? "{\"code\":0,\"msg\":\"\",\"data\":{\"updatedBookList\":[" + Book("B1", "2026-02-02 10:00:00") + "]}}"
                 : TwoResources()))
             {
@@ -106,9 +82,7 @@ namespace MagicTeacher.Tests
                 bool bEnded = oEnd.WaitOne(10000);
                 GetBookResourceToServer.Instance.OnMyResourcesDataEnd -= oOnEnd;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/getUpdateBooksList", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/getUpdateBooksList");
                 Assert.Equal("getUpdateBooksList", (string)oSent["type"]);
                 Assert.Equal("7", (string)oSent["userId"]);
                 Assert.Equal("B1", (string)oSent["bookInfo"][0]["bookId"]);
@@ -131,7 +105,7 @@ namespace MagicTeacher.Tests
         public void SyncAtLogin_EndsTheRoundWhenTheServerRefuses()
         {
             SavedIndex(Book("B1", "2026-01-01 00:00:00"));
-            using (Loopback oServer = Server((sPath, sBody) => "{\"code\":1,\"msg\":\"busy\"}"))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => "{\"code\":1,\"msg\":\"busy\"}"))
             {
                 AutoResetEvent oEnd = new AutoResetEvent(false);
                 GetBookResourceToServer.MyResourcesDataEnd oOnEnd = () => oEnd.Set();
@@ -149,7 +123,7 @@ namespace MagicTeacher.Tests
         public void AddUsersRes_RegistersTheUploadedFile_AndTakesTheServersList()
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
-            using (Loopback oServer = Server((sPath, sBody) => BookList("2026-02-03 09:00:00", Unit(11, "Unit 1", Res(503, "c.mp4", 1, 11)))))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => BookList("2026-02-03 09:00:00", Unit(11, "Unit 1", Res(503, "c.mp4", 1, 11)))))
             {
                 UpLoadInfo oInfo = new UpLoadInfo { sTitle = "c.mp4", sUrl = "http://res.example/7/c.mp4", sSize = "2048", sIsOpen = "2", sResType = "1" };
                 AutoResetEvent oDone = new AutoResetEvent(false);
@@ -159,9 +133,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 AdditionMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/addUsersRes", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/addUsersRes");
                 Assert.Equal("B1", (string)oSent["bookId"]);
                 Assert.Equal("c.mp4", (string)oSent["jsonData"][0]["title"]);
                 Assert.Equal("http://res.example/7/c.mp4", (string)oSent["jsonData"][0]["url"]);
@@ -178,7 +150,7 @@ namespace MagicTeacher.Tests
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
-            using (Loopback oServer = Server((sPath, sBody) => "{\"code\":3,\"msg\":\"full\"}"))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => "{\"code\":3,\"msg\":\"full\"}"))
             {
                 AutoResetEvent oFailed = new AutoResetEvent(false);
                 AdditionMyResourceToServer.AddResourceFail oOnFailure = () => oFailed.Set();
@@ -198,7 +170,7 @@ namespace MagicTeacher.Tests
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             string sReply = BookList("2026-02-04 09:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11).Replace("/7/a.mp4", "/7/new/a.mp4")));
-            using (Loopback oServer = Server((sPath, sBody) => sReply))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => sReply))
             {
                 UpLoadInfo oInfo = new UpLoadInfo { sResId = "501", sUrl = "http://res.example/7/new/a.mp4", sSize = "4096", sResType = "1", bIsCover = true };
                 AutoResetEvent oDone = new AutoResetEvent(false);
@@ -208,9 +180,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 RenewalBooksToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/editUsersRes", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/editUsersRes");
                 Assert.Equal("501", (string)oSent["jsonData"][0]["resId"]);
                 Assert.Equal("http://res.example/7/new/a.mp4", (string)oSent["jsonData"][0]["url"]);
                 Assert.True(bDone);
@@ -224,7 +194,7 @@ namespace MagicTeacher.Tests
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
             string sReply = BookList("2026-02-05 09:00:00", Unit(11, "Unit 1", Res(502, "b.pptx", 2, 11)), Unit(12, "Unit 2", Res(501, "a.mp4", 1, 12)));
-            using (Loopback oServer = Server((sPath, sBody) => sReply))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => sReply))
             {
                 AutoResetEvent oDone = new AutoResetEvent(false);
                 ChangeMyResourceToServer.ChangeMyResourceSuccess oOnSuccess = () => oDone.Set();
@@ -233,9 +203,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 ChangeMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/changeUsersRes", oAsk.Item1);
-                JsonData oSent = JsonMapper.ToObject(oAsk.Item2);
+                JsonData oSent = TestData.NextRequest(oServer, "userRes/changeUsersRes");
                 Assert.Equal("B1", (string)oSent["bookId"]);
                 Assert.Equal("501", (string)oSent["jsonData"][0]["resId"]);
                 Assert.Equal("12", (string)oSent["jsonData"][0]["unitId"]);
@@ -251,7 +219,7 @@ namespace MagicTeacher.Tests
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
-            using (Loopback oServer = Server((sPath, sBody) => BookList("2026-02-06 09:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11)))))
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => BookList("2026-02-06 09:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11)))))
             {
                 AutoResetEvent oDone = new AutoResetEvent(false);
                 RemoveMyResourceToServer.RemoveMyResourceSuccess oOnSuccess = () => oDone.Set();
@@ -260,9 +228,7 @@ namespace MagicTeacher.Tests
                 bool bDone = oDone.WaitOne(10000);
                 RemoveMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
 
-                Tuple<string, string> oAsk = oServer.Next();
-                Assert.Equal("/api/userRes/delUsersRes", oAsk.Item1);
-                Assert.Equal("502", (string)JsonMapper.ToObject(oAsk.Item2)["userResIds"]);
+                Assert.Equal("502", (string)TestData.NextRequest(oServer, "userRes/delUsersRes")["userResIds"]);
                 Assert.True(bDone);
                 Assert.Null(oStore.GetResBean(502));
                 Assert.NotNull(oStore.GetResBean(501));
