@@ -140,7 +140,7 @@ namespace BraneTor {
             }
         }
 
-        public void ChangeUserBaseInfo(string sNickName, string sRealName, string sSex, string sGrade = "", string sShoolName = "",string sSchInvitCode = "")
+        public void ChangeUserBaseInfo(string sNickName, string sRealName, string sSex, string sGrade, string sShoolName,string sSchInvitCode)
         {
             if (!string.IsNullOrEmpty(sNickName))
                 nickName = sNickName;
