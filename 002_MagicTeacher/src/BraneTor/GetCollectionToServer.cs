@@ -39,8 +39,8 @@ namespace BraneTor
         }
 
         /// <summary>
-        /// Private so Instance is the only way in. The paths are read from CollectionManager here
-        /// and again on each GetInformation.
+        /// Private so Instance is the only way in. The paths are read from CollectionManager once,
+        /// on first use of Instance, and are not refreshed afterwards.
         /// </summary>
         private GetCollectionToServer()
         {
@@ -65,10 +65,6 @@ namespace BraneTor
 
         public void GetInformation()
         {
-            // The manager is loaded for the user logged in now, and the paths are taken from it.
-            CollectionManager.Instance.Init();
-            m_FileRootPath = CollectionManager.m_FileRootPath;
-            m_ConfigFile = m_FileRootPath + "time.n";
             GetUpdateInfoFromServer();
         }
 

@@ -39,7 +39,7 @@ namespace BraneTor
         }
 
         /// <summary>
-        /// The paths are read from HistoryManager here and again on each GetInformation.
+        /// The paths are read from HistoryManager once, on first use of Instance.
         /// </summary>
         private GetHistroyToServer()
         {
@@ -64,10 +64,6 @@ namespace BraneTor
 
         public void GetInformation()
         {
-            // The manager is loaded for the user logged in now, and the paths are taken from it.
-            HistoryManager.Instance.Init();
-            m_FileRootPath = HistoryManager.m_FileRootPath;
-            m_ConfigFile = m_FileRootPath + "time.n";
             GetUpdateInfoFromServer();
         }
 
