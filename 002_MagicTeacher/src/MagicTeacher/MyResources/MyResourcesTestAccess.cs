@@ -1,4 +1,0 @@
-using System.Runtime.CompilerServices;
-
-// The My Resources classes are internal; the test project reaches them through this.
-[assembly: InternalsVisibleTo("MagicTeacher.Tests")]
