@@ -94,15 +94,11 @@ namespace CefSharp.Wpf
     }
 
     /// <summary>
-    /// Browser and host of a ChromiumWebBrowser: with no page behind them, key events are only
-    /// counted, and closing marks the browser closed.
+    /// Browser and host of a ChromiumWebBrowser: with no page behind them, key events and
+    /// closing do nothing.
     /// </summary>
     internal class ChromiumBrowser : IBrowser, IBrowserHost
     {
-        public bool IsClosed { get; private set; }
-
-        public int KeyEventCount { get; private set; }
-
         public IBrowserHost GetHost()
         {
             return this;
@@ -110,17 +106,14 @@ namespace CefSharp.Wpf
 
         public void CloseBrowser(bool forceClose)
         {
-            IsClosed = true;
         }
 
         public void SendKeyEvent(KeyEvent keyEvent)
         {
-            KeyEventCount++;
         }
 
         public void SendKeyEvent(int message, int wParam, int lParam)
         {
-            KeyEventCount++;
         }
     }
 }

@@ -12,15 +12,12 @@ namespace CefSharp
     {
         public static bool IsInitialized { get; private set; }
 
-        public static CefSettings Settings { get; private set; }
-
         public static bool Initialize(CefSettings settings)
         {
             if (IsInitialized)
             {
                 return false;
             }
-            Settings = settings;
             IsInitialized = true;
             return true;
         }

@@ -54,11 +54,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             m_App = oApp;
         }
 
-        public int Count
-        {
-            get { return Items.Count; }
-        }
-
         /// <summary>
         /// A missing file fails, as the host program's open does.
         /// </summary>
@@ -68,7 +63,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             {
                 throw new FileNotFoundException(FileName);
             }
-            Presentation oPresentation = new Presentation(m_App, FileName);
+            Presentation oPresentation = new Presentation(m_App);
             Items.Add(oPresentation);
             return oPresentation;
         }
@@ -78,14 +73,11 @@ namespace Microsoft.Office.Interop.PowerPoint
     {
         private readonly Application m_App;
 
-        internal Presentation(Application oApp, string sFullName)
+        internal Presentation(Application oApp)
         {
             m_App = oApp;
-            FullName = sFullName;
             SlideShowSettings = new SlideShowSettings(this);
         }
-
-        public string FullName { get; private set; }
 
         public SlideShowSettings SlideShowSettings { get; private set; }
 
@@ -119,20 +111,13 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public SlideShowWindow Run()
         {
-            m_Presentation.SlideShowWindow = new SlideShowWindow(m_Presentation);
+            m_Presentation.SlideShowWindow = new SlideShowWindow();
             return m_Presentation.SlideShowWindow;
         }
     }
 
     public class SlideShowWindow
     {
-        internal SlideShowWindow(Presentation oPresentation)
-        {
-            Presentation = oPresentation;
-        }
-
-        public Presentation Presentation { get; private set; }
-
         public int HWND
         {
             get { return 0; }

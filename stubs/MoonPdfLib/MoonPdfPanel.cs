@@ -1,5 +1,5 @@
 // Stand-in for the MoonPdfLib library (PDF viewer for WPF over the native MuPDF renderer). The
-// renderer is not served here, so MoonPdfPanel keeps the opened source, zoom and row layout, lays
+// renderer is not served here, so MoonPdfPanel keeps the opened source and row layout, lays
 // out no pages and draws nothing.
 using System.IO;
 using System.Windows.Controls;
@@ -12,25 +12,12 @@ namespace MoonPdfLib
         ContinuousPageRows
     }
 
-    public enum ZoomType
-    {
-        Fixed,
-        FitToHeight,
-        FitToWidth
-    }
-
     public interface IPdfSource
     {
     }
 
     public class FileSource : IPdfSource
     {
-        public FileSource(string filename)
-        {
-            Filename = filename;
-        }
-
-        public string Filename { get; private set; }
     }
 
     public class MoonPdfPanel : UserControl
@@ -44,8 +31,6 @@ namespace MoonPdfLib
 
         public PageRowDisplayType PageRowDisplay { get; set; }
 
-        public ZoomType ZoomType { get; private set; }
-
         /// <summary>
         /// A missing file fails as the real loader does.
         /// </summary>
@@ -55,7 +40,7 @@ namespace MoonPdfLib
             {
                 throw new FileNotFoundException(pdfFilename);
             }
-            CurrentSource = new FileSource(pdfFilename);
+            CurrentSource = new FileSource();
             TotalPages = 0;
         }
 
@@ -67,7 +52,6 @@ namespace MoonPdfLib
 
         public void ZoomToWidth()
         {
-            ZoomType = ZoomType.FitToWidth;
         }
     }
 }

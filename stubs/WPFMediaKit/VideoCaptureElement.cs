@@ -1,6 +1,6 @@
 // Stand-in for the WPFMediaKit library (DirectShow camera capture for WPF). No capture device is
 // served here, so MultimediaUtil finds no camera and VideoCaptureElement keeps the device it is
-// given and its running state, and draws nothing.
+// given and draws nothing.
 using System.Windows;
 using DirectShowLib;
 
@@ -35,29 +35,21 @@ namespace WPFMediaKit.DirectShow.Controls
     {
         private DsDevice m_Device;
 
-        public bool IsPlaying { get; private set; }
-
         /// <summary>
         /// Assigning a device starts capturing from it, as the real element does by default.
         /// </summary>
         public DsDevice VideoCaptureDevice
         {
             get { return m_Device; }
-            set
-            {
-                m_Device = value;
-                IsPlaying = value != null;
-            }
+            set { m_Device = value; }
         }
 
         public void Stop()
         {
-            IsPlaying = false;
         }
 
         public void Close()
         {
-            IsPlaying = false;
             m_Device = null;
         }
     }
@@ -66,18 +58,15 @@ namespace WPFMediaKit.DirectShow.Controls
 namespace DirectShowLib
 {
     /// <summary>
-    /// A DirectShow device as the capture element takes it: its display name and moniker path.
+    /// A DirectShow device as the capture element takes it: its display name.
     /// </summary>
     public class DsDevice
     {
-        public DsDevice(string name, string devicePath)
+        public DsDevice(string name)
         {
             Name = name;
-            DevicePath = devicePath;
         }
 
         public string Name { get; private set; }
-
-        public string DevicePath { get; private set; }
     }
 }

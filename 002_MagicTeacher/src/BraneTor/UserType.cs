@@ -7,7 +7,6 @@ namespace BraneTor
     {
         utCommon = 0,
         utVIP = 1,
-        utTest = 2,
         utBusiness = 3
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the Qiniu cloud storage SDK, which is not served here: a small working replacement
 // that keeps the "bucket" in a local folder (setting QINIU_LOCAL_ROOT, default <temp>/QiniuLocal),
 // with the types and members 001_UploadManage uses.
-using System;
 using System.IO;
 using System.Security.Cryptography;
 using Qiniu.Http;
@@ -27,11 +26,6 @@ namespace Qiniu.Storage
         /// 0 is standard storage, the only kind the local store has.
         /// </summary>
         public int FileType { get; set; }
-
-        /// <summary>
-        /// Time of the last store, in units of 100 ns since 1970-01-01 UTC.
-        /// </summary>
-        public long PutTime { get; set; }
     }
 
     public class StatResult : HttpResult
@@ -57,15 +51,11 @@ namespace Qiniu.Storage
         }
 
         /// <summary>
-        /// Removes the stored file: 200, or 612 when the key holds nothing. An unusable key pair
-        /// is refused (401), a key naming no file in the bucket too (400).
+        /// Removes the stored file: 200, or 612 when the key holds nothing. A key naming no file
+        /// in the bucket is refused (400).
         /// </summary>
         public HttpResult Delete(string bucket, string key)
         {
-            if (!m_Mac.IsUsable)
-            {
-                return new HttpResult((int)HttpCode.AUTHENTICATION_FAILED, "bad token");
-            }
             string sError;
             string sPath = LocalStore.GetPath(bucket, key, out sError);
             if (sPath == null)
@@ -81,15 +71,11 @@ namespace Qiniu.Storage
         }
 
         /// <summary>
-        /// Reads the stored file's size, hash, type and time: 200, or 612 when the key holds
+        /// Reads the stored file's size, hash and type: 200, or 612 when the key holds
         /// nothing (Result is then null).
         /// </summary>
         public StatResult Stat(string bucket, string key)
         {
-            if (!m_Mac.IsUsable)
-            {
-                return new StatResult((int)HttpCode.AUTHENTICATION_FAILED, "bad token", null);
-            }
             string sError;
             string sPath = LocalStore.GetPath(bucket, key, out sError);
             if (sPath == null)
@@ -105,7 +91,6 @@ namespace Qiniu.Storage
             oInfo.Hash = Hash(sPath);
             oInfo.Fsize = oFile.Length;
             oInfo.MimeType = MimeType(sPath);
-            oInfo.PutTime = (oFile.LastWriteTimeUtc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
             return new StatResult((int)HttpCode.OK, "", oInfo);
         }
 

@@ -12,19 +12,13 @@ namespace UICommon.Controls
 
     public class DragChangedEventArgs : RoutedEventArgs
     {
-        public DragChangedEventArgs(RoutedEvent routedEvent, Rect oldBound, Rect newBound, UIElement target)
+        public DragChangedEventArgs(RoutedEvent routedEvent, Rect newBound)
             : base(routedEvent)
         {
-            OldBound = oldBound;
             NewBound = newBound;
-            Target = target;
         }
 
-        public Rect OldBound { get; private set; }
-
         public Rect NewBound { get; private set; }
-
-        public UIElement Target { get; private set; }
     }
 
     /// <summary>
@@ -51,11 +45,6 @@ namespace UICommon.Controls
         {
             add { AddHandler(DragChangingEvent, value); }
             remove { RemoveHandler(DragChangingEvent, value); }
-        }
-
-        public FrameworkElement Target
-        {
-            get { return m_Target; }
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
@@ -97,13 +86,12 @@ namespace UICommon.Controls
                 return;
             }
             Point oPoint = e.GetPosition(m_Canvas);
-            Rect oOldBound = ElementBounds.Get(m_Target);
-            Rect oNewBound = oOldBound;
+            Rect oNewBound = ElementBounds.Get(m_Target);
             oNewBound.Offset(oPoint.X - m_LastPoint.X, oPoint.Y - m_LastPoint.Y);
             m_LastPoint = oPoint;
             Canvas.SetLeft(m_Target, oNewBound.X);
             Canvas.SetTop(m_Target, oNewBound.Y);
-            RaiseEvent(new DragChangedEventArgs(DragChangingEvent, oOldBound, oNewBound, m_Target));
+            RaiseEvent(new DragChangedEventArgs(DragChangingEvent, oNewBound));
         }
 
         private void Canvas_MouseUp(object sender, MouseButtonEventArgs e)

@@ -75,16 +75,6 @@ namespace MagicTeacher.Componets
         public static readonly DependencyProperty JudgeResultProperty = DependencyProperty.RegisterAttached(
             "JudgeResult", typeof(int), typeof(TextBoxMonitor), new PropertyMetadata(0, OnJudgeResultChanged));
 
-        public static int GetJudgeResult(DependencyObject d)
-        {
-            return (int)d.GetValue(JudgeResultProperty);
-        }
-
-        public static void SetJudgeResult(DependencyObject d, int nValue)
-        {
-            d.SetValue(JudgeResultProperty, nValue);
-        }
-
         private static void OnJudgeResultChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             Control oControl = d as Control;
