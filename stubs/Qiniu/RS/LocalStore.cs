@@ -3,7 +3,6 @@
 // with the types and members 001_UploadManage uses.
 using System;
 using System.IO;
-using System.Text;
 
 namespace Qiniu.RS
 {
@@ -13,11 +12,6 @@ namespace Qiniu.RS
     internal static class LocalStore
     {
         public const string RootSetting = "QINIU_LOCAL_ROOT";
-
-        /// <summary>
-        /// The longest key the service takes, in UTF-8 bytes.
-        /// </summary>
-        private const int MaxKeyBytes = 750;
 
         public static string Root
         {
@@ -30,7 +24,7 @@ namespace Qiniu.RS
 
         /// <summary>
         /// The file path of bucket/key, or null with sError set when either names no place inside
-        /// the bucket's folder (empty, too long, absolute, "." or ".." or empty segments, or
+        /// the bucket's folder (empty, absolute, "." or ".." or empty segments, or
         /// characters a file name cannot hold).
         /// </summary>
         public static string GetPath(string sBucket, string sKey, out string sError)
@@ -41,7 +35,7 @@ namespace Qiniu.RS
                 sError = "invalid bucket name";
                 return null;
             }
-            if (string.IsNullOrEmpty(sKey) || Encoding.UTF8.GetByteCount(sKey) > MaxKeyBytes)
+            if (string.IsNullOrEmpty(sKey))
             {
                 sError = "invalid key";
                 return null;

@@ -19,7 +19,7 @@ namespace Qiniu.Storage
         public string Scope { get; set; }
 
         /// <summary>
-        /// Unix time in seconds after which the token is refused.
+        /// Unix time in seconds after which the token expires (the local store does not check it).
         /// </summary>
         [DataMember(Name = "deadline")]
         public int Deadline { get; set; }

@@ -51,7 +51,7 @@ namespace Qiniu.Storage
         /// Stores the stream under key in the token's bucket, reading it to the end in chunks of
         /// Config.ChunkSize and reporting progress after each chunk. A token scoped to
         /// "bucket:key" replaces what the key holds; a bucket-only token refuses an existing key
-        /// (614). A token that is malformed, expired or scoped to another key is refused (401), a
+        /// (614). A token that is malformed or scoped to another key is refused (401), a
         /// key that names no file in the bucket too (400). The stream is closed in every case.
         /// </summary>
         public HttpResult UploadStream(Stream stream, string key, string upToken, PutExtra putExtra)
@@ -142,10 +142,6 @@ namespace Qiniu.Storage
             PutPolicy oPolicy;
             try
             {
-                if (Base64.UrlSafeDecode(sParts[1]).Length != 20)
-                {
-                    return null;
-                }
                 oPolicy = PutPolicy.FromJsonString(Encoding.UTF8.GetString(Base64.UrlSafeDecode(sParts[2])));
             }
             catch (Exception)
@@ -154,11 +150,6 @@ namespace Qiniu.Storage
             }
             if (string.IsNullOrEmpty(oPolicy.Scope))
             {
-                return null;
-            }
-            if (oPolicy.Deadline < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
-            {
-                sError = "expired token";
                 return null;
             }
             sError = null;

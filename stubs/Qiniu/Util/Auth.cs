@@ -20,14 +20,6 @@ namespace Qiniu.Util
         public string SecretKey { get; private set; }
 
         /// <summary>
-        /// A key pair with either part empty signs nothing and is refused by the store.
-        /// </summary>
-        internal bool IsUsable
-        {
-            get { return !string.IsNullOrEmpty(AccessKey) && !string.IsNullOrEmpty(SecretKey); }
-        }
-
-        /// <summary>
         /// URL-safe Base64 of the HMAC-SHA1 of sData under the secret key.
         /// </summary>
         internal string Sign(string sData)
