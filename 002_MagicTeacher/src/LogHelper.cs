@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 /// <summary>
-/// The program's log: one line a message, to the console and to log.txt in the temp folder.
+/// The program's log: one line a message, to the console and to MagicTeacher.log in the temp folder.
 /// </summary>
 public static class LogHelper
 {
