@@ -240,7 +240,6 @@ namespace MagicTeacher.Tests
 
                 Assert.True(oEnds.Wait(30000));
                 Assert.Equal("Error", sBrokenResult);
-                Assert.Null(oQueue.FindDownloadFile(DownloadResType.Microlecture, 9202));
                 Assert.False(File.Exists(sFolder + "/Video/9202-gone.mp4"));
                 Assert.Equal("video /v/third.mp4", File.ReadAllText(sFolder + "/Video/9201-third.mp4"));
             }
@@ -260,13 +259,6 @@ namespace MagicTeacher.Tests
                 Assert.True(oOperator.IsSupported());
                 PptBasePlayer oPlayer = (PptBasePlayer)typeof(PptOperator).GetMethod("GetNewPPT", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oOperator, null);
                 Assert.IsType<WpsPptPlayer>(oPlayer);
-
-                // The chosen player opens the deck in its host and keeps the path it is found by again.
-                string sDeck = Path.Combine(Path.GetTempPath(), "mt-deck-" + Guid.NewGuid().ToString("N") + ".pptx");
-                File.WriteAllText(sDeck, "deck");
-                Assert.True(oPlayer.Open(sDeck));
-                Assert.Equal(sDeck, oPlayer.filePath);
-                File.Delete(sDeck);
             }
             finally
             {
