@@ -152,6 +152,34 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
+        public void DeckSave_DownloadsTheDeck_IntoItsBookFolder()
+        {
+            ClearFolder(EnvironmentPath.persistentCompanionPptPath);
+            ManualResetEvent oRelease = new ManualResetEvent(false);
+            using (Loopback oServer = new Loopback((sPath, sBody) => oRelease.WaitOne(20000) ? "deck " + sPath : null))
+            {
+                CompanionPptBean oDeck = new CompanionPptBean(new CompanionPptChapterBean(
+                    new CompanionPptBookBean(1, true, "pt-g3", "Book pt-g3", ""), 830, "Unit 830"), 8301, "Deck 8301", oServer.Url + "p/8301.pptx", 1);
+                string sFile = CompanionPptContainer.Instance.GetPptFile(oDeck);
+                // As the deck card's save does: the deck is queued as a PPT under its id, to its book folder.
+                ResourceDownloadInfo oInfo = WPFDownloadVedioHelper.Instance.DownloadResource(oDeck.url, sFile, oDeck.id, DownloadResType.PPT);
+                string sResult = null;
+                ManualResetEvent oEnd = new ManualResetEvent(false);
+                oInfo.downloadManager.OnDownloadEnd += s =>
+                {
+                    sResult = s;
+                    oEnd.Set();
+                };
+                oRelease.Set();
+
+                Assert.True(oEnd.WaitOne(20000));
+                Assert.Equal("Success", sResult);
+                Assert.Equal("deck /p/8301.pptx", File.ReadAllText(sFile));
+                oInfo.state = DownloadState.Finished;
+            }
+        }
+
+        [Fact]
         public void VideoQueue_DownloadsOneAtATime_IntoFolder()
         {
             string sFolder = Path.Combine(Path.GetTempPath(), "mt-video-" + Guid.NewGuid().ToString("N"));
