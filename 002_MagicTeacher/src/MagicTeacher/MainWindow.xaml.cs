@@ -580,7 +580,7 @@ namespace MagicTeacher
         /// </summary>
         private void InnerUpdateTest()
         {
-            if (ChangeToServerUrl.isTestVerson)
+            if (ChangeToServerUrl.isTestVerson && null != BraneTor.StartNetworkingSorting.Instance.updateToServer)
             {
                 BraneTor.StartNetworkingSorting.Instance.updateToServer.OnUpdateFailed += ShowUpdateFailed;
                 BraneTor.StartNetworkingSorting.Instance.updateToServer.SendUpdateAfterLogin();
