@@ -28,7 +28,7 @@ namespace MagicTeacher
 
             LitJson.JsonData oPostToJsonDes = new LitJson.JsonData();
             oPostToJsonDes["type"] = "addException";
-            oPostToJsonDes["userId"] = BraneTor.ClientToServer.Instance.GetUserInfo().appUserID;
+            oPostToJsonDes["userId"] = BraneTor.UserData.UserStaticData.userId;
             // pressId is "1" when isTorravioPublisher is set and "2" otherwise. The same flag
             // selects appid in the sync requests.
             string pressId = "2";
