@@ -109,7 +109,7 @@ namespace BraneTor {
         /// <param name="oBindInfo"></param>
         public UserInfo(string userName, string sHeadUrl, string sUnionID, string s_PhoneNum="", string s_Password="", string s_appUserId="",List<BindInfo> oBindInfo=null)
         {
-            if(string.IsNullOrEmpty(userName)&&s_PhoneNum!="")
+            if(string.IsNullOrEmpty(userName)&&!string.IsNullOrEmpty(s_PhoneNum))
             {
                 nickName = "园丁"+s_PhoneNum.Substring(s_PhoneNum.Length - 4);
             }
