@@ -35,6 +35,7 @@ namespace MagicTeacher.Views.Other.Login
             m_Timer.Enabled = true;
             m_Timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimerElapsed);
             m_Timer.AutoReset = false;
+            Closed += (s, e) => { m_Timer.Enabled = false; LoginWindow.instence.SetHitVisible(true); };
         }
         private void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
