@@ -84,7 +84,7 @@ namespace MagicTeacher.Views.Widgets
         private void wbWechatCode_LoadCompleted(object sender, NavigationEventArgs e)
         {
             // Hides the page scrollbars inside the embedded browser.
-            HTMLDocument doc = (HTMLDocument)wbWechatCode.Document;
+            dynamic doc = wbWechatCode.Document;
             doc.documentElement.style.overflow = "hidden";
             doc.body.setAttribute("scroll", "no", 1);
         }
