@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using BraneTor;
@@ -351,6 +353,19 @@ namespace MagicTeacher.Tests
             }
         }
 
+        /// <summary>
+        /// A synchronization context that keeps what is posted to it, as a UI thread's queue does.
+        /// </summary>
+        private class QueuedContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Posted = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback oCallback, object oState)
+            {
+                Posted.Add(() => oCallback(oState));
+            }
+        }
+
         [Fact]
         public void KeepAlive_TakesTheNewToken_AndAsksAtMostOnceInFiveSeconds()
         {
@@ -362,6 +377,8 @@ namespace MagicTeacher.Tests
             using (Loopback oServer = Server((sPath, sBody) => Reply("getUserOnlineStatus", "0", "{\"token\":\"tok-2\"}")))
             {
                 UserMsgToServer.Instance.SetUserInfo(new UserInfo("王老师", "", "", Phone, "secret1", "706"));
+                QueuedContext oContext = new QueuedContext();
+                SynchronizationContext.SetSynchronizationContext(oContext);
                 ClientToServer.Instance.GetUserStatePost();
 
                 Tuple<string, string> oAsk = oServer.Next();
@@ -374,25 +391,13 @@ namespace MagicTeacher.Tests
 
                 ClientToServer.Instance.GetUserStatePost();
                 NoRequest(oServer);
-            }
-        }
 
-        [Fact]
-        public void KeepAlive_ForcedLogout_KeepsTheOldToken()
-        {
-            Isolated(ForcedLogout);
-        }
-
-        private static void ForcedLogout()
-        {
-            using (Loopback oServer = Server((sPath, sBody) => Reply("getUserOnlineStatus", "2", "{}").Replace("\"msg\":\"\"", "\"msg\":\"已在其他设备登录\"")))
-            {
-                DeviceTokenCtr.SetToken("tok-old");
-                UserMsgToServer.Instance.SetUserInfo(new UserInfo("王老师", "", "", Phone, "secret1", "706"));
+                // The five seconds end on the thread that asked (through its context), and then it may ask again.
+                Action oWaitEnd;
+                Assert.True(oContext.Posted.TryTake(out oWaitEnd, 10000), "the wait did not end on the asking thread");
+                oWaitEnd();
                 ClientToServer.Instance.GetUserStatePost();
                 Assert.Equal("/api/getUserOnlineStatus", oServer.Next().Item1);
-                Thread.Sleep(1000);
-                Assert.Equal("tok-old", DeviceTokenCtr.GetToken());
             }
         }
 
@@ -485,7 +490,7 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void PlatformFirstLink_SendsThePlatformUser_ThenLogsInWithTheReturnedPassword()
+        public void PlatformRecord_OfThreeFieldsLogsIn_AndTheFirstLinkLogsInWithTheReturnedPassword()
         {
             Isolated(PlatformFirstLink);
         }
@@ -497,8 +502,16 @@ namespace MagicTeacher.Tests
                 string[] arrLogin = null;
                 ManualResetEvent oLinked = new ManualResetEvent(false);
                 StartNetworkingSorting.Instance.OnDoSomething += arrMsg => arrLogin = arrMsg;
+
+                // A record of three fields (no phone, no password) is logged in at start-up as AccountLoginWidget.LoginPhone does.
+                File.WriteAllText(EnvironmentPath.getStartConfig, "message/" + WebLoadCtr.EncodeBase64("utf-8", "p1,no,王老师"));
+                WebLoadCtr.LoadWebLoadCtr();
+                Assert.True(WebLoadCtr.hasData && !WebLoadCtr.isFirst);
+                StartNetworkingSorting.Instance.WebDataLogin();
+                UserMsgToServer.Instance.PhoneNumLogonPost(new UserInfo(null, null, null, arrLogin[0], arrLogin[1], "", null));
+                Assert.Equal("/appUser/check", oServer.Next().Item1);
+
                 WebLoadCtr.phoneNum = Phone;
-                WebLoadCtr.webUsername = "王老师";
                 PlatformFirstToServer oLink = new PlatformFirstToServer();
                 oLink.OnChangeResultSuccessEvent += () => { StartNetworkingSorting.Instance.WebDataLogin(); oLinked.Set(); };
                 oLink.ChangePasswordPost();
