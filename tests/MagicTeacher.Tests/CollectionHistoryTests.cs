@@ -5,16 +5,20 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using BraneTor;
+using BraneTor.UserData;
+using LitJson;
 using MagicTeacher.Src.Business.Collection;
 using MagicTeacher.Src.Business.History;
 using MagicTeacher.Src.Business.Other.Beans;
+using MagicTeacher.Src.Networks.ToServer.PersonalCenterToServer;
 using Xunit;
 
 namespace MagicTeacher.Tests
 {
     /// <summary>
-    /// Favourites, history, the last book per tab, messages and the usage and analytics files, with
-    /// a logged-in user, the server replies coming from a loopback listener.
+    /// Favourites, history, the last book per tab, messages, the usage and analytics files, profile edit,
+    /// activation code, school and exception report, with a logged-in user, the server replies coming
+    /// from a loopback listener.
     /// </summary>
     public class CollectionHistoryTests
     {
@@ -202,6 +206,77 @@ namespace MagicTeacher.Tests
             oCtr.userBehaviourToServer.ClientPostResult("{\"type\":\"addUserBehavior\",\"code\":\"0\"}");
             Assert.False(File.Exists(sFile));
             Assert.Empty(oCtr.userBehaviourData.sessionDataList);
+        }
+        [Fact]
+        public void ProfileEdit_SendsTheChangedInfo_AndPassesOnTheServersResult()
+        {
+            string sResult = null;
+            ManualResetEvent oEnd = new ManualResetEvent(false);
+            UserInfoToServer oToServer = UserMsgToServer.Instance.userInfoToServer;
+            UserInfoToServer.UpUserInfoEnd oHandler = s => { sResult = s; oEnd.Set(); };
+            oToServer.OnUpUserInfoEnd += oHandler;
+            using (Loopback oServer = TestData.Serve((p, b) => "{\"type\":\"addAppUserInfoRes\",\"data\":{\"result\":\"True\"}}"))
+            {
+                UserMsgToServer.Instance.userInfo.ChangeUserBaseInfo("小王", "王明", "男", null, null, null);
+                oToServer.UpdateUserBaseInfoToServer();
+                Tuple<string, string> oRequest = oServer.Next();
+                Assert.Equal("/appUser/addAppUserInfo", oRequest.Item1);
+                JsonData oData = JsonMapper.ToObject(oRequest.Item2.Substring("addAppUserInfo=".Length))["data"];
+                Assert.Equal(TestData.UserId, (string)oData["userId"]);
+                Assert.Equal("小王", (string)oData["nickName"]);
+                Assert.Equal("王明", (string)oData["realName"]);
+                Assert.Equal("男", (string)oData["sex"]);
+                Assert.True(oEnd.WaitOne(10000));
+            }
+            oToServer.OnUpUserInfoEnd -= oHandler;
+            Assert.Equal("True", sResult);
+        }
+
+        [Fact]
+        public void ActivationCode_AsksForTheUsersBindingPage_AndShowsIt()
+        {
+            string sUrl = null;
+            ManualResetEvent oShown = new ManualResetEvent(false);
+            using (Loopback oServer = TestData.Serve((p, b) => "{\"type\":\"getBindBookUrl\",\"code\":\"0\",\"data\":{\"url\":\"bind.html\"}}"))
+            {
+                UserMsgToServer.Instance.userBindBook.SendPost(s => { sUrl = s; oShown.Set(); });
+                Assert.Equal(TestData.UserId, (string)TestData.NextRequest(oServer, "getBindBookUrl")["userId"]);
+                Assert.True(oShown.WaitOne(10000));
+            }
+            Assert.Equal("bind.html", sUrl);
+        }
+
+        [Fact]
+        public void SetSchool_SendsThePickedSchoolForTheUser()
+        {
+            using (Loopback oServer = TestData.Serve((p, b) => "{\"code\":\"0\"}"))
+            {
+                new SelectSchoolToServer().SendSchoolMsg("北京市", "北京市", "海淀区", "第一小学");
+                JsonData oRequest = TestData.NextRequest(oServer, "bindApiPc");
+                Assert.Equal(TestData.UserId, (string)oRequest["userId"]);
+                Assert.Equal("海淀区", (string)oRequest["area"]);
+                Assert.Equal("第一小学", (string)oRequest["school"]);
+            }
+        }
+
+        [Fact]
+        public void ExceptionReport_IsSentBeforeAnyLogin_AndWithTheUserAfterIt()
+        {
+            using (Loopback oServer = TestData.Serve((p, b) => "{\"type\":\"addException\",\"code\":\"0\"}"))
+            {
+                UserStaticData.userId = null;
+                UserMsgToServer.Instance.SetUserInfo(null);
+                ExceptionToServer.Instance.SendExceptionMsgToServer("boom", "at Main()");
+                Tuple<string, string> oRequest = oServer.Next();
+                Assert.Equal("/api/clientEx/addEx", oRequest.Item1);
+                Assert.Equal("at Main()", (string)JsonMapper.ToObject(oRequest.Item2)["exStack"]);
+
+                TestData.LogIn();
+                ExceptionToServer.Instance.SendExceptionMsgToServer("boom", "at Main()");
+                JsonData oReport = JsonMapper.ToObject(oServer.Next().Item2);
+                Assert.Equal(TestData.UserId, (string)oReport["userId"]);
+                Assert.Equal("boom", (string)oReport["exMessage"]);
+            }
         }
     }
 }
