@@ -122,7 +122,9 @@ namespace MagicTeacher.Tests
                 oBefore.CreatMsg(oBean);
                 Assert.Equal(1, oBefore.GetCount());
 
+                int nStarts = 0;
                 DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
+                oCtr.OnStartDownloadRes += () => nStarts++;
                 oCtr.OnAllDownloadEnd += () => oDone.Set();
                 oCtr.CreatDownloadMsg(oBean);
                 Assert.True(oDone.WaitOne(15000));
@@ -133,6 +135,12 @@ namespace MagicTeacher.Tests
                 DldCoursewareMsgBuilder oAfter = new DldCoursewareMsgBuilder();
                 oAfter.CreatMsg(oBean);
                 Assert.Equal(0, oAfter.GetCount());
+
+                // Played again: the end comes at once and no start follows it, so the player is opened once.
+                oDone.Reset();
+                oCtr.CreatDownloadMsg(oBean);
+                Assert.True(oDone.WaitOne(0));
+                Assert.Equal(1, nStarts);
             }
         }
 

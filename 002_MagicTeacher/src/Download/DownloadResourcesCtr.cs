@@ -234,9 +234,9 @@ namespace Download
                 }
                 #endregion
             }
-            // Raised only while on the first item and before any error. For an empty queue it
-            // fires after OnAllDownloadEnd.
-            if (m_ResourceIndex == 0 && OnStartDownloadRes != null && !m_DownloadError)
+            // Raised only when the first item starts and before any error. An empty queue has
+            // only OnAllDownloadEnd.
+            if (m_ResourceIndex == 0 && nNum > 0 && OnStartDownloadRes != null && !m_DownloadError)
             {
                 OnStartDownloadRes();
             }            
