@@ -145,22 +145,43 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void Download_Unreachable_StopsQueueWithErrorAndWritesNothing()
+        public void Download_UnreachableOrMissing_StopsQueueWithErrorAndWritesNothing()
         {
             TcpListener oPort = new TcpListener(IPAddress.Loopback, 0);
             oPort.Start();
             int nPort = ((IPEndPoint)oPort.LocalEndpoint).Port;
             oPort.Stop();
-            using (ManualResetEvent oError = new ManualResetEvent(false))
+            using (Loopback oServer = new Loopback((sPath, sBody) => null))
             {
-                bool bEnd = false;
-                DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
-                oCtr.OnDownloadError += () => oError.Set();
-                oCtr.OnAllDownloadEnd += () => bEnd = true;
-                oCtr.CreatDownloadMsg(Bean("scene-x", "http://127.0.0.1:" + nPort + "/scene-x.b"));
-                Assert.True(oError.WaitOne(15000));
-                Assert.False(bEnd);
-                Assert.False(File.Exists(CoursewareCache.GetCoursewareCacheDirectory() + "scene-x/scene-x.b"));
+                foreach (string sUrl in new[] { "http://127.0.0.1:" + nPort + "/scene-x.b", oServer.Url + "scene-x.b" })
+                using (ManualResetEvent oError = new ManualResetEvent(false))
+                {
+                    bool bEnd = false;
+                    DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
+                    oCtr.OnDownloadError += () => oError.Set();
+                    oCtr.OnAllDownloadEnd += () => bEnd = true;
+                    oCtr.CreatDownloadMsg(Bean("scene-x", sUrl));
+                    Assert.True(oError.WaitOne(15000));
+                    Assert.False(bEnd);
+                    Assert.False(File.Exists(CoursewareCache.GetCoursewareCacheDirectory() + "scene-x/scene-x.b"));
+                }
+
+                // A resource list that is not found is not parsed as one (that threw on the download thread) and queues nothing.
+                CoursewareBean oBean = new CoursewareBean("n", "scene-y", true, false, false, "1", oServer.Url + "scene-y.b", 1, 1, true, true, "");
+                oBean.SetNewVariable("", "", "", false, 1, oServer.Url + "list-y.json", false);
+                object oThrown = null;
+                UnhandledExceptionEventHandler oCatch = (o, e) => oThrown = e.ExceptionObject;
+                AppDomain.CurrentDomain.UnhandledException += oCatch;
+                bool bAny = false;
+                DownloadResourcesCtr oResCtr = new DownloadResourcesCtr();
+                oResCtr.OnAllDownloadEnd += () => bAny = true;
+                oResCtr.OnDownloadError += () => bAny = true;
+                oResCtr.CreatDownloadMsg(oBean);
+                Assert.Equal(new[] { "/scene-x.b", "/list-y.json" }, new[] { oServer.Next().Item1, oServer.Next().Item1 });
+                Thread.Sleep(500);
+                AppDomain.CurrentDomain.UnhandledException -= oCatch;
+                Assert.Null(oThrown);
+                Assert.False(bAny);
             }
         }
 

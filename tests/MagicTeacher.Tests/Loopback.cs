@@ -9,7 +9,7 @@ using System.Threading;
 namespace MagicTeacher.Tests
 {
     /// <summary>
-    /// A content server on 127.0.0.1 for one test: answers each request with reply(path, body) and keeps the requests.
+    /// A content server on 127.0.0.1 for one test: answers each request with reply(path, body), a null reply as 404, and keeps the requests.
     /// </summary>
     public sealed class Loopback : IDisposable
     {
@@ -46,7 +46,9 @@ namespace MagicTeacher.Tests
                 string sBody = new StreamReader(oContext.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 string sPath = oContext.Request.Url.PathAndQuery;
                 Requests.Add(Tuple.Create(sPath, sBody));
-                byte[] oReply = Encoding.UTF8.GetBytes(m_Reply(sPath, sBody) ?? "");
+                string sReply = m_Reply(sPath, sBody);
+                oContext.Response.StatusCode = sReply == null ? 404 : 200;
+                byte[] oReply = Encoding.UTF8.GetBytes(sReply ?? "");
                 oContext.Response.ContentType = "application/json";
                 oContext.Response.ContentLength64 = oReply.Length;
                 oContext.Response.OutputStream.Write(oReply, 0, oReply.Length);

@@ -95,9 +95,12 @@ namespace Download
         /// <param name="sMsg"></param>
         private void DoDownloadEnd(string sMsg)
         {
-
-
-            if (!string.IsNullOrEmpty(sMsg))
+            // A failed fetch hands over its state name instead of the list.
+            if (sMsg.Equals("Error") || sMsg.Equals("NotFound"))
+            {
+                BraneTor.PromptingUser.Instance.ShowImageLine("下载课件失败！检查网络。", 3);
+            }
+            else if (!string.IsNullOrEmpty(sMsg))
             {
                 // Must run before WriteText. CreatDownloadMsg reads the old list from m_LocalPath
                 // to compare versions, and writing first would make every entry look current.

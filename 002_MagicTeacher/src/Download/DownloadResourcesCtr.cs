@@ -166,9 +166,9 @@ namespace Download
         /// <param name="sMsg"></param>
         private void DoDownloadEnd(string sMsg)
         {
-            // "Error" from the manager halts the queue. The index is not advanced and no further
-            // item is started.
-            if (sMsg.Equals("Error"))
+            // "Error" or "NotFound" from the manager halts the queue. The index is not advanced
+            // and no further item is started.
+            if (sMsg.Equals("Error") || sMsg.Equals("NotFound"))
             {
                 m_DownloadError = true;
                 if (OnDownloadError != null)

@@ -138,7 +138,7 @@ namespace MagicTeacher.CombinedWare
             downloadManager_OnDownloadEnd("");
         }
 
-        private bool m_HasError;
+        private string m_Error;
 
         private void downloadManager_OnDownloadEnd(string sMsg)
         {
@@ -147,19 +147,19 @@ namespace MagicTeacher.CombinedWare
 
             m_Num++;
 
-            // One "Error" marks the whole batch. The final message is "Error" if any item failed,
-            // otherwise "All".
-            if (sMsg.Equals("Error"))
+            // One "Error" or "NotFound" marks the whole batch. The final message is the last such
+            // failure if any item failed, otherwise "All".
+            if (sMsg.Equals("Error") || sMsg.Equals("NotFound"))
             {
-                m_HasError = true;
+                m_Error = sMsg;
             }
 
             if (m_ResourceIndex == m_CombinedwareDldType.Count)
             {
                 LogHelper.Log("全部结束");
-                if (m_HasError)
+                if (m_Error != null)
                 {
-                    sMsg = "Error";
+                    sMsg = m_Error;
                 }
                 else
                 {

@@ -117,7 +117,7 @@ namespace MagicTeacher.Models.PPT
 
         /// <summary>
         /// An existing local copy opens at once. Otherwise the file is downloaded to sLocalPath and
-        /// opened from the download-end callback.
+        /// opened from the download-end callback unless the download failed.
         /// </summary>
         public void PlayPPT(string sLocalPath, string sWebUrl, bool bIsCombined = false)
         {
@@ -127,7 +127,7 @@ namespace MagicTeacher.Models.PPT
             }
             else
             {
-                WPFDowloadManager.GetInstance().DownloadFile(sWebUrl, sLocalPath, new DownloadEnd(s => GetInstance().OpenFile(sLocalPath, bIsCombined)), false);
+                WPFDowloadManager.GetInstance().DownloadFile(sWebUrl, sLocalPath, new DownloadEnd(s => { if (!s.Equals("Error") && !s.Equals("NotFound")) GetInstance().OpenFile(sLocalPath, bIsCombined); }), false);
             }
         }
 

@@ -209,11 +209,11 @@ namespace MagicTeacher.Views.PPT {
                 else
                 {
                     WPFDowloadManager downloadManager = WPFDowloadManager.GetInstance();
-                    // Any result other than "Error" counts as success. ChangeDownloadedIcon posts
-                    // to the UI thread itself, so it can be called from this callback.
+                    // Any result other than "Error" or "NotFound" counts as success. ChangeDownloadedIcon
+                    // posts to the UI thread itself, so it can be called from this callback.
                     downloadManager.DownloadFile(this.m_CompanionPptBean.url, this.m_PlayPath, (s) =>
                     {
-                        if (s.Equals("Error") == false)
+                        if (s.Equals("Error") == false && s.Equals("NotFound") == false)
                         {
                             ChangeDownloadedIcon();
                             TempManager.Instance.AddTempleInfo(m_PlayPath, m_DownloadPath);
