@@ -22,7 +22,7 @@ namespace MagicTeacher.Tests
             TestData.LogIn();
         }
 
-        // Answers from a table of bodies by path, an unknown path getting an empty body; the program is pointed at it.
+        // Answers from a table of bodies by path (a null body is a 404), an unknown path getting an empty body; the program is pointed at it.
         static Loopback Serve(Dictionary<string, string> oBodies)
         {
             return TestData.Serve((sPath, sBody) => { string s; return oBodies.TryGetValue(sPath, out s) ? s : ""; });
@@ -50,11 +50,13 @@ namespace MagicTeacher.Tests
         static string LoadCatalogue()
         {
             GradeUnitToServer.Instance.ClientPostResult(GradeReply);
-            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/torravio-sx-1-1.json", BookJson } };
+            // The first book's file is named otherwise than its id; the second book's file is refused.
+            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/books/1-1.json", BookJson }, { "/books/1-2.json", null } };
             using (Loopback oServer = Serve(oBodies))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
-                oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/torravio-sx-1-1.json\"}]";
+                oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/books/1-1.json\"}," +
+                    "{\"pub_name\":\"torravio-sx-1-2\",\"pub_url\":\"" + Base(oServer) + "/books/1-2.json\"}]";
                 GetCoursewareToServer.BookMsgWaiting oEnd = () => oDone.Set();
                 GetCoursewareToServer.Instance.OnBookMsgWaitingRes += oEnd;
                 GetCoursewareToServer.Instance.Start();
@@ -80,6 +82,8 @@ namespace MagicTeacher.Tests
             List<CoursewareBean> oList = oInfo.GetUnitBean()[0].coursewareBeanList;
             Assert.Equal(new[] { "01-1101-1-1", "s2" }, oList.ConvertAll(b => b.realID).ToArray());
             Assert.True(File.Exists(BookMessage.Instance.GetBookDirectoryPath() + "book.json"));
+            // Cached under the name an offline start reads.
+            Assert.True(File.Exists(BookMessage.Instance.GetBookDirectoryPath() + "torravio-sx-1-1.json"));
             Assert.Same(oList[0], BookMessage.Instance.GetCourseware("01-1101-1-1"));
         }
 

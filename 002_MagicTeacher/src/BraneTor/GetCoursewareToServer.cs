@@ -194,7 +194,7 @@ namespace BraneTor
 				LogHelper.Log("开始下载" + fileName);
 				var oDownloadTextResult = new DownloadTextResult();
 				oDownloadTextResult.key = oBookInfo.mBookID;
-				m_DownloadManager.StartHttpGetString(url, m_BookDerPath + fileName, oDownloadTextResult, DoDownloadEnd);
+				m_DownloadManager.StartHttpGetString(url, m_BookDerPath + oBookInfo.mBookID + ".json", oDownloadTextResult, DoDownloadEnd);
 				m_DownloadTextResults.Add(oDownloadTextResult);
 
 				if (j == 0)
@@ -220,7 +220,8 @@ namespace BraneTor
 					LogHelper.Log(m_DownloadTextResults[0].value);
 					for (var i = 0; i < m_DownloadTextResults.Count; i++)
 					{
-						var jd = JsonMapper.ToObject(m_DownloadTextResults[i].value);
+						// A failed book file has no text and is skipped.
+						var jd = m_DownloadTextResults[i].value == null ? null : JsonMapper.ToObject(m_DownloadTextResults[i].value);
 						if (jd != null)
 						{
 							BookMessage.Instance.AddBookMessage(jd, m_DownloadTextResults[i].key);
