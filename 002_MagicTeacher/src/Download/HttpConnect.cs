@@ -285,8 +285,6 @@ namespace Download
 
                 if (oWr != null)
                 {
-                    oWr.Headers.Add("Accept-Encoding", "Gzip");
-
                     // A proxy is used only when HttpConfig.isReady. proxyProt must parse as an
                     // int.
                     if (HttpConfig.isReady)
