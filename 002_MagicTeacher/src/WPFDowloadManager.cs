@@ -108,7 +108,6 @@ public class WPFDowloadManager
 		MainWindow.instance.SetHitTestVisible(false);
 		DownloadManager downloadManager = new DownloadManager();
 		downloadManager.OnDownloadProgressChanged += this.DoOnFileProgressChanged;
-		downloadManager.StartHttpGET(sURL, sFilePath, Download.DownloadType.DataFile);
 		downloadManager.OnDownloadEnd += this.DoOnFileCompleted;
 		downloadManager.OnDownloadEnd += oCompletedHandler;
 		if (!bHideProgressWindow)
@@ -124,6 +123,8 @@ public class WPFDowloadManager
 			this.m_ProgressWindow.UpdateInfo(string.Format(this.m_DownloadFileInfo, 0));
 			this.m_ProgressWindow.Show();
 		}
+		// Started last, so the end handlers and the progress window they close are in place.
+		downloadManager.StartHttpGET(sURL, sFilePath, Download.DownloadType.DataFile);
 	}
 
 	private void DoOnFileProgressChanged(float dProgress)

@@ -93,7 +93,7 @@ namespace MagicTeacher
         /// 下载资源
         /// </summary>
         /// <param name="oCombinedWareBean"></param>
-        public ResourceDownloadInfo DownloadCombinedware(MagicTeacher.CombinedWare.CombinedWareBean oCombinedWareBean)
+        public ResourceDownloadInfo DownloadCombinedware(MagicTeacher.CombinedWare.CombinedWareBean oCombinedWareBean, System.Action<ResourceDownloadInfo> oBeforeStart)
         {
             // A repeat request returns the existing entry in whatever state it is in.
             ResourceDownloadInfo oRDI = FindCombinedWare(oCombinedWareBean.id);
@@ -107,6 +107,9 @@ namespace MagicTeacher
                 }
             }
 
+            // The caller attaches its end handlers first: with nothing to fetch the end comes
+            // inside the start.
+            oBeforeStart(oRDI);
             // This runs even for an existing entry, so it may start a different Ready entry.
             DoDownloadOneInfo();
             return oRDI;

@@ -253,8 +253,7 @@ namespace MagicTeacher.Views.CombinedWare
 			switch (m_CurtState)
 			{
 				case (int)eCombinedState.IsCacheModeType://描述：当前是可下载文件， 显示蒙版和下载图标
-					ResourceDownloadInfo downloadInfo = WPFDownloadVedioHelper.Instance.DownloadCombinedware(m_CombinedBean);
-					SetDownloadingState(downloadInfo);
+					WPFDownloadVedioHelper.Instance.DownloadCombinedware(m_CombinedBean, SetDownloadingState);
 					break;
 
 				case (int)eCombinedState.IsDldAllModeType://描述：当前是已下载资源，显示蒙版和播放图标
