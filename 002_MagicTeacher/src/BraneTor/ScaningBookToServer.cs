@@ -114,6 +114,7 @@ namespace BraneTor
              if (oBookInfo == null)
              {
                  LogHelper.Log("meiy zhebenshu" );
+                 m_ScanningBook.ShowNoCourseware();
                  return;
              }
           List<CoursewareBean> listCoursewareInfo = oBookInfo.GetCoureswareInfos(sPages);

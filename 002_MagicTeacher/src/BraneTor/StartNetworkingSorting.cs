@@ -161,6 +161,8 @@ namespace BraneTor
                         //=== 正确设置
                         isSuccess = true;
                         StartSetting();
+                        // The scan server is looked up once the content server is known.
+                        Next(sUrl);
                         return;
                     }
                     GetUrlError("请求服务器失败！退出重试。");
