@@ -236,14 +236,15 @@ namespace MagicTeacher.Tests
             Thread.Sleep(200);
         }
 
+        const string SearchReply = "{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
+            "{\"id\":\"s2\",\"bookCode\":\"torravio-sx-1-1\"},{\"id\":\"nope\",\"bookCode\":\"torravio-sx-1-2\"},{\"id\":\"s1\",\"bookCode\":\"\"}]," +
+            "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}";
+
         [Fact]
         public void Search_Keyword_PostsRequestAndGroupsCoursewareByBook()
         {
             LoadCatalogue();
-            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/api/searchByKeyword",
-                "{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
-                "{\"id\":\"s2\",\"bookCode\":\"torravio-sx-1-1\"},{\"id\":\"nope\",\"bookCode\":\"torravio-sx-1-2\"},{\"id\":\"s1\",\"bookCode\":\"\"}]," +
-                "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}" } };
+            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/api/searchByKeyword", SearchReply } };
             using (Loopback oServer = Serve(oBodies))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
@@ -272,10 +273,14 @@ namespace MagicTeacher.Tests
         [Fact]
         public void Search_FailedReply_LeavesNoResult()
         {
-            SearchResultBean.GetInstance().ParseNetJson("{\"type\":\"searchByKeyword\",\"code\":\"1\"}");
-            Assert.Empty(SearchResultBean.GetInstance().result);
-            SearchResultBean.GetInstance().ParseNetJson("not json");
-            Assert.Empty(SearchResultBean.GetInstance().result);
+            LoadCatalogue();
+            foreach (string sFailed in new[] { "{\"type\":\"searchByKeyword\",\"code\":\"1\"}", "not json" })
+            {
+                SearchResultBean.GetInstance().ParseNetJson(SearchReply);
+                Assert.NotEmpty(SearchResultBean.GetInstance().result);
+                SearchResultBean.GetInstance().ParseNetJson(sFailed);
+                Assert.Empty(SearchResultBean.GetInstance().result);
+            }
         }
 
         [Fact]
