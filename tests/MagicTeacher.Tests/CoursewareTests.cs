@@ -22,7 +22,7 @@ namespace MagicTeacher.Tests
             TestData.LogIn();
         }
 
-        // Answers from a table of bodies by path, an unknown path getting an empty body; the program is pointed at it.
+        // Answers from a table of bodies by path (a null body is a 404), an unknown path getting an empty body; the program is pointed at it.
         static Loopback Serve(Dictionary<string, string> oBodies)
         {
             return TestData.Serve((sPath, sBody) => { string s; return oBodies.TryGetValue(sPath, out s) ? s : ""; });
@@ -50,11 +50,13 @@ namespace MagicTeacher.Tests
         static string LoadCatalogue()
         {
             GradeUnitToServer.Instance.ClientPostResult(GradeReply);
-            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/torravio-sx-1-1.json", BookJson } };
+            // The first book's file is named otherwise than its id; the second book's file is refused.
+            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/books/1-1.json", BookJson }, { "/books/1-2.json", null } };
             using (Loopback oServer = Serve(oBodies))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
-                oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/torravio-sx-1-1.json\"}]";
+                oBodies["/getPcBookConfig"] = "[{\"pub_name\":\"torravio-sx-1-1\",\"pub_url\":\"" + Base(oServer) + "/books/1-1.json\"}," +
+                    "{\"pub_name\":\"torravio-sx-1-2\",\"pub_url\":\"" + Base(oServer) + "/books/1-2.json\"}]";
                 GetCoursewareToServer.BookMsgWaiting oEnd = () => oDone.Set();
                 GetCoursewareToServer.Instance.OnBookMsgWaitingRes += oEnd;
                 GetCoursewareToServer.Instance.Start();
@@ -80,6 +82,8 @@ namespace MagicTeacher.Tests
             List<CoursewareBean> oList = oInfo.GetUnitBean()[0].coursewareBeanList;
             Assert.Equal(new[] { "01-1101-1-1", "s2" }, oList.ConvertAll(b => b.realID).ToArray());
             Assert.True(File.Exists(BookMessage.Instance.GetBookDirectoryPath() + "book.json"));
+            // Cached under the name an offline start reads.
+            Assert.True(File.Exists(BookMessage.Instance.GetBookDirectoryPath() + "torravio-sx-1-1.json"));
             Assert.Same(oList[0], BookMessage.Instance.GetCourseware("01-1101-1-1"));
         }
 
@@ -122,7 +126,9 @@ namespace MagicTeacher.Tests
                 oBefore.CreatMsg(oBean);
                 Assert.Equal(1, oBefore.GetCount());
 
+                int nStarts = 0;
                 DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
+                oCtr.OnStartDownloadRes += () => nStarts++;
                 oCtr.OnAllDownloadEnd += () => oDone.Set();
                 oCtr.CreatDownloadMsg(oBean);
                 Assert.True(oDone.WaitOne(15000));
@@ -133,26 +139,53 @@ namespace MagicTeacher.Tests
                 DldCoursewareMsgBuilder oAfter = new DldCoursewareMsgBuilder();
                 oAfter.CreatMsg(oBean);
                 Assert.Equal(0, oAfter.GetCount());
+
+                // Played again: the end comes at once and no start follows it, so the player is opened once.
+                oDone.Reset();
+                oCtr.CreatDownloadMsg(oBean);
+                Assert.True(oDone.WaitOne(0));
+                Assert.Equal(1, nStarts);
             }
         }
 
         [Fact]
-        public void Download_Unreachable_StopsQueueWithErrorAndWritesNothing()
+        public void Download_UnreachableOrMissing_StopsQueueWithErrorAndWritesNothing()
         {
             TcpListener oPort = new TcpListener(IPAddress.Loopback, 0);
             oPort.Start();
             int nPort = ((IPEndPoint)oPort.LocalEndpoint).Port;
             oPort.Stop();
-            using (ManualResetEvent oError = new ManualResetEvent(false))
+            using (Loopback oServer = new Loopback((sPath, sBody) => null))
             {
-                bool bEnd = false;
-                DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
-                oCtr.OnDownloadError += () => oError.Set();
-                oCtr.OnAllDownloadEnd += () => bEnd = true;
-                oCtr.CreatDownloadMsg(Bean("scene-x", "http://127.0.0.1:" + nPort + "/scene-x.b"));
-                Assert.True(oError.WaitOne(15000));
-                Assert.False(bEnd);
-                Assert.False(File.Exists(CoursewareCache.GetCoursewareCacheDirectory() + "scene-x/scene-x.b"));
+                foreach (string sUrl in new[] { "http://127.0.0.1:" + nPort + "/scene-x.b", oServer.Url + "scene-x.b" })
+                using (ManualResetEvent oError = new ManualResetEvent(false))
+                {
+                    bool bEnd = false;
+                    DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
+                    oCtr.OnDownloadError += () => oError.Set();
+                    oCtr.OnAllDownloadEnd += () => bEnd = true;
+                    oCtr.CreatDownloadMsg(Bean("scene-x", sUrl));
+                    Assert.True(oError.WaitOne(15000));
+                    Assert.False(bEnd);
+                    Assert.False(File.Exists(CoursewareCache.GetCoursewareCacheDirectory() + "scene-x/scene-x.b"));
+                }
+
+                // A resource list that is not found is not parsed as one (that threw on the download thread) and queues nothing.
+                CoursewareBean oBean = new CoursewareBean("n", "scene-y", true, false, false, "1", oServer.Url + "scene-y.b", 1, 1, true, true, "");
+                oBean.SetNewVariable("", "", "", false, 1, oServer.Url + "list-y.json", false);
+                object oThrown = null;
+                UnhandledExceptionEventHandler oCatch = (o, e) => oThrown = e.ExceptionObject;
+                AppDomain.CurrentDomain.UnhandledException += oCatch;
+                bool bAny = false;
+                DownloadResourcesCtr oResCtr = new DownloadResourcesCtr();
+                oResCtr.OnAllDownloadEnd += () => bAny = true;
+                oResCtr.OnDownloadError += () => bAny = true;
+                oResCtr.CreatDownloadMsg(oBean);
+                Assert.Equal(new[] { "/scene-x.b", "/list-y.json" }, new[] { oServer.Next().Item1, oServer.Next().Item1 });
+                Thread.Sleep(500);
+                AppDomain.CurrentDomain.UnhandledException -= oCatch;
+                Assert.Null(oThrown);
+                Assert.False(bAny);
             }
         }
 
@@ -203,14 +236,15 @@ namespace MagicTeacher.Tests
             Thread.Sleep(200);
         }
 
+        const string SearchReply = "{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
+            "{\"id\":\"s2\",\"bookCode\":\"torravio-sx-1-1\"},{\"id\":\"nope\",\"bookCode\":\"torravio-sx-1-2\"},{\"id\":\"s1\",\"bookCode\":\"\"}]," +
+            "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}";
+
         [Fact]
         public void Search_Keyword_PostsRequestAndGroupsCoursewareByBook()
         {
             LoadCatalogue();
-            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/api/searchByKeyword",
-                "{\"type\":\"searchByKeyword\",\"code\":\"0\",\"data\":{\"arList\":[" +
-                "{\"id\":\"s2\",\"bookCode\":\"torravio-sx-1-1\"},{\"id\":\"nope\",\"bookCode\":\"torravio-sx-1-2\"},{\"id\":\"s1\",\"bookCode\":\"\"}]," +
-                "\"microList\":[],\"resourceList\":[],\"pptList\":[]}}" } };
+            Dictionary<string, string> oBodies = new Dictionary<string, string> { { "/api/searchByKeyword", SearchReply } };
             using (Loopback oServer = Serve(oBodies))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
@@ -239,10 +273,14 @@ namespace MagicTeacher.Tests
         [Fact]
         public void Search_FailedReply_LeavesNoResult()
         {
-            SearchResultBean.GetInstance().ParseNetJson("{\"type\":\"searchByKeyword\",\"code\":\"1\"}");
-            Assert.Empty(SearchResultBean.GetInstance().result);
-            SearchResultBean.GetInstance().ParseNetJson("not json");
-            Assert.Empty(SearchResultBean.GetInstance().result);
+            LoadCatalogue();
+            foreach (string sFailed in new[] { "{\"type\":\"searchByKeyword\",\"code\":\"1\"}", "not json" })
+            {
+                SearchResultBean.GetInstance().ParseNetJson(SearchReply);
+                Assert.NotEmpty(SearchResultBean.GetInstance().result);
+                SearchResultBean.GetInstance().ParseNetJson(sFailed);
+                Assert.Empty(SearchResultBean.GetInstance().result);
+            }
         }
 
         [Fact]

@@ -166,9 +166,9 @@ namespace Download
         /// <param name="sMsg"></param>
         private void DoDownloadEnd(string sMsg)
         {
-            // "Error" from the manager halts the queue. The index is not advanced and no further
-            // item is started.
-            if (sMsg.Equals("Error"))
+            // "Error" or "NotFound" from the manager halts the queue. The index is not advanced
+            // and no further item is started.
+            if (sMsg.Equals("Error") || sMsg.Equals("NotFound"))
             {
                 m_DownloadError = true;
                 if (OnDownloadError != null)
@@ -234,9 +234,9 @@ namespace Download
                 }
                 #endregion
             }
-            // Raised only while on the first item and before any error. For an empty queue it
-            // fires after OnAllDownloadEnd.
-            if (m_ResourceIndex == 0 && OnStartDownloadRes != null && !m_DownloadError)
+            // Raised only when the first item starts and before any error. An empty queue has
+            // only OnAllDownloadEnd.
+            if (m_ResourceIndex == 0 && nNum > 0 && OnStartDownloadRes != null && !m_DownloadError)
             {
                 OnStartDownloadRes();
             }            
