@@ -1183,14 +1183,14 @@ namespace MagicTeacher
                                     {
                                         BraneTor.PromptingUser.Instance.ShowImageLine(sRightInfo, 3);
                                     }
-                                    // Materials that AddLessonMaterialList did not accept are
-                                    // removed from the warehouse, so only accepted ones stay
+                                    // Materials that AddLessonMaterialList accepted are removed
+                                    // from the warehouse; the rejected ones (oArrRightList) stay
                                     // stored.
                                     for (int i = 0; i < oAddList.Count; i++)
                                     {
-                                        if (oArrRightList.Contains(oAddList[i]))
+                                        if (!oArrRightList.Contains(oAddList[i]))
                                         {
-                                            LessonMaterialWarehouse.GetInstance().Delete(oAddList[i]);  //不符合课件的课件删除
+                                            LessonMaterialWarehouse.GetInstance().Delete(oAddList[i]);  //已加入组合的资料删除
                                         }
                                     }
                                 }
