@@ -798,11 +798,11 @@ namespace MagicTeacher.Views.CombinedWare
 			// to the playable state.
 			if (arrUrl.Count == 0)
 			{
-				ShowMaskImage((int)eCombinedState.IsDldAllModeType);
+				ShowMaskImageAnsy((int)eCombinedState.IsDldAllModeType);
 			}
 			else
 			{
-				ShowMaskImage((int)eCombinedState.IsCacheModeType);
+				ShowMaskImageAnsy((int)eCombinedState.IsCacheModeType);
 			}
 			LogHelper.Log("组合课件初--------始化：" + m_CurtState);
 		}
