@@ -64,11 +64,10 @@ namespace MagicTeacher.Views.CombinedWare
         private SectionBean                 m_CurSectionBean         = null;
         private List<LessonMaterial>        m_AllChooseLessonMaterialList = new List<LessonMaterial>();//当前选择的所有资源包
         /// <summary>
-        /// The ref overload of DoOnBookChanged fills this with chapter ID strings, which is what
-        /// JudgeChapterIsEmpty receives as a unit ID. The single-argument overload keys it by
-        /// chapter name.
+        /// Both overloads of DoOnBookChanged fill this with chapter ID strings, which is what
+        /// JudgeChapterIsEmpty receives as a unit ID and the unit list selects by.
         /// </summary>
-        private Dictionary<string,List<CombinedWareBean>> m_CurrentChooseAllChapterDic = new Dictionary<string,List<CombinedWareBean>>();//当前选择的所有章节数据 字符串对应的是章节名
+        private Dictionary<string,List<CombinedWareBean>> m_CurrentChooseAllChapterDic = new Dictionary<string,List<CombinedWareBean>>();//当前选择的所有章节数据 字符串对应的是章节ID
         private UpdateShowCombinedWare      m_OwnedCombinedWare;    //自有的组合课件
         private UpdateShowCombinedWare      m_SharedCombinedWare;   //共享的组合课件
         private CombinedwareDetailsView     m_DetailsView;
@@ -772,8 +771,8 @@ namespace MagicTeacher.Views.CombinedWare
             }
             if (bIsIsEmpty)
             {
-                // This overload keys the chapter dictionary by chapter name and hands names to the
-                // widget.
+                // The chapter dictionary is keyed by chapter ID, as in the ref overload; the widget
+                // gets the names.
                 List<string> oUnitList = new List<string>();
                 for (int i = 0; i < oCombinedWareChapterBean.Count; i++)
                 {
@@ -781,13 +780,14 @@ namespace MagicTeacher.Views.CombinedWare
                     string chapterName = oCombinedWareChapter.name;
                     oUnitList.Add(chapterName);
                     List<CombinedWareBean> oCombinedWareBean = oCombinedWareChapter.combinedWares;
-                    if (m_CurrentChooseAllChapterDic.ContainsKey(chapterName))
+                    string chapterId = oCombinedWareChapter.id.ToString();
+                    if (m_CurrentChooseAllChapterDic.ContainsKey(chapterId))
                     {
-                        m_CurrentChooseAllChapterDic[chapterName] = oCombinedWareBean;
+                        m_CurrentChooseAllChapterDic[chapterId] = oCombinedWareBean;
                     }
                     else
                     {
-                        m_CurrentChooseAllChapterDic.Add(chapterName, oCombinedWareBean);
+                        m_CurrentChooseAllChapterDic.Add(chapterId, oCombinedWareBean);
                     }
                 }
                 if (oUnitList.Count > 0)
