@@ -246,7 +246,9 @@ namespace MagicTeacher.CombinedWare
             }
             else
             {
-                // A non-zero code shows the server message and leaves isUpdateEnd unchanged.
+                // A non-zero code shows the server message and ends the update with the lists at
+                // hand.
+                this.isUpdateEnd = true;
                 string sMsg = (string)oJson[Reply_Msg];
                 PromptingUser.Instance.ShowImageLine(sMsg, 3);
             }
@@ -279,6 +281,7 @@ namespace MagicTeacher.CombinedWare
             }
             else
             {
+                this.isUpdateEnd = true;
                 string sMsg = (string)oJson[Reply_Msg];
                 PromptingUser.Instance.ShowImageLine(sMsg, 3);
             }

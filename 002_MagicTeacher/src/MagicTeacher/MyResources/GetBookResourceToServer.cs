@@ -76,6 +76,9 @@ namespace MagicTeacher.MyResources
             // applied.
             m_NewBookCount = oBookIds.Count;
             m_ServerResNum = 0;
+            // Fresh result objects each round, so a failed fetch never brings back the reply an
+            // earlier round left in its slot.
+            m_ServerReturnResults.Clear();
             for (int i = 0; i < m_NewBookCount; i++)
             {
                 ServerReturnResult oTemp = new ServerReturnResult();
@@ -100,14 +103,14 @@ namespace MagicTeacher.MyResources
 
         /// <summary>
         /// sRes is only checked for emptiness. The data actually applied comes from each result
-        /// object's value.
+        /// object's value. An empty reply (a failed fetch) still counts, so the round ends with
+        /// the lists at hand.
         /// </summary>
         public void ClientPostResult(string sRes)
         {
             if (String.IsNullOrEmpty(sRes))
             {
                 PromptingUser.Instance.ShowImageLine("获取资源失败！", 3f);
-                return;
             }
 
             // The lock keeps the counter increment and the final pass together, so only the reply
@@ -172,7 +175,7 @@ namespace MagicTeacher.MyResources
 
         /// <summary>
         /// Public so GetMyResourcesToServer can end the round when no book needs fetching or the
-        /// update query returns an error code.
+        /// update query fails or returns an error code.
         /// </summary>
         public void DoResourcesDataEnd()
         {

@@ -76,6 +76,7 @@ namespace MagicTeacher.MyResources
             if (String.IsNullOrEmpty(sRes))
             {
                 PromptingUser.Instance.ShowImageLine("获取资源失败！", 3f);
+                GetBookResourceToServer.Instance.DoResourcesDataEnd();
                 return;
             }
             JsonData oJson = null;
@@ -90,6 +91,7 @@ namespace MagicTeacher.MyResources
             }
             if (null == oJson)
             {
+                GetBookResourceToServer.Instance.DoResourcesDataEnd();
                 return;
             }
 
