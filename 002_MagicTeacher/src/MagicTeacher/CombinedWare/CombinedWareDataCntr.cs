@@ -236,16 +236,21 @@ namespace MagicTeacher.CombinedWare
                     m_Books.Add(sBookId, oBook);
                 }
             }
-            else
-            {
-                // With no config file yet, every known book is seeded and the file is created
-                // immediately. The next load therefore takes the branch above.
-                List<BookBean> bookBeanList = BookInfoList.GetInstance().bookList;
-                for (int i = 0; i < bookBeanList.Count; i++)
-                {                   
+            // Every known book the index lacks (all of them with no config file yet) is seeded,
+            // and the file is saved when one was seeded or the file was missing.
+            bool bSave = !FileHelper.FileExists(m_ConfigFile);
+            List<BookBean> bookBeanList = BookInfoList.GetInstance().bookList;
+            for (int i = 0; i < bookBeanList.Count; i++)
+            {                   
+                if (!m_Books.ContainsKey(bookBeanList[i].bookId))
+                {
                     // This placeholder compares lower than any real "yyyy-MM-dd HH:mm:ss" string.
                     m_Books.Add(bookBeanList[i].bookId, new CombinedWareBookBean(bookBeanList[i].bookId, "0000-00-00 00:00:00"));
+                    bSave = true;
                 }
+            }
+            if (bSave)
+            {
                 SaveBookInfoToLocalFile();
             }
         }

@@ -572,12 +572,13 @@ namespace MagicTeacher.MyResources
 
         /// <summary>
         /// Writes {"bookInfo":[{"bookId":...,"maxUpdateTime":...},...]}, replacing the whole index
-        /// file.
+        /// file; with no books, "bookInfo" is an empty array.
         /// </summary>
         public void SaveBookInfoToLocalFile()
         {
             JsonData oRet = new JsonData();
             oRet[MyResourcesContainer.BookInfo] = new JsonData();
+            oRet[MyResourcesContainer.BookInfo].SetJsonType(JsonType.Array);
             foreach (KeyValuePair<string, MyResourcesBookBean> oItem in m_Books)
             {
                 JsonData oBookInfo = new JsonData();
@@ -604,8 +605,8 @@ namespace MagicTeacher.MyResources
 
 		/// <summary>
 		/// With a config file, books are rebuilt from it and a repeated bookId makes Dictionary.Add
-		/// throw. Without one, the index is seeded from BookInfoList and saved at once, so the next
-		/// start reads the file.
+		/// throw. Then every BookInfoList book the index lacks (all of them without a file) joins it
+		/// with the seed time, and the index is saved when one joined or the file was missing.
 		/// </summary>
 		public void LoadBookInfoFromLocalFile()
         {
@@ -622,16 +623,21 @@ namespace MagicTeacher.MyResources
                     m_Books.Add(oBooks[i][BookID].ToString(), oBook);
                 }
             }
-			else
+			bool bSave = !FileHelper.FileExists(m_ConfigFile);
+			List<BookBean> bookList = BookInfoList.GetInstance().bookList;
+			for (int i = 0; i < bookList.Count; i++)
 			{
-				List<BookBean> bookList = BookInfoList.GetInstance().bookList;
-				for (int i = 0; i < bookList.Count; i++)
+				if (!m_Books.ContainsKey(bookList[i].bookId))
 				{
 					m_Books.Add(bookList[i].bookId, 
 								new MyResourcesBookBean(bookList[i].bookId, 
 														bookList[i].bookName, 
 														"0000-00-00 00:00:00"));
+					bSave = true;
 				}
+			}
+			if (bSave)
+			{
 				SaveBookInfoToLocalFile();
             }
         }
