@@ -111,7 +111,7 @@ namespace MagicTeacher.MyResources
         private string m_RootFolderName;
         private string m_ConfigFile;
 
-        private WorkerArgs m_CurUpload;
+        private Action<bool> m_OnRegisterEnd;
         private System.Threading.SemaphoreSlim m_RegisterSlot = new System.Threading.SemaphoreSlim(1);
 
         private static MyResourcesContainer s_Instance;
@@ -198,35 +198,26 @@ namespace MagicTeacher.MyResources
                     }
                     else
                     { 
-                    // One registration at a time: the reply handler releases the slot, so
-                    // m_CurUpload belongs to the upload whose reply arrives.
-                    m_RegisterSlot.Wait();
-                    m_CurUpload = new WorkerArgs { loadInfo = oUploadInfo, transportItem = oItem };
-
                     // The uploaded location replaces sUrl before registration, so the server is
                     // given the new URL.
                     oUploadInfo.sUrl = oRes[(int)HttpUploader.RetCode.Success];
-                    // Cover uploads replace an existing resource through RenewalBooksToServer.
-                    // Others are added as new under the item's book and unit.
-                    if (oUploadInfo.bIsCover)
+                    RegisterUpload(oUploadInfo, bRegistered =>
                     {
-                        List<UpLoadInfo> UploadInfoList = new List<UpLoadInfo>();
-                        UploadInfoList.Add(oUploadInfo);
-                        // Subscribe before sending so the reply finds the handlers. Each handler
-                        // detaches both success and failure, so one reply leaves neither attached.
-                        RenewalBooksToServer.Instance.OnSuccess += DoOnRenewSuccess;
-                        RenewalBooksToServer.Instance.OnFailure += DoOnRenewFailure;
-                        RenewalBooksToServer.Instance.GetUpdateInfoFromServer(UploadInfoList, oUploadInfo.sBookId);
-                    }
-                    else
-                    {
-                        BraneTor.PromptingUser.Instance.ShowImageLine("上传成功", 3f);
-                        List<UpLoadInfo> UploadInfoList = new List<UpLoadInfo>();
-                        UploadInfoList.Add(oUploadInfo);
-                        AdditionMyResourceToServer.Instance.OnSuccess += DoOnAddSuccess;
-                        AdditionMyResourceToServer.Instance.OnFailure += DoOnAddFailure;
-                        AdditionMyResourceToServer.Instance.AddResourceInfoFromServer(UploadInfoList, oUploadInfo.sBookId, oUploadInfo.sUnitId);
-                    }
+                        // The local copy is made only after the server accepts, so the cache gets
+                        // only registered files.
+                        if (bRegistered)
+                        {
+                            CopySource(oUploadInfo);
+                            oItem.UploadSuccess();
+                            MyResourcesMainView.GetInstance().UploadBookChange();
+                            BraneTor.PromptingUser.Instance.ShowImageLine(oUploadInfo.bIsCover ? "覆盖上传" : "上传成功", 3f);
+                        }
+                        else
+                        {
+                            BraneTor.PromptingUser.Instance.ShowImageLine(oUploadInfo.bIsCover ? "上传失败" : "添加资源失败!", 3f);
+                            oItem.UploadFailure();
+                        }
+                    });
                     }
                 }
                 else if (oRes.ContainsKey((int)HttpUploader.RetCode.Fail))
@@ -242,44 +233,60 @@ namespace MagicTeacher.MyResources
         }
 
         /// <summary>
-        /// The local copy is made only after the server accepts, so the cache gets only registered
-        /// files.
+        /// Registers an uploaded file, one registration at a time. Cover uploads replace an
+        /// existing resource through RenewalBooksToServer; others are added as new under the
+        /// item's book and unit. Every path that ends a registration frees the slot before oOnEnd
+        /// hears the result: the reply's handler, or at once when SendMsg would send nothing
+        /// (offline) and no reply would come.
         /// </summary>
-        private void DoOnRenewSuccess()
+        public void RegisterUpload(UpLoadInfo oUploadInfo, Action<bool> oOnEnd)
         {
-            CopySource(m_CurUpload.loadInfo);
-            m_CurUpload.transportItem.UploadSuccess();
-            MyResourcesMainView.GetInstance().UploadBookChange();
-            BraneTor.PromptingUser.Instance.ShowImageLine("覆盖上传", 3f);
-            RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
-            RenewalBooksToServer.Instance.OnFailure -= DoOnRenewFailure;
-            m_RegisterSlot.Release();
+            m_RegisterSlot.Wait();
+            m_OnRegisterEnd = oOnEnd;
+            if (!BraneTor.StartNetworkingSorting.Instance.isSuccess || BraneTor.StartNetworkingSorting.Instance.isLocalMode)
+            {
+                DoOnRegisterEnd(false);
+                return;
+            }
+            List<UpLoadInfo> UploadInfoList = new List<UpLoadInfo>();
+            UploadInfoList.Add(oUploadInfo);
+            // Subscribe before sending so the reply finds the handlers. The end detaches both
+            // success and failure, so one reply leaves neither attached.
+            if (oUploadInfo.bIsCover)
+            {
+                RenewalBooksToServer.Instance.OnSuccess += DoOnRegisterSuccess;
+                RenewalBooksToServer.Instance.OnFailure += DoOnRegisterFailure;
+                RenewalBooksToServer.Instance.GetUpdateInfoFromServer(UploadInfoList, oUploadInfo.sBookId);
+            }
+            else
+            {
+                BraneTor.PromptingUser.Instance.ShowImageLine("上传成功", 3f);
+                AdditionMyResourceToServer.Instance.OnSuccess += DoOnRegisterSuccess;
+                AdditionMyResourceToServer.Instance.OnFailure += DoOnRegisterFailure;
+                AdditionMyResourceToServer.Instance.AddResourceInfoFromServer(UploadInfoList, oUploadInfo.sBookId, oUploadInfo.sUnitId);
+            }
         }
-        private void DoOnRenewFailure()
+        private void DoOnRegisterSuccess()
         {
-            BraneTor.PromptingUser.Instance.ShowImageLine("上传失败", 3f);
-            m_CurUpload.transportItem.UploadFailure();
-            RenewalBooksToServer.Instance.OnSuccess -= DoOnRenewSuccess;
-            RenewalBooksToServer.Instance.OnFailure -= DoOnRenewFailure;
-            m_RegisterSlot.Release();
+            DoOnRegisterEnd(true);
         }
-        private void DoOnAddSuccess()
+        private void DoOnRegisterFailure()
         {
-            CopySource(m_CurUpload.loadInfo);
-            m_CurUpload.transportItem.UploadSuccess();
-            MyResourcesMainView.GetInstance().UploadBookChange();
-            BraneTor.PromptingUser.Instance.ShowImageLine("上传成功", 3f);
-            AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
-            AdditionMyResourceToServer.Instance.OnFailure -= DoOnAddFailure;
-            m_RegisterSlot.Release();
+            DoOnRegisterEnd(false);
         }
-        private void DoOnAddFailure()
+        /// <summary>
+        /// The slot is freed before the end's own work runs, so the next registration goes on
+        /// even if that work throws.
+        /// </summary>
+        private void DoOnRegisterEnd(bool bRegistered)
         {
-            BraneTor.PromptingUser.Instance.ShowImageLine("添加资源失败!", 3f);
-            m_CurUpload.transportItem.UploadFailure();
-            AdditionMyResourceToServer.Instance.OnSuccess -= DoOnAddSuccess;
-            AdditionMyResourceToServer.Instance.OnFailure -= DoOnAddFailure;
+            RenewalBooksToServer.Instance.OnSuccess -= DoOnRegisterSuccess;
+            RenewalBooksToServer.Instance.OnFailure -= DoOnRegisterFailure;
+            AdditionMyResourceToServer.Instance.OnSuccess -= DoOnRegisterSuccess;
+            AdditionMyResourceToServer.Instance.OnFailure -= DoOnRegisterFailure;
+            Action<bool> oOnEnd = m_OnRegisterEnd;
             m_RegisterSlot.Release();
+            oOnEnd(bRegistered);
         }
 
         /// <summary>
