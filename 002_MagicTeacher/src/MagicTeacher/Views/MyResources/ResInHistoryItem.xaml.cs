@@ -204,8 +204,8 @@ namespace MagicTeacher.Views.MyResources
 
         private void DoOnRemoveSuccess()
         {
-            // Invoke runs the removal on the UI thread and waits for it. An item no longer loaded
-            // skips the removal, but the refresh, prompt and unsubscribe below still run.
+            // Invoke runs the removal and the refresh on the UI thread and waits for them. An item
+            // no longer loaded skips the removal, but the refresh, prompt and unsubscribe still run.
             Dispatcher.Invoke(new Action(() =>
             {
                 if (IsLoaded)
@@ -217,15 +217,18 @@ namespace MagicTeacher.Views.MyResources
                     DeleCurtItem();
                     DeleDownloadFile();
                 }
+                MyResourcesMainView.GetInstance().UploadBookChange();
             }));
-            MyResourcesMainView.GetInstance().UploadBookChange();
             BraneTor.PromptingUser.Instance.ShowImageLine("删除资源成功", 3);
             RemoveMyResourceToServer.Instance.OnSuccess -= DoOnRemoveSuccess;
         }
 
+        /// <summary>
+        /// The row leaves the panel that holds it in the history list.
+        /// </summary>
         private void DeleCurtItem()
         {
-            m_MyResourcesView.DelectChild(this);
+            ((Panel)Parent).Children.Remove(this);
         }
 
         private void DeleDownloadFile()

@@ -186,8 +186,8 @@ namespace MagicTeacher.Views.MyResources
         #region 删除后的后续处理
         private void DoOnRemoveSuccess()
         {
-            // Invoke blocks until the UI work finishes, so the list refresh and the prompt below
-            // follow it.
+            // Invoke blocks until the UI work finishes, so the prompt below follows it. The list
+            // refresh runs on the UI thread too, as it may build the My resources view.
             Dispatcher.Invoke(new System.Action(() =>
             {
                 // The item may already have been unloaded by the time the server answers. Removal
@@ -198,17 +198,20 @@ namespace MagicTeacher.Views.MyResources
                     DeleCurtItem();
                     DeleDownloadFile();
                 }
+                MyResourcesMainView.GetInstance().UploadBookChange();
             }));
-            MyResourcesMainView.GetInstance().UploadBookChange();
             BraneTor.PromptingUser.Instance.ShowImageLine("删除资源成功", 3);
             // Removing with a new delegate works because delegates compare equal by target and
             // method. Without this, a later delete from any item would run this handler again.
             RemoveMyResourceToServer.Instance.OnSuccess -= new RemoveMyResourceToServer.RemoveMyResourceSuccess(DoOnRemoveSuccess);
         }
 
+        /// <summary>
+        /// The row leaves the panel that holds it: the My resources list or a search result.
+        /// </summary>
         private void DeleCurtItem()
         {
-            m_MyResourcesView.DelectChild(this);
+            ((Panel)Parent).Children.Remove(this);
         }
 
         private void DeleDownloadFile()
