@@ -101,13 +101,15 @@ namespace MagicTeacher.MyResources
 
         /// <summary>
         /// Empty, unparsable and null replies all show the same edit-failed prompt and raise
-        /// nothing. OnSuccess is raised only on code 0.
+        /// nothing. OnSuccess is raised only on code 0; every failure drops the caller's OnSuccess
+        /// handlers, so a later success does not run them.
         /// </summary>
         public void ClientPostResult(string sRes)
         {
             if (String.IsNullOrEmpty(sRes))
             {
                 PromptingUser.Instance.ShowImageLine("编辑资源失败！", 3f);
+                OnSuccess = null;
                 return;
             }
             JsonData oJson = null;
@@ -119,11 +121,13 @@ namespace MagicTeacher.MyResources
             {
                 PromptingUser.Instance.ShowImageLine("编辑资源失败！", 3f);
                 oJson = null;
+                OnSuccess = null;
                 return;
             }
             if (oJson == null)
             {
                 PromptingUser.Instance.ShowImageLine("编辑资源失败！", 3f);
+                OnSuccess = null;
                 return;
             }
             if ((int)oJson[Reply_Code] == 0)
@@ -153,6 +157,7 @@ namespace MagicTeacher.MyResources
             {
                 string sMsg = (string)oJson[Reply_Msg];
                 PromptingUser.Instance.ShowImageLine(sMsg, 3f);
+                OnSuccess = null;
             }
         }
     }

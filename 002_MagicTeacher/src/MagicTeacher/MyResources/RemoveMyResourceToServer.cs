@@ -74,13 +74,15 @@ namespace MagicTeacher.MyResources
 
         /// <summary>
         /// OnSuccess is raised only on code 0. Every failure, including a non-zero code, shows the
-        /// same fixed failure prompt rather than the server message.
+        /// same fixed failure prompt rather than the server message, and drops the caller's
+        /// OnSuccess handlers, so a later success does not run them.
         /// </summary>
         public void ClientPostResult(string sRes)
         {
             if (String.IsNullOrEmpty(sRes))
             {
                 PromptingUser.Instance.ShowImageLine(Prompt_Failure, 3f);
+                OnSuccess = null;
                 return;
             }
 
@@ -100,6 +102,7 @@ namespace MagicTeacher.MyResources
             if (null == oJson)
             {
                 PromptingUser.Instance.ShowImageLine(Prompt_Failure, 3f);
+                OnSuccess = null;
                 return;
             }
 
@@ -121,6 +124,7 @@ namespace MagicTeacher.MyResources
             {
                 string sMsg = (string)oJson[Reply_Msg];
                 PromptingUser.Instance.ShowImageLine(Prompt_Failure, 3f);
+                OnSuccess = null;
             }
         }
     }

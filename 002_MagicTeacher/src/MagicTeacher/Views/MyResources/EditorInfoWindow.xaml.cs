@@ -165,9 +165,10 @@ namespace MagicTeacher.Views.MyResources
             aInfo.sBookId = m_BookId;
             changeInfoList.Add(aInfo);
 
-            ChangeMyResourceToServer.Instance.ChangeInfoFromServer(changeInfoList, m_Bean.bookId);
-            // DoOnSuccess removes itself from OnSuccess, so each edit handles one success.
+            // Attached before sending so a quick reply finds it. DoOnSuccess removes itself from
+            // OnSuccess, and a refusal drops it, so each edit handles one reply.
             ChangeMyResourceToServer.Instance.OnSuccess += new ChangeMyResourceToServer.ChangeMyResourceSuccess(DoOnSuccess);
+            ChangeMyResourceToServer.Instance.ChangeInfoFromServer(changeInfoList, m_Bean.bookId);
 
             string phonenum = LocalUserInfoController.Instance.localUserInfo.phoneNum;
             // Type 0 is logged as a video; every other type is logged as PPT.
