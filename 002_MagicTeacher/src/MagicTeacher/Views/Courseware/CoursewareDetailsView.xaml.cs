@@ -363,21 +363,25 @@ namespace MagicTeacher.Views.Courseware
 
         /// <summary>
         /// Acts only when bCollection is true and the list contains this item, and then shows the
-        /// not-collected icon. A false bCollection never changes the icon here.
+        /// not-collected icon. A false bCollection never changes the icon here. It may be raised
+        /// on the player-connection thread, so the body runs on this control's UI thread.
         /// </summary>
         private void DoOnClickCollection(Boolean bCollection, List<CollectionBean> oList)
         {
-            for (int i = 0; i < oList.Count; i++)
+            this.Dispatcher.Invoke((Action)(() =>
             {
-                if (oList[i].resId.Equals(m_CoursewareBean.realID))
+                for (int i = 0; i < oList.Count; i++)
                 {
-                    if (bCollection == true)
+                    if (oList[i].resId.Equals(m_CoursewareBean.realID))
                     {
-                        imgCollected.Visibility = System.Windows.Visibility.Collapsed;
-                        imgCollect.Visibility = System.Windows.Visibility.Visible;
+                        if (bCollection == true)
+                        {
+                            imgCollected.Visibility = System.Windows.Visibility.Collapsed;
+                            imgCollect.Visibility = System.Windows.Visibility.Visible;
+                        }
                     }
                 }
-            }
+            }));
         }
 
         private void btnReturn_Click(object sender, System.Windows.RoutedEventArgs e)
