@@ -626,7 +626,7 @@ namespace MagicTeacher.Views.MyResources
                 this.gridDownload.Visibility = Visibility.Visible;
                 // A PPT passes 3 for the not-downloaded case, so its play button shows even before
                 // caching; OpenResource then downloads to m_PlayPath on demand. Types other than
-                // None and CompanionPPT leave the mask and m_CurtState untouched.
+                // None, Microlecture and CompanionPPT leave the mask and m_CurtState untouched.
                 ItemBtnState(3, 2, 3);
             }
         }
