@@ -6,6 +6,7 @@ using System.Threading;
 using BraneTor;
 using BraneTor.UserData;
 using LitJson;
+using MagicTeacher.Models.Utils.Beans;
 using MagicTeacher.MyResources;
 using Xunit;
 
@@ -40,19 +41,54 @@ namespace MagicTeacher.Tests
             return Store();
         }
 
+        /// <summary>
+        /// Runs oStart with a handler of type T attached through oAttach, and detaches it again:
+        /// true when the handler ran within ten seconds.
+        /// </summary>
+        private static bool Raised<T>(Action<T> oAttach, Action<T> oDetach, Action oStart) where T : Delegate
+        {
+            ManualResetEvent oRaised = new ManualResetEvent(false);
+            Action oSet = () => oRaised.Set();
+            T oHandler = (T)Delegate.CreateDelegate(typeof(T), oSet.Target, oSet.Method);
+            oAttach(oHandler);
+            oStart();
+            bool bRaised = oRaised.WaitOne(10000);
+            oDetach(oHandler);
+            return bRaised;
+        }
+
+        private static bool RoundEnds()
+        {
+            return Raised<GetBookResourceToServer.MyResourcesDataEnd>(h => GetBookResourceToServer.Instance.OnMyResourcesDataEnd += h,
+                h => GetBookResourceToServer.Instance.OnMyResourcesDataEnd -= h, () => GetMyResourcesToServer.Instance.PrepareData());
+        }
+
+        /// <summary>
+        /// How an upload's registration ends (true: registered), or null when it does not end
+        /// within ten seconds. It runs on a worker thread, as an upload does.
+        /// </summary>
+        private static bool? Registered(UpLoadInfo oInfo)
+        {
+            bool? bResult = null;
+            ManualResetEvent oEnd = new ManualResetEvent(false);
+            ThreadPool.QueueUserWorkItem(o => MyResourcesContainer.Instance.RegisterUpload(oInfo, b => { bResult = b; oEnd.Set(); }));
+            oEnd.WaitOne(10000);
+            return bResult;
+        }
+
         private static string Book(string sId, string sTime)
         {
             return "{\"bookId\":\"" + sId + "\",\"maxUpdateTime\":\"" + sTime + "\"}";
         }
 
-        private static string Res(int nId, string sTitle, int nType, int nUnit, string sSize = "\"2048\"")
+        internal static string Res(int nId, string sTitle, int nType, int nUnit, string sSize = "\"2048\"")
         {
             return "\"" + nId + "\":{\"userResId\":" + nId + ",\"userResTitle\":\"" + sTitle + "\",\"userResUpdateTime\":\"2026-03-01 08:00:00\","
                 + "\"userResUrl\":\"http://res.example/7/" + sTitle + "\",\"userId\":7,\"scuId\":" + nUnit + ",\"userResSize\":" + sSize
                 + ",\"userResBookCode\":\"B1\",\"userResType\":" + nType + ",\"userResDuration\":12.5,\"userResIsOpen\":2}";
         }
 
-        private static string Unit(int nId, string sName, params string[] arrRes)
+        internal static string Unit(int nId, string sName, params string[] arrRes)
         {
             return "\"" + nId + "\":{\"unitName\":\"" + sName + "\"" + (arrRes.Length > 0 ? "," : "") + string.Join(",", arrRes) + "}";
         }
@@ -75,12 +111,7 @@ namespace MagicTeacher.Tests
                 ? "{\"code\":0,\"msg\":\"\",\"data\":{\"updatedBookList\":[" + Book("B1", "2026-02-02 10:00:00") + "]}}"
                 : TwoResources()))
             {
-                AutoResetEvent oEnd = new AutoResetEvent(false);
-                GetBookResourceToServer.MyResourcesDataEnd oOnEnd = () => oEnd.Set();
-                GetBookResourceToServer.Instance.OnMyResourcesDataEnd += oOnEnd;
-                GetMyResourcesToServer.Instance.PrepareData();
-                bool bEnded = oEnd.WaitOne(10000);
-                GetBookResourceToServer.Instance.OnMyResourcesDataEnd -= oOnEnd;
+                bool bEnded = RoundEnds();
 
                 JsonData oSent = TestData.NextRequest(oServer, "userRes/getUpdateBooksList");
                 Assert.Equal("getUpdateBooksList", (string)oSent["type"]);
@@ -102,20 +133,19 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void SyncAtLogin_EndsTheRoundWhenTheServerRefuses()
+        public void SyncAtLogin_EndsTheRoundWhenTheServerRefusesOrAReplyFails()
         {
             SavedIndex(Book("B1", "2026-01-01 00:00:00"));
-            using (Loopback oServer = TestData.Serve((sPath, sBody) => "{\"code\":1,\"msg\":\"busy\"}"))
+            string sUpdated = "{\"code\":0,\"msg\":\"\",\"data\":{\"updatedBookList\":[" + Book("B1", "2026-02-02 10:00:00") + "]}}";
+            // Refused, empty and unparsable answers to the update query, then a failed book fetch.
+            foreach (string[] arrReplies in new[] { new[] { "{\"code\":1,\"msg\":\"busy\"}" }, new[] { "" }, new[] { "busy" }, new[] { sUpdated, "" } })
             {
-                AutoResetEvent oEnd = new AutoResetEvent(false);
-                GetBookResourceToServer.MyResourcesDataEnd oOnEnd = () => oEnd.Set();
-                GetBookResourceToServer.Instance.OnMyResourcesDataEnd += oOnEnd;
-                GetMyResourcesToServer.Instance.PrepareData();
-                bool bEnded = oEnd.WaitOne(10000);
-                GetBookResourceToServer.Instance.OnMyResourcesDataEnd -= oOnEnd;
-
-                Assert.True(bEnded);
-                Assert.Single(oServer.Requests);
+                int nReply = 0;
+                using (Loopback oServer = TestData.Serve((sPath, sBody) => arrReplies[nReply++]))
+                {
+                    Assert.True(RoundEnds());
+                    Assert.Equal(arrReplies.Length, oServer.Requests.Count);
+                }
             }
         }
 
@@ -126,12 +156,9 @@ namespace MagicTeacher.Tests
             using (Loopback oServer = TestData.Serve((sPath, sBody) => BookList("2026-02-03 09:00:00", Unit(11, "Unit 1", Res(503, "c.mp4", 1, 11)))))
             {
                 UpLoadInfo oInfo = new UpLoadInfo { sTitle = "c.mp4", sUrl = "http://res.example/7/c.mp4", sSize = "2048", sIsOpen = "2", sResType = "1" };
-                AutoResetEvent oDone = new AutoResetEvent(false);
-                AdditionMyResourceToServer.AddResourceSuccess oOnSuccess = () => oDone.Set();
-                AdditionMyResourceToServer.Instance.OnSuccess += oOnSuccess;
-                AdditionMyResourceToServer.Instance.AddResourceInfoFromServer(new List<UpLoadInfo> { oInfo }, "B1", "11");
-                bool bDone = oDone.WaitOne(10000);
-                AdditionMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
+                bool bDone = Raised<AdditionMyResourceToServer.AddResourceSuccess>(h => AdditionMyResourceToServer.Instance.OnSuccess += h,
+                    h => AdditionMyResourceToServer.Instance.OnSuccess -= h,
+                    () => AdditionMyResourceToServer.Instance.AddResourceInfoFromServer(new List<UpLoadInfo> { oInfo }, "B1", "11"));
 
                 JsonData oSent = TestData.NextRequest(oServer, "userRes/addUsersRes");
                 Assert.Equal("B1", (string)oSent["bookId"]);
@@ -146,20 +173,25 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void AddUsersRes_Refused_ReportsFailureAndKeepsTheStore()
+        public void UploadRegistration_RefusedOrOffline_EndsRefused_FreesTheNextAndKeepsTheStore()
         {
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
             using (Loopback oServer = TestData.Serve((sPath, sBody) => "{\"code\":3,\"msg\":\"full\"}"))
             {
-                AutoResetEvent oFailed = new AutoResetEvent(false);
-                AdditionMyResourceToServer.AddResourceFail oOnFailure = () => oFailed.Set();
-                AdditionMyResourceToServer.Instance.OnFailure += oOnFailure;
-                AdditionMyResourceToServer.Instance.AddResourceInfoFromServer(new List<UpLoadInfo> { new UpLoadInfo { sTitle = "c.mp4" } }, "B1", "11");
-                bool bFailed = oFailed.WaitOne(10000);
-                AdditionMyResourceToServer.Instance.OnFailure -= oOnFailure;
+                UpLoadInfo oInfo = new UpLoadInfo { sTitle = "c.mp4", sBookId = "B1", sUnitId = "11" };
+                bool? bRefused = Registered(oInfo);
+                // Offline nothing is sent and no reply comes.
+                typeof(StartNetworkingSorting).GetProperty("isSuccess").SetValue(StartNetworkingSorting.Instance, false);
+                bool? bOffline = Registered(oInfo);
+                TestData.Online();
 
-                Assert.True(bFailed);
+                Assert.False(bRefused);
+                Assert.False(bOffline);
+                Assert.False(Registered(oInfo));
+                // The first and the last registration reach the server.
+                Assert.Equal("B1", (string)TestData.NextRequest(oServer, "userRes/addUsersRes")["bookId"]);
+                Assert.Single(oServer.Requests);
                 Assert.Equal("2026-01-01 00:00:00", oStore.GetBook("B1").maxUpdateTime);
                 Assert.NotNull(oStore.GetResBean(501));
             }
@@ -173,12 +205,8 @@ namespace MagicTeacher.Tests
             using (Loopback oServer = TestData.Serve((sPath, sBody) => sReply))
             {
                 UpLoadInfo oInfo = new UpLoadInfo { sResId = "501", sUrl = "http://res.example/7/new/a.mp4", sSize = "4096", sResType = "1", bIsCover = true };
-                AutoResetEvent oDone = new AutoResetEvent(false);
-                RenewalBooksToServer.RenewSuccess oOnSuccess = () => oDone.Set();
-                RenewalBooksToServer.Instance.OnSuccess += oOnSuccess;
-                RenewalBooksToServer.Instance.GetUpdateInfoFromServer(new List<UpLoadInfo> { oInfo }, "B1");
-                bool bDone = oDone.WaitOne(10000);
-                RenewalBooksToServer.Instance.OnSuccess -= oOnSuccess;
+                bool bDone = Raised<RenewalBooksToServer.RenewSuccess>(h => RenewalBooksToServer.Instance.OnSuccess += h, h => RenewalBooksToServer.Instance.OnSuccess -= h,
+                    () => RenewalBooksToServer.Instance.GetUpdateInfoFromServer(new List<UpLoadInfo> { oInfo }, "B1"));
 
                 JsonData oSent = TestData.NextRequest(oServer, "userRes/editUsersRes");
                 Assert.Equal("501", (string)oSent["jsonData"][0]["resId"]);
@@ -196,18 +224,20 @@ namespace MagicTeacher.Tests
             string sReply = BookList("2026-02-05 09:00:00", Unit(11, "Unit 1", Res(502, "b.pptx", 2, 11)), Unit(12, "Unit 2", Res(501, "a.mp4", 1, 12)));
             using (Loopback oServer = TestData.Serve((sPath, sBody) => sReply))
             {
-                AutoResetEvent oDone = new AutoResetEvent(false);
-                ChangeMyResourceToServer.ChangeMyResourceSuccess oOnSuccess = () => oDone.Set();
-                ChangeMyResourceToServer.Instance.OnSuccess += oOnSuccess;
-                ChangeMyResourceToServer.Instance.ChangeInfoFromServer(new List<ChangeInfo> { new ChangeInfo { sResId = "501", sBookId = "B1", sUnitId = "12" } }, "B1");
-                bool bDone = oDone.WaitOne(10000);
-                ChangeMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
+                // A refused move drops its caller's handler, so this success does not run it.
+                bool bRefusedRan = false;
+                ChangeMyResourceToServer.Instance.OnSuccess += () => bRefusedRan = true;
+                ChangeMyResourceToServer.Instance.ClientPostResult("{\"code\":1,\"msg\":\"no\"}");
+                bool bDone = Raised<ChangeMyResourceToServer.ChangeMyResourceSuccess>(h => ChangeMyResourceToServer.Instance.OnSuccess += h,
+                    h => ChangeMyResourceToServer.Instance.OnSuccess -= h,
+                    () => ChangeMyResourceToServer.Instance.ChangeInfoFromServer(new List<ChangeInfo> { new ChangeInfo { sResId = "501", sBookId = "B1", sUnitId = "12" } }, "B1"));
 
                 JsonData oSent = TestData.NextRequest(oServer, "userRes/changeUsersRes");
                 Assert.Equal("B1", (string)oSent["bookId"]);
                 Assert.Equal("501", (string)oSent["jsonData"][0]["resId"]);
                 Assert.Equal("12", (string)oSent["jsonData"][0]["unitId"]);
                 Assert.True(bDone);
+                Assert.False(bRefusedRan);
                 Assert.Equal(12, oStore.GetResBean(501).chapter.id);
                 Assert.Equal(oStore.GetResourcesDic("B1", "12") + "a.mp4", oStore.GetResourceFile(oStore.GetResBean(501)));
                 Assert.Empty(oServer.Requests);
@@ -221,15 +251,16 @@ namespace MagicTeacher.Tests
             oStore.LoadOneBookList("B1", JsonMapper.ToObject(TwoResources()));
             using (Loopback oServer = TestData.Serve((sPath, sBody) => BookList("2026-02-06 09:00:00", Unit(11, "Unit 1", Res(501, "a.mp4", 1, 11)))))
             {
-                AutoResetEvent oDone = new AutoResetEvent(false);
-                RemoveMyResourceToServer.RemoveMyResourceSuccess oOnSuccess = () => oDone.Set();
-                RemoveMyResourceToServer.Instance.OnSuccess += oOnSuccess;
-                RemoveMyResourceToServer.Instance.DeleteUpdateInfoFromServer("502", "B1");
-                bool bDone = oDone.WaitOne(10000);
-                RemoveMyResourceToServer.Instance.OnSuccess -= oOnSuccess;
+                // A refused delete drops its caller's handler, so this success does not run it.
+                bool bRefusedRan = false;
+                RemoveMyResourceToServer.Instance.OnSuccess += () => bRefusedRan = true;
+                RemoveMyResourceToServer.Instance.ClientPostResult("{\"code\":1,\"msg\":\"no\"}");
+                bool bDone = Raised<RemoveMyResourceToServer.RemoveMyResourceSuccess>(h => RemoveMyResourceToServer.Instance.OnSuccess += h,
+                    h => RemoveMyResourceToServer.Instance.OnSuccess -= h, () => RemoveMyResourceToServer.Instance.DeleteUpdateInfoFromServer("502", "B1"));
 
                 Assert.Equal("502", (string)TestData.NextRequest(oServer, "userRes/delUsersRes")["userResIds"]);
                 Assert.True(bDone);
+                Assert.False(bRefusedRan);
                 Assert.Null(oStore.GetResBean(502));
                 Assert.NotNull(oStore.GetResBean(501));
             }
@@ -257,8 +288,27 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void Store_Index_KeepsSavedTimes_AndTakesUpdatesOnlyForKnownBooks()
+        public void Store_Index_SavesNoBooksAsAnEmptyList_TakesNewCatalogueBooks_KeepsSavedTimes_AndUpdatesOnlyHeldBooks()
         {
+            // A first start with no books in the catalogue, then a start after book B8 joined it.
+            List<BookBean> oCatalogue = BookInfoList.GetInstance().bookList;
+            List<BookBean> oKept = new List<BookBean>(oCatalogue);
+            try
+            {
+                oCatalogue.Clear();
+                File.Delete(IndexFile());
+                Store().LoadAllLocalCachedData();
+                oCatalogue.Add(new BookBean("B8", "八年级上"));
+                Store().LoadAllLocalCachedData();
+            }
+            finally
+            {
+                oCatalogue.Clear();
+                oCatalogue.AddRange(oKept);
+            }
+            Assert.Equal("0000-00-00 00:00:00", Store().GetBook("B8").maxUpdateTime);
+            Assert.Equal("B8", (string)Store().GetBookInfoJson()["bookInfo"][0]["bookId"]);
+
             MyResourcesContainer oStore = SavedIndex(Book("B1", "2026-01-01 00:00:00"));
             Assert.Equal("2026-01-01 00:00:00", oStore.GetBook("B1").maxUpdateTime);
 
