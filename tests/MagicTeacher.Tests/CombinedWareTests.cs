@@ -3,21 +3,26 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using BraneTor;
 using BraneTor.UserData;
 using LitJson;
 using MagicTeacher.CombinedWare;
 using MagicTeacher.Models.Utils.Beans;
+using MagicTeacher.MyResources;
 using MagicTeacher.Src.Business.ThumbsUp;
+using UploadManage;
 using Xunit;
 
 namespace MagicTeacher.Tests
 {
     /// <summary>
-    /// Combined courseware: list sync, create, edit, like and delete, with server replies from a
-    /// loopback listener on 127.0.0.1. Wares carry no resolved materials: resolving one reaches
-    /// MyResourcesContainer, whose view-typed field cannot load without WPF.
+    /// Combined courseware: list sync, create, edit, like, delete, make public, design and video
+    /// upload, download all and the lesson folder, with server replies from a loopback listener
+    /// on 127.0.0.1. Materials that must resolve are the user's own resources (MyResourcesTests' builders).
     /// </summary>
     public class CombinedWareTests
     {
@@ -74,6 +79,38 @@ namespace MagicTeacher.Tests
                 "\"contentJson\":[]}";
         }
 
+        /// <summary>
+        /// A saved ware of unit 501 whose materials are the user's resources of unit 51, one per
+        /// file name, stored with their files at sBaseUrl + name.
+        /// </summary>
+        private static CombinedWareBean WareOfResources(string sBaseUrl, params string[] arrNames)
+        {
+            List<string> arrRes = new List<string>();
+            CombinedWareBean oBean = new CombinedWareBean(501, "60", "下载课", "李老师", 1, "", "", CombinedWareBean.IsOpen);
+            for (int i = 0; i < arrNames.Length; i++)
+            {
+                arrRes.Add(MyResourcesTests.Res(601 + i, arrNames[i], 1, 51).Replace("http://res.example/7/", sBaseUrl));
+                oBean.AddElement(new LessonMaterial((601 + i).ToString(), LessonMaterialType.UserResource));
+            }
+            MyResourcesContainer.Instance.LoadAllLocalCachedData();
+            MyResourcesContainer.Instance.LoadOneBookList(BookId, JsonMapper.ToObject("{\"data\":{\"unitIds\":{" + MyResourcesTests.Unit(51, "Unit 1", arrRes.ToArray()) + "}}}"));
+            return oBean;
+        }
+
+        /// <summary>
+        /// How the download of every material of the ware ends.
+        /// </summary>
+        private static string DownloadAll(CombinedWareBean oBean)
+        {
+            string sResult = null;
+            ManualResetEvent oEnd = new ManualResetEvent(false);
+            CombinedwareDownloadCtr oCtr = new CombinedwareDownloadCtr(oBean);
+            oCtr.OnDownloadAllEnd += s => { sResult = s; oEnd.Set(); };
+            oCtr.PrepareDownload();
+            oEnd.WaitOne(15000);
+            return sResult;
+        }
+
         private static CombinedWareBean NewBean(int nUnitId, string sTitle)
         {
             CombinedWareBean oBean = new CombinedWareBean(nUnitId, sTitle, "李老师", 1, "简介", CombinedWareBean.IsOpen);
@@ -108,14 +145,25 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void UpdatedBookList_MarksOnlyKnownBooks()
+        public void UpdatedBookList_MarksHeldAndNewCatalogueBooks_ARefusalEndsTheUpdate()
         {
-            CombinedWareDataCntr.instance.GetUpdateBookIds().Clear();
+            // Book cwb2 joins the catalogue after the index was seeded: the next load takes it in.
+            BookInfoList.GetInstance().bookList.Add(new BookBean("cwb2", "七年级下"));
+            CombinedWareDataCntr.instance.LoadAllLocalCachedData();
+            BookInfoList.GetInstance().bookList.RemoveAt(BookInfoList.GetInstance().bookList.Count - 1);
             CombinedWareDataCntr.instance.UpdateBookInfoFromServer(JsonMapper.ToObject(
-                "[{\"bookId\":\"" + BookId + "\",\"maxUpdateTime\":\"2026-12-02 00:00:00\"},{\"bookId\":\"nobook\",\"maxUpdateTime\":\"2026-12-02 00:00:00\"}]"));
+                "[{\"bookId\":\"" + BookId + "\",\"maxUpdateTime\":\"2026-12-02 00:00:00\"},{\"bookId\":\"cwb2\",\"maxUpdateTime\":\"2026-12-02 00:00:00\"}," +
+                "{\"bookId\":\"nobook\",\"maxUpdateTime\":\"2026-12-02 00:00:00\"}]"));
 
-            Assert.Equal(new List<string> { BookId }, CombinedWareDataCntr.instance.GetUpdateBookIds());
+            Assert.Equal(new List<string> { BookId, "cwb2" }, CombinedWareDataCntr.instance.GetUpdateBookIds());
             CombinedWareDataCntr.instance.GetUpdateBookIds().Clear();
+            // A refused own or open book list ends the update, which unlocks the tab.
+            foreach (string sType in new[] { "getUpdatedBookList", "getUpdatedOpenBookList" })
+            {
+                CombinedWareToServer.GetInstance().isUpdateEnd = false;
+                CombinedWareToServer.GetInstance().ClientPostResult("{\"type\":\"" + sType + "\",\"code\":1,\"msg\":\"busy\"}");
+                Assert.True(CombinedWareToServer.GetInstance().isUpdateEnd);
+            }
         }
 
         [Fact]
@@ -241,6 +289,105 @@ namespace MagicTeacher.Tests
             Assert.Equal("44", (string)oRequest["combinationIds"]);
             Assert.Equal(BookId, (string)oRequest["bookId"]);
             Assert.Null(CombinedWareDataCntr.instance.GetCombinedWare("44"));
+        }
+
+        [Fact]
+        public void MakePublic_SendsTheFlagAndTakesTheStateFromTheReply()
+        {
+            CombinedWareBean oBean = new CombinedWareBean(501, "45", "课", "李老师", 1, "", "", 2);
+            string sMsg = null;
+            ManualResetEvent oDone = new ManualResetEvent(false);
+            CombinedWareEditorToServer oToServer = new CombinedWareEditorToServer();
+            oToServer.OnSetSuccess += (b, s, bAudit) => { sMsg = s; oDone.Set(); };
+
+            using (Loopback oServer = Serve(oReq => "{\"type\":\"setCombinationStatus\",\"code\":0,\"msg\":\"ok\",\"data\":{\"isOpen\":3}}"))
+            {
+                oToServer.SetOpenStatus2Server(oBean, 1);
+
+                JsonData oSent = TestData.NextRequest(oServer, "setCombinationStatus");
+                Assert.Equal("45", (string)oSent["combinationId"]);
+                Assert.Equal("1", (string)oSent["isOpen"]);
+                Assert.True(oDone.WaitOne(10000));
+            }
+            Assert.Equal(3, oBean.openFlag);
+            Assert.Equal("感谢辛勤的园丁！审核通过后其他老师可见", sMsg);
+        }
+
+        [Fact]
+        public void UploadDesignAndVideo_StoresTheFilesAndSetsTheirUrls()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "mt-cw-upload-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(sDir);
+            string sOldRoot = Environment.GetEnvironmentVariable("QINIU_LOCAL_ROOT");
+            Environment.SetEnvironmentVariable("QINIU_LOCAL_ROOT", Path.Combine(sDir, "store"));
+            CombinedWareBean oBean = new CombinedWareBean(501, "46", "课", "李老师", 1, "", "", 2);
+            List<string> arrSet = new List<string>();
+            CountdownEvent oDone = new CountdownEvent(2);
+            CombinedWareEditorToServer oToServer = new CombinedWareEditorToServer();
+            oToServer.OnSetSuccess += (b, sUrl, bAudit) => { arrSet.Add(sUrl + " " + bAudit); oDone.Signal(); };
+
+            using (Loopback oServer = Serve(oReq => "{\"type\":\"" + (string)oReq["type"] + "\",\"code\":0,\"msg\":\"\",\"auditMsg\":1}"))
+            {
+                // As the details view does: the file goes to storage, then its URL to the ware.
+                File.WriteAllText(Path.Combine(sDir, "design.pdf"), "design");
+                string sDesign = Uploader.UploadFile(Path.Combine(sDir, "design.pdf"), UserId)[1];
+                oToServer.SetDesignUrl2Server(oBean, sDesign);
+                Assert.Equal(sDesign, (string)TestData.NextRequest(oServer, "setCombinationDesign")["design"]);
+                File.WriteAllText(Path.Combine(sDir, "lesson.mp4"), "video");
+                string sVideo = Uploader.UploadFile(Path.Combine(sDir, "lesson.mp4"), UserId)[1];
+                oToServer.SetVideoUrl2Server(oBean, sVideo);
+                Assert.Equal(sVideo, (string)TestData.NextRequest(oServer, "setCombinationVideo")["video"]);
+                Assert.True(oDone.Wait(10000));
+
+                Environment.SetEnvironmentVariable("QINIU_LOCAL_ROOT", sOldRoot);
+                Assert.Equal(new List<string> { sDesign + " True", sVideo + " True" }, arrSet);
+                Assert.Equal("design", File.ReadAllText(Path.Combine(sDir, "store", "example-bucket", new Uri(sDesign).AbsolutePath.TrimStart('/'))));
+                Assert.Equal("video", File.ReadAllText(Path.Combine(sDir, "store", "example-bucket", new Uri(sVideo).AbsolutePath.TrimStart('/'))));
+            }
+            Directory.Delete(sDir, true);
+        }
+
+        [Fact]
+        public void DownloadAll_EveryFileArrives_OrAnUnreachableOneEndsInError()
+        {
+            using (Loopback oServer = TestData.Serve((sPath, sBody) => "file " + sPath))
+            {
+                CombinedWareBean oBean = WareOfResources(oServer.Url + "files/", "a601.mp4", "b602.pptx");
+
+                Assert.Equal("All", DownloadAll(oBean));
+                Assert.Equal("file /files/a601.mp4", File.ReadAllText(oBean.elements[0].localFile));
+                Assert.Equal("file /files/b602.pptx", File.ReadAllText(oBean.elements[1].localFile));
+            }
+            TcpListener oPort = new TcpListener(IPAddress.Loopback, 0);
+            oPort.Start();
+            int nPort = ((IPEndPoint)oPort.LocalEndpoint).Port;
+            oPort.Stop();
+            CombinedWareBean oUnreachable = WareOfResources("http://127.0.0.1:" + nPort + "/files/", "c601.mp4");
+
+            Assert.Equal("Error", DownloadAll(oUnreachable));
+            Assert.False(File.Exists(oUnreachable.elements[0].localFile));
+        }
+
+        [Fact]
+        public void LessonFolder_AddsRefusesADuplicateDeletesAndSaves()
+        {
+            // TryAddMaterial takes a UIElement that Mono cannot load: the add it makes without one
+            // (AddMaterial) and the duplicate check it refuses on (ExistSameMaterial).
+            LessonMaterialWarehouse oFolder = LessonMaterialWarehouse.GetInstance();
+            MethodInfo oAdd = typeof(LessonMaterialWarehouse).GetMethod("AddMaterial", BindingFlags.NonPublic | BindingFlags.Instance);
+            oAdd.Invoke(oFolder, new object[] { new LessonMaterial("901", LessonMaterialType.CourseWare, "", "") });
+            oAdd.Invoke(oFolder, new object[] { new LessonMaterial("902", LessonMaterialType.CourseWare, "", "") });
+
+            Assert.True(oFolder.ExistSameMaterial(new LessonMaterial("901", LessonMaterialType.CourseWare, "", "")));
+            Assert.False(oFolder.ExistSameMaterial(new LessonMaterial("901", LessonMaterialType.Microlecture, "", "")));
+            // As a new combination does with the materials it accepted.
+            oFolder.Delete(new LessonMaterial("901", LessonMaterialType.CourseWare, "", ""));
+
+            Assert.Equal(-1, oFolder.Find(new LessonMaterial("901", LessonMaterialType.CourseWare, "", "")));
+            JsonData oSaved = JsonMapper.ToObject(File.ReadAllText(EnvironmentPath.persistentCombinedWarePath + "/" + UserId + "/LessonMaterials.json"))["list"];
+            Assert.Equal(1, oSaved.Count);
+            Assert.Equal("902", (string)oSaved[0]["id"]);
+            oFolder.Delete(new LessonMaterial("902", LessonMaterialType.CourseWare, "", ""));
         }
     }
 }
