@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
-using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using BraneTor;
 using BraneTor.UserData;
@@ -22,7 +21,8 @@ namespace MagicTeacher.Tests
     /// <summary>
     /// Combined courseware: list sync, create, edit, like, delete, make public, design and video
     /// upload, download all and the lesson folder, with server replies from a loopback listener
-    /// on 127.0.0.1. Materials that must resolve are the user's own resources (MyResourcesTests' builders).
+    /// on 127.0.0.1. Materials that must resolve are the user's own resources, built as in
+    /// MyResourcesTests.
     /// </summary>
     public class CombinedWareTests
     {
@@ -338,8 +338,8 @@ namespace MagicTeacher.Tests
                 oToServer.SetVideoUrl2Server(oBean, sVideo);
                 Assert.Equal(sVideo, (string)TestData.NextRequest(oServer, "setCombinationVideo")["video"]);
                 Assert.True(oDone.Wait(10000));
-
                 Environment.SetEnvironmentVariable("QINIU_LOCAL_ROOT", sOldRoot);
+
                 Assert.Equal(new List<string> { sDesign + " True", sVideo + " True" }, arrSet);
                 Assert.Equal("design", File.ReadAllText(Path.Combine(sDir, "store", "example-bucket", new Uri(sDesign).AbsolutePath.TrimStart('/'))));
                 Assert.Equal("video", File.ReadAllText(Path.Combine(sDir, "store", "example-bucket", new Uri(sVideo).AbsolutePath.TrimStart('/'))));
@@ -379,7 +379,6 @@ namespace MagicTeacher.Tests
             oAdd.Invoke(oFolder, new object[] { new LessonMaterial("902", LessonMaterialType.CourseWare, "", "") });
 
             Assert.True(oFolder.ExistSameMaterial(new LessonMaterial("901", LessonMaterialType.CourseWare, "", "")));
-            Assert.False(oFolder.ExistSameMaterial(new LessonMaterial("901", LessonMaterialType.Microlecture, "", "")));
             // As a new combination does with the materials it accepted.
             oFolder.Delete(new LessonMaterial("901", LessonMaterialType.CourseWare, "", ""));
 

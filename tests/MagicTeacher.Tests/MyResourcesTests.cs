@@ -57,6 +57,9 @@ namespace MagicTeacher.Tests
             return bRaised;
         }
 
+        /// <summary>
+        /// The sync at login: true when its round ends within ten seconds.
+        /// </summary>
         private static bool RoundEnds()
         {
             return Raised<GetBookResourceToServer.MyResourcesDataEnd>(h => GetBookResourceToServer.Instance.OnMyResourcesDataEnd += h,
