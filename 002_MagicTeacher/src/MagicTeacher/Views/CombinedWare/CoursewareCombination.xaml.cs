@@ -841,7 +841,8 @@ namespace MagicTeacher.Views.CombinedWare
                         }
                     }
 
-                    List<string> oUnitList = this.GetUnitChapterNameListByBookId(m_CurrentBookID);
+                    // The widget matches this list by unit name, as for the first book above.
+                    List<string> oUnitList = oCombinedWareChapterBean.Select(c => c.name).ToList();
                     wdgBookUnit.SetUnitChapterNameList(oUnitList, m_CurrentBookID);
                 }
             }

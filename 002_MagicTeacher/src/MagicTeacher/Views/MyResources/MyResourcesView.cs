@@ -166,7 +166,7 @@ namespace MagicTeacher.Views.MyResources
                         MyResourcesBean resourceItem = resourcesBeanBeans[k];
                             
                         item2.Margin = new Thickness(25.0, 0.0, 17.0, 0.0);
-                        // This back reference lets the item remove itself through DelectChild.
+                        // The item removes itself from the panel that holds it (DeleCurtItem), not through this back reference.
                         item2.m_MyResourcesView = this;
                         item2.InitData(resourceItem);
                         this.stpLoadItem.Children.Add(item2);
