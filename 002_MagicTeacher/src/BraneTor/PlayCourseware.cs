@@ -329,9 +329,9 @@ namespace BraneTor
                     {
                         return;
                     }
-                    // A connection error shows the warning and stops the download. Exceptions here
-                    // are only logged, so the render loop keeps running.
-                    if (m_DownloadResourcesCtr.curConnectState == HttpConnectState.Error)
+                    // A connection error or a missing file shows the warning and stops the download.
+                    // Exceptions here are only logged, so the render loop keeps running.
+                    if (m_DownloadResourcesCtr.curConnectState == HttpConnectState.Error || m_DownloadResourcesCtr.curConnectState == HttpConnectState.NotFound)
                     {
                         DownloadNetWarning.instance.ShowWarningDownFalse();
                         StopDownload();

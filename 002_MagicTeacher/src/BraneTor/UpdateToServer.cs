@@ -95,7 +95,7 @@ namespace BraneTor
             {
                 if (m_CurDownloadType == DownloadType.Str)
                 {
-                    if (sMsg.Equals("Error"))
+                    if (sMsg.Equals("Error") || sMsg.Equals("NotFound"))
                     {
                         GetRequestError();
                         return;
@@ -108,7 +108,7 @@ namespace BraneTor
 
                 if (m_CurDownloadType == DownloadType.DataFile)
                 {
-                    if (sMsg.Equals("Error"))
+                    if (sMsg.Equals("Error") || sMsg.Equals("NotFound"))
                     {
                         PromptingUser.Instance.ShowImageLine("下载更新错误！", 3);
                         return;

@@ -39,7 +39,7 @@ namespace MagicTeacher
 
         void m_DownloadManager_OnDownloadEnd(string sMsg)
         {
-            if(sMsg.Equals("Error"))
+            if(sMsg.Equals("Error") || sMsg.Equals("NotFound"))
             {
                 ErrorPrompt();
             }

@@ -145,7 +145,7 @@ namespace MagicTeacher.CombinedWare
         {
             // StopDownload clears m_IsLoading, so the failure warning is shown once rather than
             // every frame.
-            if (m_IsLoading == true && m_DownloadResourcesCtr.curConnectState == HttpConnectState.Error)
+            if (m_IsLoading == true && (m_DownloadResourcesCtr.curConnectState == HttpConnectState.Error || m_DownloadResourcesCtr.curConnectState == HttpConnectState.NotFound))
             {
                 DownloadNetWarning.instance.ShowWarningDownFalse();
                 StopDownload();

@@ -291,8 +291,8 @@ namespace MagicTeacher.Views.MyResources
                         break;
                     case MyResourcesElementType.CompanionPPT:                                
                         // For a PPT the play copy is used when present. Otherwise it is downloaded
-                        // first, and a callback value of "Error" skips registering the temp pair,
-                        // updating the icon and opening the file.
+                        // first, and a callback value of "Error" or "NotFound" skips registering the temp
+                        // pair, updating the icon and opening the file.
                         if (FileHelper.FileExists(m_PlayPath))
                         {
                             PptOperator.GetInstance().OpenFile(m_PlayPath, false);
@@ -301,7 +301,7 @@ namespace MagicTeacher.Views.MyResources
                         {
                             WPFDowloadManager.GetInstance().DownloadFile(m_Bean.sourceUrl,m_PlayPath,
                                 (string s) => {
-                                if (!s.Equals("Error")) {
+                                if (!s.Equals("Error") && !s.Equals("NotFound")) {
                                     TempManager.Instance.AddTempleInfo(m_PlayPath, m_DownloadPath);
                                     ChangeDownloadedIcon();
                                     OpenPpt(m_PlayPath);
