@@ -170,8 +170,8 @@ namespace BraneTor
                     int receiveNumber = myClientSocket.Receive(m_Result);
                     LogHelper.Log("收到消息了");
                     // A zero-byte read means the peer closed. The code also treats a socket that
-                    // polls readable within 100 microseconds as disconnected.
-                    if (receiveNumber == 0 || myClientSocket.Poll(100, SelectMode.SelectRead))
+                    // polls readable within 100 microseconds with no data available as disconnected.
+                    if (receiveNumber == 0 || (myClientSocket.Poll(100, SelectMode.SelectRead) && myClientSocket.Available == 0))
                     {
                         string str = "客户端：" + myClientSocket.RemoteEndPoint + "断开了连接！";
 
