@@ -19,6 +19,8 @@ namespace BraneTor
         private int m_CurNum = 1;
         public string m_ProgressText{set;get;}
         private RotateProgressWindow m_ProgressWindow;//加载进度图
+        private readonly object m_CreateLock = new object();
+        private bool m_WindowRequested;
         public DownloadNetWarning()
         {
 
@@ -71,6 +73,10 @@ namespace BraneTor
                 builder.Append("(");
             }
             m_ProgressText = builder.ToString();
+            lock (m_CreateLock)
+            {
+                m_WindowRequested = true;
+            }
             // Creation is posted with BeginInvoke, so m_ProgressWindow stays null until the
             // dispatcher runs it. UpdateDownloadProgress does nothing until then.
             if (m_ProgressWindow == null)
@@ -78,10 +84,18 @@ namespace BraneTor
                 System.Windows.Threading.Dispatcher dis = MainWindow.instance.Dispatcher;
                 dis.BeginInvoke(new Action(() =>
                 {
-                    m_ProgressWindow = new RotateProgressWindow();
+                    RotateProgressWindow window;
+                    lock (m_CreateLock)
+                    {
+                        if (!m_WindowRequested || m_ProgressWindow != null)
+                        {
+                            return;
+                        }
+                        window = m_ProgressWindow = new RotateProgressWindow();
+                    }
                     // Same lock object that UpdateDownloadProgress and EndDownload use around the
                     // window.
-                    lock (m_ProgressWindow)
+                    lock (window)
                     {
                         // Exceptions from showing the window are swallowed, and the window stays
                         // assigned.
@@ -156,6 +170,10 @@ namespace BraneTor
         {
             #region
             m_CurNum = 1;
+            lock (m_CreateLock)
+            {
+                m_WindowRequested = false;
+            }
             if (m_ProgressWindow != null)
             {
                 lock (m_ProgressWindow)
