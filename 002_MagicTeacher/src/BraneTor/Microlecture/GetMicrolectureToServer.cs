@@ -112,8 +112,8 @@ namespace BraneTor.Microlecture
                 }
                 if (jd == null)
                 {
-                    // An unparseable response returns before the local fallback below, so the end
-                    // event is not raised on this path.
+                    // An unparseable response falls back to local files, which raises the end event.
+                    LoadFromLocalFile();
                     return;
                 }
                 if (jd["code"].ToString() == "0")
@@ -169,8 +169,8 @@ namespace BraneTor.Microlecture
                 }
             }
             // If every updated book is invalid, no callback will come, so the local load runs
-            // here. With no updated books at all, neither branch loads.
-            if (updatedBooks.Count != 0 && m_BookCount == 0)
+            // here. The same holds with no updated books at all.
+            if (m_BookCount == 0)
             {
                 LoadFromLocalFile();
             }
