@@ -128,6 +128,7 @@ namespace BraneTor
                     m_IsLoading = false;
                     StopDownload();
                     BraneTor.DownloadNetWarning.instance.EndDownload();
+                    MagicTeacher.MainWindow.instance.SetHitTestVisible(true);
                 }
                 System.Windows.Threading.Dispatcher dis = System.Windows.Threading.Dispatcher.CurrentDispatcher;
                 // Posted to run on a later dispatcher pass rather than inside the Rendering
@@ -185,6 +186,11 @@ namespace BraneTor
             {
                 //xp系统上不加载AR课件
                 PromptingUser.Instance.ShowImageLine("操作系统版本过低，无法使用本课件", 3);
+                return;
+            }
+
+            if (m_IsLoading && m_CoursewareBean != null && m_CoursewareBean.realID.Equals(subBookInfo.realID))
+            {
                 return;
             }
 
@@ -329,12 +335,15 @@ namespace BraneTor
                     {
                         return;
                     }
-                    // A connection error or a missing file shows the warning and stops the download.
+                    // A connection error or a missing file shows the warning, stops the download,
+                    // closes the progress window and gives input back to the main window.
                     // Exceptions here are only logged, so the render loop keeps running.
                     if (m_DownloadResourcesCtr.curConnectState == HttpConnectState.Error || m_DownloadResourcesCtr.curConnectState == HttpConnectState.NotFound)
                     {
                         DownloadNetWarning.instance.ShowWarningDownFalse();
                         StopDownload();
+                        DownloadNetWarning.instance.EndDownload();
+                        MagicTeacher.MainWindow.instance.SetHitTestVisible(true);
                     }
                 }
                 catch (Exception ex)
