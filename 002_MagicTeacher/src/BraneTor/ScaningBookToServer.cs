@@ -32,6 +32,10 @@ namespace BraneTor
                 JsonData jd = JsonMapper.ToObject(sResult);
                 ReadJson(jd);
             }
+            else if (LostSum())
+            {
+                m_WaitSecondHelper.StartWaitTimer(2, WaitTimeEnd);
+            }
         }
 
         bool LostSum()
