@@ -63,6 +63,7 @@ namespace BraneTor
         public void SendUpdateAfterLogin()
         {
 
+            m_CurDownloadType = DownloadType.Str;
             PublisherTypeEnum oPublisherType = ChangeToServerUrl.PublisherType;
             string version = ApplicationInfo.version;
             string userId = UserMsgToServer.Instance.userInfo.appUserID;
