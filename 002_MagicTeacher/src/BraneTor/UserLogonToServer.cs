@@ -190,6 +190,7 @@ namespace BraneTor
         /// </summary>
         public void CheckAppUserPost()
         {
+            m_CheckUserSource = "";
             UserMsgPost(m_UserMsgToServer.userInfo, "check");
         }
         public void CheckUserPhonePost(UserInfo userInfo, string sSource = "")
