@@ -108,6 +108,10 @@ namespace Download
                 FileHelper.WriteText(m_LocalPath, sMsg);
                 MsgBuilderOverEx();
             }
+            else
+            {
+                MsgBuilderOverEx();
+            }
         }
         /// <summary>
         /// 根据下载文件消息创建下载队列
