@@ -146,6 +146,7 @@ namespace Download
             m_DownloadUrlList.Clear();
             m_ResourceIndex = 0;
             resourcesNum = 0;
+            m_DownloadError = false;
         }
         /// <summary>
         /// 设置下载信息列表
