@@ -69,16 +69,15 @@ public class GAMsgNotReachable
 		if (!isHaveCurMsg)
 			return;
 
-		// Current messages are joined with no separator and sent as one post. For example, "a" and
-		// "b" become "ab".
+		// Current messages are sent one post each. For example, "a" and "b" become two posts.
 		string strPre = "";
 		for (int i = 0; i < m_CurMsgList.Count; i++)
 		{
-			strPre += m_CurMsgList[i];
-		}
-		if (!string.IsNullOrEmpty(strPre))
-		{
-			SendMsg(strPre);
+			strPre = m_CurMsgList[i];
+			if (!string.IsNullOrEmpty(strPre))
+			{
+				SendMsg(strPre);
+			}
 		}
 
 		// This also clears the local list and deletes the file.
