@@ -35,7 +35,16 @@ namespace MagicTeacher
             string sData = FileHelper.ReadText(sPath);
             if (!string.IsNullOrEmpty(sData))
             {
-                JsonData jsonObj = JsonMapper.ToObject(sData);
+                JsonData jsonObj;
+                try
+                {
+                    jsonObj = JsonMapper.ToObject(sData);
+                }
+                catch (Exception)
+                {
+                    hasUserData = false;
+                    return;
+                }
                 JsonData jsonDatal = jsonObj;
                 ReadJsonData(jsonDatal);
             }else{hasUserData = false;}
@@ -50,25 +59,25 @@ namespace MagicTeacher
                 if (sCode == "0")
                 {
                     string sId = "";
-                    if (jsonDatal["data"]["result"]["app_user_id"] != null)
+                    if (JsonHelpTool.JsonDataContainsKey(jsonDatal["data"]["result"], "app_user_id") && jsonDatal["data"]["result"]["app_user_id"] != null)
                     {
                         sId = jsonDatal["data"]["result"]["app_user_id"].ToString();
                     }
 
                     string sWX_name = "";
-                    if (jsonDatal["data"]["result"]["app_user_wechatname"] != null)
+                    if (JsonHelpTool.JsonDataContainsKey(jsonDatal["data"]["result"], "app_user_wechatname") && jsonDatal["data"]["result"]["app_user_wechatname"] != null)
                     {
                         sWX_name = jsonDatal["data"]["result"]["app_user_wechatname"].ToString();
                     }
 
                     string sPhone = "";
-                    if (jsonDatal["data"]["result"]["app_user_phone"] != null)
+                    if (JsonHelpTool.JsonDataContainsKey(jsonDatal["data"]["result"], "app_user_phone") && jsonDatal["data"]["result"]["app_user_phone"] != null)
                     {
                         sPhone = jsonDatal["data"]["result"]["app_user_phone"].ToString();
                     }
 
                     string sUser_name = "";
-                    if (jsonDatal["data"]["result"]["user_info_nickname"] != null)
+                    if (JsonHelpTool.JsonDataContainsKey(jsonDatal["data"]["result"], "user_info_nickname") && jsonDatal["data"]["result"]["user_info_nickname"] != null)
                     {
                         sUser_name = jsonDatal["data"]["result"]["user_info_nickname"].ToString();
                     }
