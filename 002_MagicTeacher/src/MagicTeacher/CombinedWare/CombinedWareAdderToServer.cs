@@ -7,8 +7,8 @@ namespace MagicTeacher.CombinedWare
 {
     /// <summary>
     /// Sends added entries with one addCourseCombination request per textbook, then rebuilds the
-    /// cache from the reply. The callbacks receive m_WareBeans, which holds only the batch sent
-    /// last.
+    /// cache from the reply. The callbacks receive the batch of the book that the reply belongs
+    /// to.
     /// </summary>
     public class CombinedWareAdderToServer : IClientPost
     {
@@ -61,7 +61,7 @@ namespace MagicTeacher.CombinedWare
             bool bRes = false;
             string sBookID = "";
             // An empty reply skips this block and ends in the failure branch. A reply that does
-            // not parse returns early, and neither callback fires.
+            // not parse refreshes the view, reports failure and returns early.
             if (!String.IsNullOrEmpty(sRes))
             {
                 JsonData oJson = null;
@@ -75,6 +75,11 @@ namespace MagicTeacher.CombinedWare
                 }
                 if (oJson == null)
                 {
+                    CombinedWareDataCntr.instance.RefreshData();
+                    if (OnFailed != null)
+                    {
+                        OnFailed(this.m_WareBeans);
+                    }
                     return;
                 }
                 // Code 0 means success. The reply's data must then carry bookId and maxUpdateTime
@@ -188,12 +193,13 @@ namespace MagicTeacher.CombinedWare
                 string sHttp = ChangeToServerUrl.GetNewUrl() + API_AddCourseCombination;
 
                 //需要记录当前的json对象信息
-                m_WareBeans.Clear();
-                // The list is cleared before each send, so after the loop it holds only the last
-                // book's beans.
-                m_WareBeans.AddRange(oDic_Book2CombinedBeans[oItemData.Key]);
-                // Passing this makes ClientPostResult receive the reply.
-                ClientToServer.Instance.SendMsg(sHttp, sSend, this, null);
+                // Each book's reply goes to its own adder, which holds that book's beans and
+                // passes its callbacks on to this one.
+                CombinedWareAdderToServer oAdder = new CombinedWareAdderToServer();
+                oAdder.m_WareBeans.AddRange(oDic_Book2CombinedBeans[oItemData.Key]);
+                oAdder.OnSuccess += (oBeans) => { if (OnSuccess != null) OnSuccess(oBeans); };
+                oAdder.OnFailed += (oBeans) => { if (OnFailed != null) OnFailed(oBeans); };
+                ClientToServer.Instance.SendMsg(sHttp, sSend, oAdder, null);
             }
         }
 
