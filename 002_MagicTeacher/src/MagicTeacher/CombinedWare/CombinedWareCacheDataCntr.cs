@@ -130,6 +130,7 @@ namespace MagicTeacher.CombinedWare
             oWareJson["isShowKnowledge"] = oWareBean.isShowKnowledgeFlag;
 
             oWareJson["contentJson"] = new JsonData();
+            oWareJson["contentJson"].SetJsonType(JsonType.Array);
             for (int i = 0; i < oWareBean.elements.Count; i++)
             {
                 JsonData oElementJson = new JsonData();
