@@ -206,13 +206,15 @@ namespace MagicTeacher.CombinedWare
             {
                 // The edited entries are now in the server list, so their local cache copies are
                 // dropped.
-                CombinedWareDataCntr.instance.cacheData.Delete(m_WareBeans);
+                List<CombinedWareBean> oBookBeans = m_WareBeans.Where(b => b.bookId == sBookID).ToList();
+                m_WareBeans.RemoveAll(b => b.bookId == sBookID);
+                CombinedWareDataCntr.instance.cacheData.Delete(oBookBeans);
                 CombinedWareDataCntr.instance.RefreshData();
                 if (OnSuccess != null)
                 {
                     // Same audit rule as the set handlers: true only when auditMsg equals 1.
                     bool IsNeedAudit = (oJson.Contains(API_Field_AuditMsg) && (int)oJson[API_Field_AuditMsg] == 1) ? true : false;
-                    OnSuccess(m_WareBeans, IsNeedAudit);
+                    OnSuccess(oBookBeans, IsNeedAudit);
                 }
             }
             else
@@ -325,6 +327,7 @@ namespace MagicTeacher.CombinedWare
             }
 
             //再遍历Dic进行打包发送
+            m_WareBeans.Clear();
             foreach (KeyValuePair<string, List<JsonData>> oItemData in oDic_Book2Combined)
             {
                 //构造整个要传送的json数据信息
@@ -344,8 +347,7 @@ namespace MagicTeacher.CombinedWare
                 string sHttp = ChangeToServerUrl.GetNewUrl() + API_EditCourseCombination;
 
                 //需要记录当前的json对象信息
-                m_WareBeans.Clear();
-                // This is cleared per send, so the edit reply reports only the last book's beans.
+                // Each book's beans are kept until its reply picks them out by bookId.
                 m_WareBeans.AddRange(oDic_Book2CombinedBeans[oItemData.Key]);
                 ClientToServer.Instance.SendMsg(sHttp, sSend, this, null);
             }
