@@ -55,8 +55,7 @@ namespace MagicTeacher.CombinedWare
         {
             bool bRes = false;
             string sBookID = "";
-            // An empty reply reports failure. A reply that does not parse returns with no
-            // callback.
+            // An empty reply reports failure. A reply that does not parse also reports failure.
             if (!String.IsNullOrEmpty(sRes))
             {
                 JsonData oJson = null;
@@ -67,6 +66,10 @@ namespace MagicTeacher.CombinedWare
                 catch (System.Exception)
                 {
                     oJson = null;
+                    if (OnFailed != null)
+                    {
+                        OnFailed();
+                    }
                     return;
                 }
                 if (oJson == null)
