@@ -56,9 +56,14 @@ namespace MagicTeacher.CombinedWare
 
         /// <summary>
         /// When true, each combination-list reply counts toward finishing the whole-library pass.
-        /// Single-book requests set it false so their replies leave the counters alone.
+        /// Single-book requests set it false when no pass is pending; otherwise their replies
+        /// are added to the pass count.
         /// </summary>
         private bool m_UpdateAllBook = true;
+        /// <summary>
+        /// Single-book requests sent outside a pass whose replies have not yet arrived.
+        /// </summary>
+        private int m_UpBookPendingSingle;
         private bool m_UpdateAllSharedBook = true;
 
         /// <summary>
@@ -158,6 +163,10 @@ namespace MagicTeacher.CombinedWare
 
                             isUpdateEnd = true;
                         }
+                    }
+                    else if (m_UpBookPendingSingle > 0)
+                    {
+                        m_UpBookPendingSingle--;
                     }
                 }
                 else if (sType.Equals(API_GetOpenBookCombinationList))
@@ -289,9 +298,17 @@ namespace MagicTeacher.CombinedWare
 
         public void GetCombinedwaresByBook(string sBookId)
         {
-            // This reply must not advance m_UpBookSum. The flag stays false until a full update
-            // finds changed books again.
-            m_UpdateAllBook = false;
+            // While a pass is pending this reply is counted with it. Otherwise the flag stays
+            // false until a full update finds changed books again.
+            if (m_UpdateAllBook && m_UpBookSum < m_UpBookCount)
+            {
+                m_UpBookCount++;
+            }
+            else
+            {
+                m_UpdateAllBook = false;
+                m_UpBookPendingSingle++;
+            }
 
             JsonData jsonData = new JsonData();
             jsonData[API_Filed_Type] = API_GetBookCombinationList;
@@ -306,9 +323,10 @@ namespace MagicTeacher.CombinedWare
             List<string> updateBookIds = m_DataCntr.GetUpdateBookIds();
 
             // Counters are reset before any request is sent, since replies come back through
-            // ClientPostResult. Count is fixed at the number of ids.
+            // ClientPostResult. Count is the number of ids plus outstanding single-book requests.
             m_UpBookSum = 0;
-            m_UpBookCount = updateBookIds.Count;
+            m_UpBookCount = updateBookIds.Count + m_UpBookPendingSingle;
+            m_UpBookPendingSingle = 0;
 
             for (int i = 0; i < updateBookIds.Count; ++i)
             {
