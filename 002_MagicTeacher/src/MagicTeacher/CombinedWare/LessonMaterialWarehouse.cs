@@ -329,8 +329,11 @@ namespace MagicTeacher.CombinedWare
         /// </summary>
         private void DoAfterDataChange(bool bNeedSave = true)
         {
-            // Writes the file and then raises OnDataChange on every call.
-            SaveData();
+            // Writes the file when asked, and then raises OnDataChange on every call.
+            if (bNeedSave)
+            {
+                SaveData();
+            }
 
             if ( null != onChange )
             {
