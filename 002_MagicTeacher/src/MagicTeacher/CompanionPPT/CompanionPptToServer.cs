@@ -89,8 +89,7 @@ namespace MagicTeacher.CompanionPPT
 
         /// <summary>
         /// Any reply without a newer version (empty, error code, maxId 0 or not above the cache)
-        /// falls back to local files. A reply that fails to parse returns before that fallback, so
-        /// OnPptDataEnd does not fire.
+        /// falls back to local files. A reply that fails to parse also loads from local files.
         /// </summary>
         public void ClientPostResult(string sRes)
         {
@@ -109,6 +108,7 @@ namespace MagicTeacher.CompanionPPT
                 }
                 if (oJsonData == null)
                 {
+                    LoadFromLocalFile();
                     return;
                 }
 
@@ -127,7 +127,7 @@ namespace MagicTeacher.CompanionPPT
                         // new version.
                         m_DataCntr.SaveBookInfo(m_ResponData);
                         DownloadBookJsonData();
-                        m_HasUpdate = true;
+                        m_HasUpdate = m_BookCount > 0;
                     }
                 }
                 else
