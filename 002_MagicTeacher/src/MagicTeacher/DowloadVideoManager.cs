@@ -61,6 +61,10 @@ namespace MagicTeacher
             {
                 FileHelper.WriteText(m_EndPath, "End");
             }
+            else if (FileHelper.FileExists(m_StartPath))
+            {
+                System.IO.File.Delete(m_StartPath);
+            }
         }
         /// <summary>
         /// 停止线程
@@ -70,6 +74,10 @@ namespace MagicTeacher
             if(m_DownloadMgr!=null)
             {
                 m_DownloadMgr.StopAllThread();
+            }
+            if (m_StartPath != null && FileHelper.FileExists(m_StartPath) && !FileHelper.FileExists(m_EndPath))
+            {
+                System.IO.File.Delete(m_StartPath);
             }
         }
 
