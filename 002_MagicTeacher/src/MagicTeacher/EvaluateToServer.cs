@@ -124,9 +124,9 @@ namespace MagicTeacher
             oPostToJsonDes["data"]["unionID"] = BraneTor.UserMsgToServer.Instance.userInfo.unionID;
             oPostToJsonDes["data"]["appUserPhone"] = BraneTor.UserMsgToServer.Instance.userInfo.phoneNum;
 
-            // The body is "userFeedback=" followed by raw JSON text. Unlike the sync requests, it
+            // The body is "userFeedback=" followed by URL-encoded JSON text. Unlike the sync requests, it
             // does not go through SignatureCtrl.
-            string sPostString = "userFeedback="+oPostToJsonDes.ToJson();
+            string sPostString = "userFeedback="+Uri.EscapeDataString(oPostToJsonDes.ToJson());
 
             string url = ChangeToServerUrl.GetUrlForEvaluateTest();
 
