@@ -69,6 +69,7 @@ namespace MagicTeacher
             InitializeComponent();
             //第二步:注册忘记密码修改成功事件
             UserMsgToServer.Instance.userLogonToServer.OnForgetPassRes += new UserLogonToServer.ForgetPassResult(DoForgetPassRes);
+            this.Closed += (s, args) => UserMsgToServer.Instance.userLogonToServer.OnForgetPassRes -= new UserLogonToServer.ForgetPassResult(DoForgetPassRes);
             // DoForgetPassRes uses this helper, so it has to be set here in every constructor
             // path.
             m_WaitSecondHelper = new WaitSecondHelper();
@@ -182,6 +183,7 @@ namespace MagicTeacher
             IntPtr lBsTR = System.Runtime.InteropServices.Marshal.SecureStringToBSTR(pwdPassword.SecurePassword);
             // The secure contents are copied into a plain string only to measure the length.
             String pwdtxt = System.Runtime.InteropServices.Marshal.PtrToStringBSTR(lBsTR);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(lBsTR);
             // Bounds are inclusive: 6 and 12 characters pass, 5 and 13 fail.
             if (pwdtxt.Length >= 6 && pwdtxt.Length <= 12)
             {
@@ -222,6 +224,7 @@ namespace MagicTeacher
         {
             IntPtr lBsTR = System.Runtime.InteropServices.Marshal.SecureStringToBSTR(pwdPassword.SecurePassword);
             String pwdtxt = System.Runtime.InteropServices.Marshal.PtrToStringBSTR(lBsTR);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(lBsTR);
             // The enable flag is recomputed on every keystroke. m_UserPassWord is only stored on
             // LostFocus.
             if (pwdtxt.Length >= 6 && pwdtxt.Length <= 12)
