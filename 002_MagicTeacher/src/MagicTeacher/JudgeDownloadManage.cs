@@ -47,7 +47,15 @@ namespace MagicTeacher
             string sJson = FileHelper.ReadText(m_LocalPath);
             // The JSON is read as an array of objects with a "url" field. Only file existence is
             // checked, and an empty array passes.
-            JsonData oNewVerJsonData = JsonMapper.ToObject(sJson);
+            JsonData oNewVerJsonData = null;
+            try
+            {
+                oNewVerJsonData = JsonMapper.ToObject(sJson);
+            }
+            catch (JsonException)
+            {
+                oNewVerJsonData = null;
+            }
 
             if (oNewVerJsonData == null)
             {
