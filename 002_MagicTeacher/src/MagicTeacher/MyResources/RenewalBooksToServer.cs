@@ -127,15 +127,15 @@ namespace MagicTeacher.MyResources
 
                 if (jSonRes != null)
                 {
-                    // The casts expect code to be a number, and data.bookId and data.maxUpdateTime
-                    // to be strings. A reply with other types throws here, outside the parse try
-                    // block.
+                    // The cast expects code to be a number; data.bookId and data.maxUpdateTime are
+                    // read as text whether sent as strings or numbers. A code of another type
+                    // throws here, outside the parse try block.
                     int iCode = (int)jSonRes[Reply_Code];
                     if (iCode == 0)
                     {
                         //=== 修改本地的书本的最新时间
-                        string sBookId = (string)jSonRes[Reply_Data][Reply_BookID];
-                        string sMaxUpdateTime = (string)jSonRes[Reply_Data][Reply_maxUpdateTime];
+                        string sBookId = jSonRes[Reply_Data][Reply_BookID].ToString();
+                        string sMaxUpdateTime = jSonRes[Reply_Data][Reply_maxUpdateTime].ToString();
                         m_DataCntr.UpdateBookTime(sBookId, sMaxUpdateTime);
 
                         //=== 处理 脚本数据 :=== 更新资源内存数据
