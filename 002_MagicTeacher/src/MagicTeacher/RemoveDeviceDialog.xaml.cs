@@ -93,13 +93,13 @@ namespace MagicTeacher
                     m_DeviceMsgIndex[0] = i;
                     continue;
                 }
-                // iSum counts the other devices. The third one ends the loop, so at most two are
-                // shown. Example: [A, cur, B, C] gives slot 0 = cur, 1 = A, 2 = B. With [A, B, C,
-                // cur], cur is never reached.
+                // iSum counts the other devices. The third and later ones are skipped, so at most two
+                // are shown. Example: [A, cur, B, C] gives slot 0 = cur, 1 = A, 2 = B. With [A, B, C,
+                // cur], slot 0 = cur, 1 = A, 2 = B.
                 iSum++;
                 if (iSum > 2)
                 {
-                    break;
+                    continue;
                 }
 
                 if (iSum == 1)
@@ -261,6 +261,13 @@ namespace MagicTeacher
                     }
 
                     DeviceToServer.deviceMsg.RemoveAt(removeIndex);
+                    for (int k = 0; k < m_MaxCount; k++)
+                    {
+                        if (m_DeviceMsgIndex[k] > removeIndex)
+                        {
+                            m_DeviceMsgIndex[k]--;
+                        }
+                    }
                     ShowInit();
 
                     // Removing slot 0 removes this machine, so the user is sent to UsetQuitMsg.
