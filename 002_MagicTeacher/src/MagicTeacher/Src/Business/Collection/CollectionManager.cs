@@ -297,12 +297,12 @@ namespace MagicTeacher.Src.Business.Collection
             }
 
             bool inDicFlag = false;
-            // Matches on resource id only; an existing entry keeps its book code and only gets a
+            // Matches on book code and resource id; an existing entry only gets a
             // new create time.
             for (int index = 0; index < m_CollectionDic[sType].Count; ++index)
 			{
                 CollectionBean c = m_CollectionDic[sType][index];
-                if (c.resId.Equals(nBeanId))
+                if (c.bookCode.Equals(sBookId) && c.resId.Equals(nBeanId))
                 {
                     //之前已经有同样的操作记录
                     m_CollectionDic[sType][index].create = NetTimeCtr.GetNowTime().ToString("yyyy-MM-dd HH:mm:ss");
@@ -329,7 +329,7 @@ namespace MagicTeacher.Src.Business.Collection
             for (int index = 0; index < m_IncrementDic[sType].Count; ++index)
             {
                 CollectionBean c = m_IncrementDic[sType][index];
-                if (c.resId.Equals(nBeanId))
+                if (c.bookCode.Equals(sBookId) && c.resId.Equals(nBeanId))
                 {
                     //之前已经有同样的操作记录
                     m_IncrementDic[sType][index].create = NetTimeCtr.GetNowTime().ToString("yyyy-MM-dd HH:mm:ss");
