@@ -94,8 +94,11 @@ namespace MagicTeacher.Src.Utils.UIHelper
 				BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
 				bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(oBitmapImage));
 				bmpBitmapEncoder.Save(memoryStream);
-				Bitmap result = new Bitmap(memoryStream);
-				return result;
+				using (Bitmap streamBitmap = new Bitmap(memoryStream))
+				{
+					Bitmap result = new Bitmap(streamBitmap);
+					return result;
+				}
 			}
 		}
 
