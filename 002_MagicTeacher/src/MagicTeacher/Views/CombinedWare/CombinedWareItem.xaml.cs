@@ -272,8 +272,10 @@ namespace MagicTeacher.Views.CombinedWare
 		private void SetDownloadingState(ResourceDownloadInfo oVedioDownloadInfo)
 		{
 			m_CurVedioDownloadInfo = oVedioDownloadInfo;
-			// Each call adds another handler pair to the same controller. UpdateItemUI also calls
+			// Any handler pair already attached to this controller is removed first. UpdateItemUI also calls
 			// this when it finds a download already running for this id.
+			oVedioDownloadInfo.combinedwareDownloadCtr.OnDownloadAllEnd -= new Download.DownloadEnd(combinedwareDownloadCtr_OnDownloadAllEnd);
+			oVedioDownloadInfo.combinedwareDownloadCtr.OnDownloadProgressChanged -= new Download.HttpConnect.DownloadProgressChanged(combinedwareDownloadCtr_OnDownloadProgressChanged);
 			oVedioDownloadInfo.combinedwareDownloadCtr.OnDownloadAllEnd += new Download.DownloadEnd(combinedwareDownloadCtr_OnDownloadAllEnd);
 			oVedioDownloadInfo.combinedwareDownloadCtr.OnDownloadProgressChanged += new Download.HttpConnect.DownloadProgressChanged(combinedwareDownloadCtr_OnDownloadProgressChanged);
 			ShowMaskImage((int)eCombinedState.IsSyncModeType);
