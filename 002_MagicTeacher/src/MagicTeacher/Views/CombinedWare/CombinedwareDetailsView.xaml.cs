@@ -447,6 +447,10 @@ namespace MagicTeacher.Views.CombinedWare
         /// </summary>
         private void DoInitContainerUIs()
         {
+            if (this.m_CombinedItem != null)
+            {
+                this.gCombinedCourse.Children.Remove(this.m_CombinedItem);
+            }
             this.m_CombinedItem = new CombinedWareItem();
             this.m_CombinedItem.InitData(m_CombinedBean);
             this.m_CombinedItem.HideFlags();
@@ -549,6 +553,8 @@ namespace MagicTeacher.Views.CombinedWare
         private void DoDownloadDesignFile()
         {
             String sLocalFile = CombinedWareDataCntr.instance.GetDesignLocalFile(m_CombinedBean, "");
+            // The fetched file replaces what is on screen, so it must be opened even at the same path.
+            this.m_PdfFile = "";
             ResourceDownloadInfo oResourceDownInfo = new ResourceDownloadInfo(m_CombinedBean.design, sLocalFile, DownloadResType.PDF, m_CombinedBean.id);
             
             ImgRotateAni.BeginRotation(this.imgDesignDownload);
