@@ -43,7 +43,26 @@ namespace MagicTeacher.Views.Courseware
             // inside DoSetDetailUrl, so only the first detail URL that arrives is shown.
             GetCoursewareToServer.Instance.coursewareDetailsToServer.OnSetDetailUrl += DoSetDetailUrl;
             DirecterServer.Instance.OnCoursewarePlayerMsg += DoCoursewarePlayerMsg;
+            Loaded += DoAttachServerEvents;
+            Unloaded += DoDetachServerEvents;
 
+        }
+
+        private void DoAttachServerEvents(object sender, System.Windows.RoutedEventArgs e)
+        {
+            DirecterServer.Instance.OnCoursewarePlayerMsg -= DoCoursewarePlayerMsg;
+            DirecterServer.Instance.OnCoursewarePlayerMsg += DoCoursewarePlayerMsg;
+            if (string.IsNullOrEmpty(m_CurUrl))
+            {
+                GetCoursewareToServer.Instance.coursewareDetailsToServer.OnSetDetailUrl -= DoSetDetailUrl;
+                GetCoursewareToServer.Instance.coursewareDetailsToServer.OnSetDetailUrl += DoSetDetailUrl;
+            }
+        }
+
+        private void DoDetachServerEvents(object sender, System.Windows.RoutedEventArgs e)
+        {
+            GetCoursewareToServer.Instance.coursewareDetailsToServer.OnSetDetailUrl -= DoSetDetailUrl;
+            DirecterServer.Instance.OnCoursewarePlayerMsg -= DoCoursewarePlayerMsg;
         }
 
         /**
