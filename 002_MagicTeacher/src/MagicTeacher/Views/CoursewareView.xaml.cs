@@ -72,7 +72,7 @@ namespace MagicTeacher.Views
             // Switching book while details are shown returns to the list.
             if (m_IsInCoursewareDetails)
             {
-                DoOnReturnClick();
+                ResumeListView();
             }
 
             UserRecordBeans.instance.SetBookID(UserRecordBeans.CoursewareType, sBookID);
@@ -92,7 +92,7 @@ namespace MagicTeacher.Views
 
             if (m_IsInCoursewareDetails)
             {
-                DoOnReturnClick();
+                ResumeListView();
             }
 
             UserRecordBeans.instance.SetUnitID(UserRecordBeans.CoursewareType, sUnitID);
