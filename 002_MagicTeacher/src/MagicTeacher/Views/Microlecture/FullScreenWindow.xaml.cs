@@ -138,6 +138,7 @@ namespace MagicTeacher.Views.Microlecture
         }
         private void Window_Closed(object sender, EventArgs e)
         {
+            m_DispatcherTimer.Stop();
             if (m_ShowFloatWindow)
             {
                 Other.FloatingWindow.FloatingWindow.instance.HideFloating();
@@ -240,25 +241,20 @@ namespace MagicTeacher.Views.Microlecture
             //整个视频区域的矩形比例
             double nResRatio = nResWidth / nResHeight;
 
-            //创建Graphics对象
-            Graphics g = Graphics.FromHwnd(IntPtr.Zero);
-
             // Compares aspect ratios. On a 1920x1080 screen (ratio 1.78), a 640x480 video gives
             // 480 * 1.78 = 853 > 640, so it is narrower than the screen and its width is set from
-            // the screen height: 1080 * 640 / 480 = 1440 at 96 DPI. Otherwise the height is set
+            // the screen height: 1080 * 640 / 480 = 1440. Otherwise the height is set
             // from the screen width.
             if (meVideo.NaturalVideoHeight * nResRatio > meVideo.NaturalVideoWidth)
             {
-                float dpiY = g.DpiY;
                 meVideo.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
-                // dpiY / 96 is 1 at 96 DPI and 1.25 at 120 DPI.
-                meVideo.Width = nResHeight * (dpiY / 96d) * GetProportion(false);
+                // The screen size is already in device-independent units, so no DPI factor applies.
+                meVideo.Width = nResHeight * GetProportion(false);
             }
             else
             {
-                float dpiX = g.DpiX;
                 meVideo.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-                meVideo.Height = nResWidth * (dpiX / 96d) * GetProportion(true);
+                meVideo.Height = nResWidth * GetProportion(true);
             }
         }
         /// <summary>
