@@ -146,6 +146,10 @@ namespace MagicTeacher.Views.MyResources
         {
             // The original book and file are kept in fields because DoOnSuccess runs later, after
             // this window has closed.
+            if (null == m_Bean)
+            {
+                return;
+            }
             m_OriginalBookId = m_Bean.bookId;
             m_OriginalFile = MyResourcesContainer.Instance.GetResourceFile(m_Bean);
 
