@@ -174,6 +174,11 @@ namespace MagicTeacher.Views.Other.Login
             StartNetworkingSorting.Instance.WebDataLogin();
         }
 
+        private void DoOnLoginFailed()
+        {
+            PromptingUser.Instance.ShowImageLine("连接失败，请重试！", 3);
+        }
+
         private void btnClearPhone_Click(object sender, RoutedEventArgs e)
         {
             tbPhoneNum.Text="";
@@ -190,6 +195,7 @@ namespace MagicTeacher.Views.Other.Login
             // The handler is subscribed before the post so that a success reply reaches DoOnLogin,
             // which runs after this window has closed.
             oPHTS.OnChangeResultSuccessEvent += new PlatformFirstToServer.ChangeResult(DoOnLogin);
+            oPHTS.OnChangeResultFailedEvent += new PlatformFirstToServer.ChangeResult(DoOnLoginFailed);
             oPHTS.ChangePasswordPost();          
             LoginWindow.instence.SetHitVisible(true);
             Close();
