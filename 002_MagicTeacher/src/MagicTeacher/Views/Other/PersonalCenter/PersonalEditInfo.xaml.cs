@@ -14,10 +14,6 @@ namespace MagicTeacher.Views.Other.PersonalCenter
         public PersonalEditInfo()
         {
             InitializeComponent();
-
-            // The shared server object reports the upload result through this event, which is
-            // hooked when the control is constructed.
-            BraneTor.UserMsgToServer.Instance.userInfoToServer.OnUpUserInfoEnd += new BraneTor.UserInfoToServer.UpUserInfoEnd(DoUpUserInfoEnd);
         }
 
         /// <summary>
@@ -26,6 +22,7 @@ namespace MagicTeacher.Views.Other.PersonalCenter
         /// </summary>
         void DoUpUserInfoEnd(string sMsg)
         {
+            BraneTor.UserMsgToServer.Instance.userInfoToServer.OnUpUserInfoEnd -= new BraneTor.UserInfoToServer.UpUserInfoEnd(DoUpUserInfoEnd);
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (sMsg.Equals("True"))
@@ -80,6 +77,9 @@ namespace MagicTeacher.Views.Other.PersonalCenter
                 string sName = tbName.Text.Trim();
 
                 BraneTor.UserMsgToServer.Instance.userInfo.ChangeUserBaseInfo(sNickName, sName, m_Sex, null, null, null);
+                // The shared server object reports the upload result through this event, which is
+                // hooked for this save only: DoUpUserInfoEnd unhooks it.
+                BraneTor.UserMsgToServer.Instance.userInfoToServer.OnUpUserInfoEnd += new BraneTor.UserInfoToServer.UpUserInfoEnd(DoUpUserInfoEnd);
                 BraneTor.UserMsgToServer.Instance.userInfoToServer.UpdateUserBaseInfoToServer();
 
                 GoogleAnalytics.Instance.LogEventBatch("PC2.1_个人信息-保存信息修改");
