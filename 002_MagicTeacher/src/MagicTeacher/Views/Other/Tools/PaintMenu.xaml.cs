@@ -202,6 +202,7 @@ namespace MagicTeacher.Views.Other.Tools
         {
             e.Cancel = true;
             this.Hide();
+            WindowHelper.ShowTaskbar();
         }
 
         private void Window_Activated(object sender, EventArgs e)
