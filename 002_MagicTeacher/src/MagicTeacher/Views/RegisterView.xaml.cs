@@ -242,6 +242,8 @@ namespace MagicTeacher.Views
         {
             btnClearPhone.Visibility = tbPhoneNum.Text.Length == 0 ? Visibility.Hidden : Visibility.Visible;
             m_PhoneNumIsOk = (tbPhoneNum.Text.Length == 11) ? true : false;
+            // A checked SMS code holds only for the phone number it was checked with.
+            m_MessageCodeIsOk = false;
             CheckIsCanResetting(m_PhoneNumIsOk, m_PasswordIsOk, m_VerificationCodeIsOk, m_MessageCodeIsOk, m_AgreeIsOk);
         }
 
