@@ -317,6 +317,7 @@ namespace MagicTeacher.Views
                 updatePromptDialog.Owner = m_ThisWindow;
                 updatePromptDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 updatePromptDialog.SetText(sUpdateMsg);
+                updatePromptDialog.ShowDialog();
                 
             }
             else
