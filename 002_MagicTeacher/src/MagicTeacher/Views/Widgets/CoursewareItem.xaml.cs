@@ -29,12 +29,33 @@ namespace MagicTeacher.Views.Widgets
         private BookInfo m_BookInfo;
         #endregion
 
+        private void CoursewareItem_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (m_CoursewareBean == null)
+            {
+                return;
+            }
+            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(MicrolectureVideoView_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(MicrolectureVideoView_OnDataChange);
+            PlayCourseware.Instance.DoCoursewareOpen -= new PlayCourseware.CoursewareOpen(DownloadEnd);
+            PlayCourseware.Instance.DoCoursewareOpen += new PlayCourseware.CoursewareOpen(DownloadEnd);
+            MicrolectureVideoView_OnDataChange();
+        }
+
+        private void CoursewareItem_Unloaded(object sender, RoutedEventArgs e)
+        {
+            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(MicrolectureVideoView_OnDataChange);
+            PlayCourseware.Instance.DoCoursewareOpen -= new PlayCourseware.CoursewareOpen(DownloadEnd);
+        }
+
         #region 构造函数
 
         public CoursewareItem()
         {
             InitializeComponent();
             InitLocalMode();
+            Loaded += CoursewareItem_Loaded;
+            Unloaded += CoursewareItem_Unloaded;
         }
 
         /// <summary>
@@ -255,12 +276,13 @@ namespace MagicTeacher.Views.Widgets
             string sSaveImgFolder = EnvironmentPath.persistentCoursewarePath + "/" + oCoursewareBean.realID + "/";
             WPFDowloadManager.GetInstance().DownloadImage(this, sSaveImgPath, this.imgIcon, sSaveImgFolder);
 
-            // Each call adds another handler, and the shared instance holds a reference to this
-            // item from then on.
+            // Each call replaces the handler; it is removed when the item is unloaded.
+            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(MicrolectureVideoView_OnDataChange);
             LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(MicrolectureVideoView_OnDataChange);
             LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_CoursewareBean, btnAddLessonMaterail);
 
             // Every item hears every open; DownloadEnd filters by realID.
+            PlayCourseware.Instance.DoCoursewareOpen -= new PlayCourseware.CoursewareOpen(DownloadEnd);
             PlayCourseware.Instance.DoCoursewareOpen += new PlayCourseware.CoursewareOpen(DownloadEnd);
         }
 
