@@ -130,6 +130,7 @@ namespace MagicTeacher
             // through the dispatcher.
             this.Dispatcher.BeginInvoke(new Action(() => {
                 maskLoading.Visibility = Visibility.Collapsed;
+                m_View.Visibility = Visibility.Visible;
             }));
         }
 
