@@ -83,12 +83,17 @@ namespace WPFImage
                 //缩小为宽高分别*0.9的图
                 double dPropWidth = dWidth;
                 double dPorpHeight = dHeight;
-                // When no shrinking is needed, img.Width and img.Height are left untouched, while
-                // the model still receives the original size.
+                // When no shrinking is needed, img.Width and img.Height take the original size,
+                // which the model also receives.
                 if (DoCalcPropSize(dWidth, dHeight, dOutWidth, dOutHeight, out dPropWidth, out dPorpHeight))
                 {
                     this.img.Width = dPropWidth;
                     this.img.Height = dPorpHeight;
+                }
+                else
+                {
+                    this.img.Width = dWidth;
+                    this.img.Height = dHeight;
                 }
                 var rect = new System.Windows.Shapes.Rectangle();
                 rect.Margin = new Thickness(0, 0, 0, 0);
