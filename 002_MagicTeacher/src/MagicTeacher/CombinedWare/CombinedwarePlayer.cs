@@ -149,6 +149,8 @@ namespace MagicTeacher.CombinedWare
             {
                 DownloadNetWarning.instance.ShowWarningDownFalse();
                 StopDownload();
+                DownloadNetWarning.instance.EndDownload();
+                MainWindow.instance.SetHitTestVisible(true);
             }
         }
 
