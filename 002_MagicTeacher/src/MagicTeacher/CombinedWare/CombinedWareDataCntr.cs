@@ -549,6 +549,7 @@ namespace MagicTeacher.CombinedWare
             oJson[Ware_IsShowKnowledge] = oWareBean.isShowKnowledgeFlag;
 
             oJson[Ware_ContentJson] = new JsonData();
+            oJson[Ware_ContentJson].SetJsonType(JsonType.Array);
             for (int i = 0; i < oWareBean.elements.Count; i++)
             {
                 JsonData oElementJson = new JsonData();
