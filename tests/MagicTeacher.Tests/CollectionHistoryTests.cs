@@ -71,6 +71,10 @@ namespace MagicTeacher.Tests
             Assert.True(CollectionManager.Instance.IsCollected("course", "b1", "r2"));
             Assert.True(CollectionManager.Instance.IsCollected("course", "b1", "r3"));
             Assert.Equal(2, CollectionManager.Instance.GetAllBook()["course"].Count);
+
+            // The same resource is collected once more under another book.
+            CollectionManager.Instance.ClickCollectionBtn("course", "b2", "r2");
+            Assert.True(CollectionManager.Instance.IsCollected("course", "b2", "r2"));
         }
 
         [Fact]

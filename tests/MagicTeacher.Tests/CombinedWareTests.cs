@@ -194,11 +194,13 @@ namespace MagicTeacher.Tests
         }
 
         [Fact]
-        public void Cache_AnEmptiedCacheStillLoads()
+        public void Cache_AWareWithoutMaterialsReloads_AndAnEmptiedCacheStillLoads()
         {
             CombinedWareBean oBean = NewBean(501, "缓存课");
+            oBean.elements.Clear();
             CombinedwareCacheDataCntr oCache = CombinedWareDataCntr.instance.cacheData;
             oCache.Add(oBean);
+            Assert.Empty(Assert.Single(oCache.CachedWareBeans()).elements);
 
             oCache.Delete(oBean);
 

@@ -157,18 +157,24 @@ namespace MagicTeacher.Tests
             oPort.Stop();
             using (Loopback oServer = new Loopback((sPath, sBody) => null))
             {
+                // One controller serves both queues, as the combined courseware player reuses its own.
+                int nStarts = 0;
+                bool bEnd = false;
+                ManualResetEvent oError = new ManualResetEvent(false);
+                DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
+                oCtr.OnDownloadError += () => oError.Set();
+                oCtr.OnAllDownloadEnd += () => bEnd = true;
+                oCtr.OnStartDownloadRes += () => nStarts++;
                 foreach (string sUrl in new[] { "http://127.0.0.1:" + nPort + "/scene-x.b", oServer.Url + "scene-x.b" })
-                using (ManualResetEvent oError = new ManualResetEvent(false))
                 {
-                    bool bEnd = false;
-                    DownloadResourcesCtr oCtr = new DownloadResourcesCtr();
-                    oCtr.OnDownloadError += () => oError.Set();
-                    oCtr.OnAllDownloadEnd += () => bEnd = true;
+                    oError.Reset();
                     oCtr.CreatDownloadMsg(Bean("scene-x", sUrl));
                     Assert.True(oError.WaitOne(15000));
                     Assert.False(bEnd);
                     Assert.False(File.Exists(CoursewareCache.GetCoursewareCacheDirectory() + "scene-x/scene-x.b"));
                 }
+                // The queue after an error is announced like the first.
+                Assert.Equal(2, nStarts);
 
                 // A resource list that is not found is not parsed as one (that threw on the download thread) and queues nothing.
                 CoursewareBean oBean = new CoursewareBean("n", "scene-y", true, false, false, "1", oServer.Url + "scene-y.b", 1, 1, true, true, "");
@@ -211,6 +217,7 @@ namespace MagicTeacher.Tests
             DirecterServer.Instance.OnCoursewarePlayerMsg += s => { lock (oGot) oGot.Add(s); };
             using (TcpClient oClient = new TcpClient("127.0.0.1", DirecterServer.Instance.curPort))
             {
+                oClient.ReceiveTimeout = 5000;
                 NetworkStream oStream = oClient.GetStream();
                 byte[] arr = new byte[64];
                 Assert.Equal("Win", Encoding.ASCII.GetString(arr, 0, oStream.Read(arr, 0, arr.Length)));
@@ -218,6 +225,8 @@ namespace MagicTeacher.Tests
                 Send(oStream, "hello");
                 Send(oStream, "UnityMin");
                 Send(oStream, "CollectionTrue");
+                // Longer than the server's read buffer: the first read leaves data pending, which is not a disconnect.
+                Send(oStream, "ToolInvoke" + new string('x', 1100));
                 for (int i = 0; i < 100 && !DirecterServer.Instance.isConnect; i++) Thread.Sleep(20);
                 DirecterServer.Instance.SendMessage("unityToMax");
                 Assert.Equal("unityToMax", Encoding.ASCII.GetString(arr, 0, oStream.Read(arr, 0, arr.Length)));
@@ -225,7 +234,9 @@ namespace MagicTeacher.Tests
             for (int i = 0; i < 100 && !oGot.Contains("Close"); i++) Thread.Sleep(20);
             lock (oGot)
             {
-                Assert.Equal(new[] { "UnityMin", "CollectionTrue", "Close" }, oGot.ToArray());
+                Assert.Equal(new[] { "UnityMin", "CollectionTrue" }, oGot.GetRange(0, 2));
+                Assert.StartsWith("ToolInvoke", oGot[2]);
+                Assert.Equal(new[] { "Close" }, oGot.GetRange(3, oGot.Count - 3));
             }
         }
 

@@ -114,6 +114,16 @@ namespace MagicTeacher.Tests
             }
             Assert.Equal("Lecture 7201", oCntr.GetMicrolectureById(7201).title);
             Assert.Equal(9, oCntr.GetMaxVersionID());
+
+            // A reply that is not JSON also ends in the local files.
+            ClearFolder(EnvironmentPath.persistentMicrolecturePath);
+            FileHelper.WriteJson(oCntr.GetConfigFile(), Catalogue(9, "mt-g3", "http://127.0.0.1:1/unused.json"));
+            FileHelper.WriteJson(EnvironmentPath.persistentMicrolecturePath + "/mt-g3/mt-g3.json", LectureBook(730, 7301, "http://127.0.0.1:1/"));
+            using (TestData.Serve((sPath, sBody) => "<html>busy</html>"))
+            {
+                SyncLectures();
+            }
+            Assert.Equal("Lecture 7301", oCntr.GetMicrolectureById(7301).title);
         }
 
         [Fact]
