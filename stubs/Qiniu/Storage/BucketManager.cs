@@ -1,6 +1,6 @@
 // Stand-in for the Qiniu cloud storage SDK, which is not served here: a small working replacement
 // that keeps the "bucket" in a local folder (setting QINIU_LOCAL_ROOT, default <temp>/QiniuLocal),
-// with the types and members 001_UploadManage uses.
+// with the types and members UploadManage uses.
 using System.IO;
 using System.Security.Cryptography;
 using Qiniu.Http;
@@ -11,7 +11,7 @@ using Qiniu.Util;
 namespace Qiniu.Storage
 {
     /// <summary>
-    /// What Stat tells of a stored file. (Not named FileInfo: 001_UploadManage also imports
+    /// What Stat tells of a stored file. (Not named FileInfo: UploadManage also imports
     /// System.IO.)
     /// </summary>
     public class StatInfo

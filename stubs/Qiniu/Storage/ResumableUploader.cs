@@ -1,6 +1,6 @@
 // Stand-in for the Qiniu cloud storage SDK, which is not served here: a small working replacement
 // that keeps the "bucket" in a local folder (setting QINIU_LOCAL_ROOT, default <temp>/QiniuLocal),
-// with the types and members 001_UploadManage uses.
+// with the types and members UploadManage uses.
 using System;
 using System.IO;
 using System.Text;
