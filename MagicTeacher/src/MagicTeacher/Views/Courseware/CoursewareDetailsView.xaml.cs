@@ -107,7 +107,7 @@ namespace MagicTeacher.Views.Courseware
         /// Shows "已加入" when the warehouse holds a courseware entry whose id equals realID as a
         /// string. The scan runs under a lock on the materials list.
         /// </summary>
-        private void MicrolectureVideoView_OnDataChange()
+        private void LessonMaterialWarehouse_OnDataChange()
         {
             lock (LessonMaterialWarehouse.GetInstance().materials)
             {
@@ -250,7 +250,7 @@ namespace MagicTeacher.Views.Courseware
         {
             m_BookID = sBookId;
             m_CoursewareBean = oBean;
-            LessonMaterialWarehouse.GetInstance().OnDataChange += MicrolectureVideoView_OnDataChange;
+            LessonMaterialWarehouse.GetInstance().OnDataChange += LessonMaterialWarehouse_OnDataChange;
             LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_CoursewareBean, btnAddLessonMaterial);
             CollectionManager.Instance.DoOnClickCollection += DoOnClickCollection;
 

@@ -78,7 +78,7 @@ namespace MagicTeacher.Views.MyResources
            
             //加入备课
             ShowDownloadBtnStyle();
-            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(ResourcesView_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(LessonMaterialWarehouse_OnDataChange);
             LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_Bean, this.btnGetInfo);
         }
 
@@ -118,7 +118,7 @@ namespace MagicTeacher.Views.MyResources
             tbSize.Text = (long)(oBean.size / 1024 / 1024) + "G";
         }
 
-        private void ResourcesView_OnDataChange()
+        private void LessonMaterialWarehouse_OnDataChange()
         {
             List<LessonMaterial> oList;
             // Lock on the shared list so it is not changed while it is scanned. The early return
