@@ -618,8 +618,8 @@ namespace MagicTeacher.Views.CombinedWare
             this.gEmptyDesign.Visibility = this.m_DesignUploadState == FileUploadState.EmptyState ? Visibility.Visible : Visibility.Collapsed;
             
             //2.2)选择了文件待确认样，以及正在上传状态
-            bool bConform4Or5 = (m_DesignUploadState == FileUploadState.ConfirmState || m_DesignUploadState == FileUploadState.UploadingState);
-            this.gUploadDesign.Visibility = bConform4Or5 ? Visibility.Visible : Visibility.Collapsed;
+            bool bConfirmingOrUploading = (m_DesignUploadState == FileUploadState.ConfirmState || m_DesignUploadState == FileUploadState.UploadingState);
+            this.gUploadDesign.Visibility = bConfirmingOrUploading ? Visibility.Visible : Visibility.Collapsed;
             //2.2.1)待确认
             this.spConfirmUploadDesign.Visibility =  m_DesignUploadState == FileUploadState.ConfirmState ? Visibility.Visible : Visibility.Collapsed;
             //2.2.2)正在上传
@@ -723,9 +723,9 @@ namespace MagicTeacher.Views.CombinedWare
             //2.1)空白状态
             this.gEmptyVideo.Visibility = this.m_VideoUploadState == FileUploadState.EmptyState ? Visibility.Visible : Visibility.Collapsed;
             //2.2)选择了文件待确认样，以及正在上传状态
-            bool bConform4Or5 = (m_VideoUploadState == FileUploadState.ConfirmState || m_VideoUploadState == FileUploadState.UploadingState);
-            this.gUploadVideo.Visibility = bConform4Or5 ? Visibility.Visible : Visibility.Collapsed;
-            if(bConform4Or5)
+            bool bConfirmingOrUploading = (m_VideoUploadState == FileUploadState.ConfirmState || m_VideoUploadState == FileUploadState.UploadingState);
+            this.gUploadVideo.Visibility = bConfirmingOrUploading ? Visibility.Visible : Visibility.Collapsed;
+            if(bConfirmingOrUploading)
             {
                 //2.2.1)待确认
                 this.spConfirmUploadVideo.Visibility = m_VideoUploadState == FileUploadState.ConfirmState ? Visibility.Visible : Visibility.Collapsed;
