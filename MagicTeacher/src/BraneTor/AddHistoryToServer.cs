@@ -60,21 +60,21 @@ namespace BraneTor
         {
             if (!string.IsNullOrEmpty(sRes))
             {
-                LitJson.JsonData KjProject = null;
+                LitJson.JsonData oResJD = null;
                 try
                 {
-                    KjProject = LitJson.JsonMapper.ToObject(sRes.ToString());
+                    oResJD = LitJson.JsonMapper.ToObject(sRes);
                 }
                 catch (Exception)
                 {
-                    KjProject = null;
+                    oResJD = null;
                 }
-                if (KjProject == null)
+                if (oResJD == null)
                     return;
-                string code = (string)KjProject["code"].ToString();
+                string code = oResJD["code"].ToString();
                 // Only code "0" deletes the file. After any other reply, or no reply, it is kept
                 // and the next call sends its whole content again.
-                if (KjProject["code"].ToString() == "0")
+                if (oResJD["code"].ToString() == "0")
                 {
                     FileHelper.DeleteFile(
                         HistoryManager.m_IncrementInfoFile);
