@@ -760,16 +760,16 @@ namespace MagicTeacher.Views.CombinedWare
             m_CurrentChooseAllChapterDic.Clear();
             CombinedWareBookBean oCombinedWareBookBean = GetCurDataCntr().GetBook(m_CurrentBookID);
 
-            bool bIsIsEmpty = false;
+            bool bHasChapters = false;
             bool bIsEmptyCombinationWareBean = true;
             string targetChapterId = "";
             List<CombinedWareChapterBean> oCombinedWareChapterBean = oCombinedWareBookBean.chapters;
-            // bIsIsEmpty becomes true when the book has at least one chapter.
+            // bHasChapters becomes true when the book has at least one chapter.
             if (oCombinedWareBookBean != null && oCombinedWareChapterBean != null && oCombinedWareChapterBean.Count > 0)
             {
-                bIsIsEmpty = true;
+                bHasChapters = true;
             }
-            if (bIsIsEmpty)
+            if (bHasChapters)
             {
                 // The chapter dictionary is keyed by chapter ID, as in the ref overload; the widget
                 // gets the names.
@@ -804,7 +804,7 @@ namespace MagicTeacher.Views.CombinedWare
             {
                 DoShowDIYCombinedware(true);
             }
-            else if (!bIsIsEmpty && oBooks != null && oBooks.Count > 0)
+            else if (!bHasChapters && oBooks != null && oBooks.Count > 0)
             {
                 for (int i = 0; i < oBooks.Count; i++)
                 {
@@ -1017,31 +1017,31 @@ namespace MagicTeacher.Views.CombinedWare
             CombinedWareBookBean oCombinedWareBookBean = GetCurDataCntr().GetBook(m_CurrentBookID);
             string targetChapterId = "";
 
-            bool bIsEmpty = false;
+            bool bHasChapters = false;
             // The chapters are read only when the book exists, so a missing book leaves this null
-            // and bIsEmpty false.
+            // and bHasChapters false.
             List<CombinedWareChapterBean> oCombinedWareChapterBean = oCombinedWareBookBean != null ? oCombinedWareBookBean.chapters : null;
             if (oCombinedWareBookBean != null && oCombinedWareChapterBean != null && oCombinedWareChapterBean.Count > 0)
             {
-                bIsEmpty = true;
+                bHasChapters = true;
             }
             bool bIsEmptyCombinationWareBean = true;
 
-            List<string> oGetUnitList = GetUnitChapterNameListByBookId(sBookID);
-            if (bIsEmpty)
+            List<string> oGetUnitList = GetChapterIdListByBookId(sBookID);
+            if (bHasChapters)
             {
                 for (int i = 0; i < oCombinedWareChapterBean.Count; i++)
                 {
                     CombinedWareChapterBean oCombinedWareChapter = oCombinedWareChapterBean[i];
-                    string targetChapterId2 = oCombinedWareChapter.id.ToString();
+                    string sChapterId = oCombinedWareChapter.id.ToString();
                     List<CombinedWareBean> oCombinedWareBean = oCombinedWareChapter.combinedWares;
-                    if (m_CurrentChooseAllChapterDic.ContainsKey(targetChapterId2))
+                    if (m_CurrentChooseAllChapterDic.ContainsKey(sChapterId))
                     {
-                        m_CurrentChooseAllChapterDic[targetChapterId2] = oCombinedWareBean;
+                        m_CurrentChooseAllChapterDic[sChapterId] = oCombinedWareBean;
                     }
                     else
                     {
-                        m_CurrentChooseAllChapterDic.Add(targetChapterId2, oCombinedWareBean);
+                        m_CurrentChooseAllChapterDic.Add(sChapterId, oCombinedWareBean);
                     }
                 }
                 for (int i = 0; i < oGetUnitList.Count; i++)
@@ -1064,7 +1064,7 @@ namespace MagicTeacher.Views.CombinedWare
             {
                 DoShowDIYCombinedware(true);
             }
-            else if (!bIsEmpty && oBooks != null && oBooks.Count > 0)
+            else if (!bHasChapters && oBooks != null && oBooks.Count > 0)
             {
                 oUnitList.Clear();
                 string sCurBookID = oBooks[0].bookId;
@@ -1093,7 +1093,7 @@ namespace MagicTeacher.Views.CombinedWare
                     }
                 }
 
-                oGetUnitList = GetUnitChapterNameListByBookId(sCurBookID);
+                oGetUnitList = GetChapterIdListByBookId(sCurBookID);
                 for (int i = 0; i < oGetUnitList.Count; i++)
                 {
                     oUnitList.Add(oGetUnitList[i]);
@@ -1135,7 +1135,7 @@ namespace MagicTeacher.Views.CombinedWare
         /// The list holds chapter IDs converted to strings, in container order. An unknown book
         /// gives an empty list.
         /// </summary>
-        private List<string> GetUnitChapterNameListByBookId(string sBookId)
+        private List<string> GetChapterIdListByBookId(string sBookId)
         {
             List<string> oUnitList = new List<string>();
             CombinedWareBookBean oCombinedWareBookBean = GetCurDataCntr().GetBook(sBookId);
@@ -1941,18 +1941,18 @@ namespace MagicTeacher.Views.CombinedWare
                     {
                         // 课件的话，优先检查本地文件是否已存在。
                         string fileUrl = lessonMaterial.courseware.iconUrl;
-                        string path2 = EnvironmentPath.persistentCoursewarePath + "/" + lessonMaterial.courseware.realID + "/";
+                        string sIconDir = EnvironmentPath.persistentCoursewarePath + "/" + lessonMaterial.courseware.realID + "/";
                         string fileName = FileHelper.FileNameFromUrl(fileUrl);
-                        string fileUrl2 = path2 + "/" + fileName;
-                        if (FileHelper.FileExists(fileUrl2))
+                        string sLocalIconFile = sIconDir + "/" + fileName;
+                        if (FileHelper.FileExists(sLocalIconFile))
                         {
-                            Uri fileUri = new Uri(fileUrl2, UriKind.Absolute);
+                            Uri fileUri = new Uri(sLocalIconFile, UriKind.Absolute);
                             bool bIsLocalFound = true;
                             try
                             {
                                 var image = new BitmapImage();
                                 image.BeginInit();
-                                image.UriSource = new Uri(fileUrl2, UriKind.Absolute);
+                                image.UriSource = new Uri(sLocalIconFile, UriKind.Absolute);
                                 image.EndInit();
                             }
                             catch
