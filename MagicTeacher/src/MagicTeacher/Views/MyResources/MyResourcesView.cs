@@ -127,7 +127,7 @@ namespace MagicTeacher.Views.MyResources
             }
             this.m_ChapterDic.Clear();
             // The returned list is used without a null check.
-            List<MyResourcesChapterBean> list = this.m_Parent.GetCompanionPptChapterBean(this.m_BookBean);
+            List<MyResourcesChapterBean> list = this.m_Parent.GetChaptersInUnitOrder(this.m_BookBean);
             if (list.Count == 0)
             {
                 this.IsHaveRes(false);
