@@ -62,12 +62,12 @@ namespace MagicTeacher.Views.MyResources
             }
             m_BookInfoList = BookInfoList.GetInstance();
             cboSelectBook.ItemsSource = m_BookInfoList.bookList;
-            int m_BookIndex = 0;
+            int nBookIndex = 0;
             if (!string.IsNullOrEmpty(MyResourcesMainView.GetInstance().GetBook()))
             {
-                m_BookIndex = BookInfoHelper.GetBookIndexFromID(MyResourcesMainView.GetInstance().GetBook());
+                nBookIndex = BookInfoHelper.GetBookIndexFromID(MyResourcesMainView.GetInstance().GetBook());
             }
-            cboSelectBook.SelectedIndex = m_BookIndex;
+            cboSelectBook.SelectedIndex = nBookIndex;
 
             // Starts as agreed, so the agreement image begins visible.
             m_IsAgreeRule = true;
