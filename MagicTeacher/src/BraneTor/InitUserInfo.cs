@@ -185,16 +185,16 @@ namespace BraneTor {
         public string GetBindEarlyBindTime()
         {
             string sRes = "";
-            DateTime oDateTime, oMaxTime;
-            oMaxTime = DateTime.MaxValue;
+            DateTime oDateTime, oEarliestTime;
+            oEarliestTime = DateTime.MaxValue;
             for (int i = 0; i < bindInfoList.Count; i++)
             {
                 if (GetDateTime(bindInfoList[i].ac_endTime, out oDateTime))
                 {
-                    if (oDateTime < oMaxTime)
+                    if (oDateTime < oEarliestTime)
                     {
-                        oMaxTime = oDateTime;
-                        sRes = oMaxTime.ToString();
+                        oEarliestTime = oDateTime;
+                        sRes = oEarliestTime.ToString();
                     }
                 }
             }
