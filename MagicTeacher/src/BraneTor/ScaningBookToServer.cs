@@ -101,9 +101,9 @@ namespace BraneTor
                 m_LostSum = 0;
                 string sPages = id.Remove(0, 4);
                 string sBookCode = id[3].ToString();
-                int sBookType = int.Parse(id[2].ToString());
-                string sTempBookName = "torravio-sx-"+sBookType+"-"+sBookCode;
-                GetCoursewareMsg(sTempBookName, sPages);
+                int nGrade = int.Parse(id[2].ToString());
+                string sBookId = "torravio-sx-"+nGrade+"-"+sBookCode;
+                GetCoursewareMsg(sBookId, sPages);
             }
         }
         /// <summary>
@@ -179,15 +179,15 @@ namespace BraneTor
             }
             if (jd["type"].ToString().Equals("scanRes"))
             {
-                int larg = jd["data"]["result"].Count;
-                string[] _sCoursewares = new string[larg];
+                int nCount = jd["data"]["result"].Count;
+                string[] _sCoursewares = new string[nCount];
                 string _sBookName = "";
 
-                for (int i = 0; i < larg; i++)
+                for (int i = 0; i < nCount; i++)
                 {
-                    string str = jd["data"]["result"][i].ToString();
-                    _sBookName="torravio-sx-"+ str.Substring(0, 3);
-                    _sCoursewares[i] = str;
+                    string sCourseId = jd["data"]["result"][i].ToString();
+                    _sBookName="torravio-sx-"+ sCourseId.Substring(0, 3);
+                    _sCoursewares[i] = sCourseId;
                 }
                 m_ScanningBook.CreatCourseware2(_sBookName, _sCoursewares);
                 return;
@@ -205,9 +205,8 @@ namespace BraneTor
             parameters.Add("filetype", "zip");
             FileParameter oFileParameter = new FileParameter(arrImage);
             parameters.Add("imgpath", oFileParameter);
-            string sPostUrl = sUrl;
             string sUserAgent = "Someone";
-            HttpWebResponse webResponse = MultipartFormDataPost(sPostUrl, sUserAgent, parameters);
+            HttpWebResponse webResponse = MultipartFormDataPost(sUrl, sUserAgent, parameters);
 
             if (webResponse != null)
             {
