@@ -65,20 +65,20 @@ namespace MagicTeacher.Views.Microlecture
                 m_AnimStory.RepeatBehavior = RepeatBehavior.Forever;
             }
 
-            DoubleAnimation strlobo = new DoubleAnimation();
+            DoubleAnimation oSlideAnimation = new DoubleAnimation();
 
             // The image is 253 wide and 125 + 1.5 = 126.5 is half of that, so the strip slides
             // from half outside the left edge of the clipped canvas to half outside the right
             // edge.
-            strlobo.From = -(125 + 1.5);
-            strlobo.To = 125 + 1.5;
+            oSlideAnimation.From = -(125 + 1.5);
+            oSlideAnimation.To = 125 + 1.5;
 
-            Storyboard.SetTarget(strlobo, imgAniamtion);
-            Storyboard.SetTargetProperty(strlobo, new PropertyPath(Canvas.LeftProperty));
+            Storyboard.SetTarget(oSlideAnimation, imgAniamtion);
+            Storyboard.SetTargetProperty(oSlideAnimation, new PropertyPath(Canvas.LeftProperty));
 
-            strlobo.Duration = new Duration(TimeSpan.FromSeconds(2));
+            oSlideAnimation.Duration = new Duration(TimeSpan.FromSeconds(2));
 
-            m_AnimStory.Children.Add(strlobo);
+            m_AnimStory.Children.Add(oSlideAnimation);
 
             m_AnimStory.Begin();
 
