@@ -180,15 +180,15 @@ namespace MagicTeacher.Views.Other.Tools
 
         private void DoPlayCountDown()
         {
-            StreamResourceInfo sri_only_one = Application.GetResourceStream(new Uri("pack://application:,,,/Resource/Sound/CountDown.wav", UriKind.RelativeOrAbsolute));
+            StreamResourceInfo oSoundInfo = Application.GetResourceStream(new Uri("pack://application:,,,/Resource/Sound/CountDown.wav", UriKind.RelativeOrAbsolute));
 
             // 播放.wav
-            if (sri_only_one != null && sri_only_one.Stream != null)
+            if (oSoundInfo != null && oSoundInfo.Stream != null)
             {
-                SoundPlayer sp_only_one = new SoundPlayer(sri_only_one.Stream);
+                SoundPlayer oSoundPlayer = new SoundPlayer(oSoundInfo.Stream);
                 // SoundPlayer.Play returns at once and plays on another thread, so the tick
                 // handler is not held up.
-                sp_only_one.Play();
+                oSoundPlayer.Play();
             }
         }
 
