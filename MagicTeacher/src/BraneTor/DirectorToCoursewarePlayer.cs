@@ -92,9 +92,9 @@ namespace BraneTor
         /// </summary>
         private void StartMGPC()
         {
-             Process  _Process = Process.GetCurrentProcess();
+             Process  oCurrentProcess = Process.GetCurrentProcess();
             string sApplicationPath = Process.GetCurrentProcess().MainModule.FileName;
-            string _strApplicationPath = FileHelper.GetDirectoryName(sApplicationPath) + @"\Unity\" + playerName + ".exe";
+            string sPlayerExePath = FileHelper.GetDirectoryName(sApplicationPath) + @"\Unity\" + playerName + ".exe";
             m_MGPCPlayer = Get();
             if (m_MGPCPlayer != null)
             {
@@ -105,17 +105,17 @@ namespace BraneTor
                 m_MGPCPlayer = null;
                 // The current process does not exit here, so this call waits up to 100 ms after
                 // the kill.
-                _Process.WaitForExit(100);
+                oCurrentProcess.WaitForExit(100);
             }
             // Written even when the player exe is missing. The content is null when no courseware
             // is set.
             SaveFirstMsg();
-            if (FileHelper.FileExists(_strApplicationPath))
+            if (FileHelper.FileExists(sPlayerExePath))
             {
                 if (m_MGPCPlayer == null)
                 {
                     m_MGPCPlayer = new Process();
-                    m_MGPCPlayer.StartInfo.FileName = _strApplicationPath;
+                    m_MGPCPlayer.StartInfo.FileName = sPlayerExePath;
                     //Unity4.2不支持Net4.0之前的版本，在此处会报错。C35[故不然unity调用参考UnityHelper类]
                     m_MGPCPlayer.StartInfo.UseShellExecute = false;
                     DoRunPlayerSafely();
