@@ -265,11 +265,11 @@ namespace MagicTeacher.Views.Courseware
             // used without a null check.
             lblGrade.Content = "章节：" + BookInfoList.GetInstance().GetBookBean(sBookId).bookName;
             lblUnit.Content = BookMessage.Instance.GetBookInfo(sBookId).GetChapterName(oBean.realID);
-            String sTemp = "";
+            String sSectionText = "";
 
             if (oBean.subSectionTitle != String.Empty)
             {
-                sTemp = sTemp + oBean.subSectionTitle;
+                sSectionText = sSectionText + oBean.subSectionTitle;
             }
             else
             {
@@ -277,37 +277,37 @@ namespace MagicTeacher.Views.Courseware
                 lblInterval2.Visibility = System.Windows.Visibility.Collapsed;
             }
 
-            lblSectionTitle.Content = sTemp;
+            lblSectionTitle.Content = sSectionText;
 
             // 知识点
-            String sTemp2 = "";
+            String sKnowledgeText = "";
             if (oBean.knowledgeTitle != String.Empty)
             {
-                sTemp2 = sTemp2 + "知识点：" + oBean.knowledgeTitle;
+                sKnowledgeText = sKnowledgeText + "知识点：" + oBean.knowledgeTitle;
             }
-            if (sTemp2 == "")
+            if (sKnowledgeText == "")
             {
                 lblKnowledgeTitle.Visibility = System.Windows.Visibility.Collapsed;
             }
             else
             {
-                lblKnowledgeTitle.Content = sTemp2;
+                lblKnowledgeTitle.Content = sKnowledgeText;
             }
-            String sTemp1 = "";
+            String sPageText = "";
             if (oBean.page != String.Empty)
             {
                 // Page "12" with qNumber "3" gives "第12页  第3题". A blank or "0" question number
                 // leaves "第12页  ".
-                sTemp1 = sTemp1  + "第" + oBean.page + "页  ";
+                sPageText = sPageText  + "第" + oBean.page + "页  ";
 
                 String sQNumber = oBean.qNumber.Trim();
                 if(sQNumber != String.Empty && sQNumber != "0")
                 {
-                    sTemp1 = sTemp1 + "第" + oBean.qNumber + "题";
+                    sPageText = sPageText + "第" + oBean.qNumber + "题";
                 }
             }
 
-            lblPage.Content = sTemp1;
+            lblPage.Content = sPageText;
             // The label is hidden rather than collapsed when page is null, empty or "0", so the
             // row keeps its space. Text may still have been built for "0".
             Boolean bIsShowPage = (!string.IsNullOrEmpty(oBean.page))
