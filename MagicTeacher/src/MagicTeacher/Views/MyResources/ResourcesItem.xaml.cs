@@ -713,22 +713,22 @@ namespace MagicTeacher.Views.MyResources
                 if (size.Width < txtTmp.Width)
                 {
                     //找到头部截断位置
-                    string StrTmpOddTail = tbrNameTmp.Text;
-                    int odd = TextHelper.FindPosition(StrTmpOddTail, typeFaceTmp, tbrNameTmp);
+                    string sShownText = tbrNameTmp.Text;
+                    int nHeadCount = TextHelper.FindPosition(sShownText, typeFaceTmp, tbrNameTmp);
 
                     //找到尾部截断位置
-                    char[] array = StrTmpOddTail.ToCharArray();
+                    char[] array = sShownText.ToCharArray();
                     // Measuring the reversed text finds how many characters fit from the tail.
-                    string StrTmpOddTailRe = new string(array.Reverse().ToArray());
+                    string sReversedText = new string(array.Reverse().ToArray());
 
-                    int reverse =
-                        TextHelper.FindPosition(StrTmpOddTailRe, typeFaceTmp, tbrNameTmp);
+                    int nTailCount =
+                        TextHelper.FindPosition(sReversedText, typeFaceTmp, tbrNameTmp);
 
-                    // odd and reverse are used as character counts. For example, with
-                    // "ABCDEFGHIJ", odd 3 and reverse 2 give "ABC...IJ".
-                    string strTmpResult = strAll.Substring(0, odd) + "..."
-                        + strAll.Substring(strAll.Length - reverse, reverse);
-                    tbRecourcesName.Text = strTmpResult;
+                    // nHeadCount and nTailCount are used as character counts. For example, with
+                    // "ABCDEFGHIJ", nHeadCount 3 and nTailCount 2 give "ABC...IJ".
+                    string sResult = strAll.Substring(0, nHeadCount) + "..."
+                        + strAll.Substring(strAll.Length - nTailCount, nTailCount);
+                    tbRecourcesName.Text = sResult;
                 }
                 else
                 {
