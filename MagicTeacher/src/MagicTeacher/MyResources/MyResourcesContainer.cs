@@ -493,8 +493,7 @@ namespace MagicTeacher.MyResources
         /// </summary>
         public MyResourcesElementType GetResourcesType(int nType)
         {
-            int nResID = nType;
-            switch (nResID)
+            switch (nType)
             {
                 case 1:
                     return MyResourcesElementType.Microlecture;

@@ -821,11 +821,10 @@ namespace MagicTeacher.Views.CombinedWare
         private void meVideo_MediaOpened(object sender, RoutedEventArgs e)
         {
             LogHelper.Log("我的视频打开了");
-            double val = meVideo.NaturalDuration.TimeSpan.TotalMilliseconds;
             double totalSeconds = meVideo.NaturalDuration.TimeSpan.TotalSeconds;
             // The slider range is the duration in milliseconds, matching the
             // Position.TotalMilliseconds written on each 500 ms tick.
-            SldTimeline.Maximum = val;
+            SldTimeline.Maximum = meVideo.NaturalDuration.TimeSpan.TotalMilliseconds;
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
             dispatcherTimer.Start();

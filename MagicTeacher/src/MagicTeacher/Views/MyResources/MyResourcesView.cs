@@ -105,8 +105,7 @@ namespace MagicTeacher.Views.MyResources
                             // unit.
                             this.m_CurUnitID = sUnitID;
                             this.m_ScrollBarChanging = true;
-                            bool bsub = true;
-                            double transform = VisualHelper.GetTransformValue(block, v, bsub);
+                            double transform = VisualHelper.GetTransformValue(block, v, true);
                             v.ScrollToVerticalOffset(v.VerticalOffset + transform);
                             this.m_ScrollBarChanging = false;
                             v.UpdateLayout();
@@ -245,8 +244,7 @@ namespace MagicTeacher.Views.MyResources
                         if (block.Tag != null)
                         {
                             string tag = block.Tag.ToString();
-                            bool bsub = true;
-                            double transform = VisualHelper.GetTransformValue(block, viewer, bsub);
+                            double transform = VisualHelper.GetTransformValue(block, viewer, true);
                             // The first title within ScrollDelta that differs from the current
                             // unit wins; the break stops any further UnitChanged calls in this
                             // pass.

@@ -330,8 +330,7 @@ namespace MagicTeacher.Views.MyResources
                 UpLoadInfo myResInfo = new UpLoadInfo(); // 当前上传的资源信息
                 string m_File = filedialog.FileName;
                 string m_CurrentName = FileHelper.FileNameFromUrl(m_File);
-                long fileLen = new FileInfo(m_File).Length;
-                size = fileLen;
+                size = new FileInfo(m_File).Length;
                 if (size == 0)
                 {
                     PromptingUser.Instance.ShowImageLine("资源大小为零，无法上传哦~", 3);

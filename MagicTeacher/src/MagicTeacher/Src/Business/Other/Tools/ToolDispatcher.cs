@@ -151,8 +151,7 @@ namespace MagicTeacher.Src.Business.Other.Tools
             if (!this.m_ToolOpened)
             {
                 ToolScreenMode mode;
-                bool flag = this.DoParseMsg(sMsg);
-                if (flag)
+                if (this.DoParseMsg(sMsg))
                 {
                     if (this.m_ToolFlag == 5)
                     {
