@@ -159,11 +159,11 @@ namespace MagicTeacher.CombinedWare
         {
             get
             {
-                return openFlag == 1;
+                return openFlag == IsOpen;
             }
             private set
             {
-                openFlag = value == true ? 1 : 2;
+                openFlag = value == true ? IsOpen : IsPrivate;
             }
         }
 

@@ -75,7 +75,7 @@ namespace MagicTeacher.Views.CombinedWare
         /// The values match the Tag of the two title radio buttons in the XAML. Any value other
         /// than 1 makes GetCurDataCntr use the owned container.
         /// </summary>
-        private int                         m_CoursewareTypeTag = 1; //默认为共享，1对应的是共享组合课件，2对应是自有的
+        private int                         m_CoursewareTypeTag = SharedCombinedWareTag; //默认为共享，1对应的是共享组合课件，2对应是自有的
         /// <summary>
         /// The values match the Tag of rbIsShared (1) and rbNotShared (2). When an existing
         /// combination is edited, this takes its openFlag and is passed straight to the new bean on
@@ -2351,7 +2351,7 @@ namespace MagicTeacher.Views.CombinedWare
                 // Tag 1 is the shared tab. Checking the "my works" tab raises
                 // TitleRadioBtn_Checked with Tag 2, which switches the data container and reloads
                 // the owned list so the new combination is visible.
-                if (m_CoursewareTypeTag == 1)
+                if (m_CoursewareTypeTag == SharedCombinedWareTag)
                 {
                     //自有没有 手动转
                     this.btnMicroCourse.IsChecked = true;

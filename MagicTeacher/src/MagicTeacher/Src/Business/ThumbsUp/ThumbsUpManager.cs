@@ -132,7 +132,7 @@ namespace MagicTeacher.Src.Business.ThumbsUp
             }
 
             // Example: four likes today gives true, five gives false.
-            return (nTodayCount < 5);
+            return (nTodayCount < Max_Daliy_Count);
         }
 
         private static void Serialize(Dictionary<string, List<ThumbsUpBean>> oList, string sPath)

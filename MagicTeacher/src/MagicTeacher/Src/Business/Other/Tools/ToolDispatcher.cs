@@ -153,7 +153,7 @@ namespace MagicTeacher.Src.Business.Other.Tools
                 ToolScreenMode mode;
                 if (this.DoParseMsg(sMsg))
                 {
-                    if (this.m_ToolFlag == 5)
+                    if (this.m_ToolFlag == s_TimerFlag)
                     {
                         mode = ToolScreenMode.TimerMode;
                     }
@@ -167,7 +167,7 @@ namespace MagicTeacher.Src.Business.Other.Tools
                     int toolFlag = this.m_ToolFlag;
                     switch (toolFlag)
                     {
-                        case 1:
+                        case s_PainterFlag:
                         {
                             // The flag is set before the window exists, because creation is only
                             // queued on the dispatcher, so a message that arrives in between is
@@ -176,19 +176,19 @@ namespace MagicTeacher.Src.Business.Other.Tools
                             this.DoStartPainter();
                             break;
                         }
-                        case 2:
+                        case s_BoardFlag:
                         {
                             this.m_ToolOpened = true;
                             this.DoStartBoard();
                             break;
                         }
-                        case 3:
+                        case s_CaptureFlag:
                         {
                             this.m_ToolOpened = true;
                             this.DoStartCapture();
                             break;
                         }
-                        case 4:
+                        case s_ComparePicFlag:
                         {
                             this.m_ToolOpened = true;
                             this.DoStartComparePic();
@@ -196,7 +196,7 @@ namespace MagicTeacher.Src.Business.Other.Tools
                         }
                         default:
                         {
-                            if (toolFlag == 5)
+                            if (toolFlag == s_TimerFlag)
                             {
                                 this.DoStartTimer();
                             }
