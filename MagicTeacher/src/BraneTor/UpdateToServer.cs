@@ -199,12 +199,12 @@ namespace BraneTor
                         {
                             if (FileHelper.FileExists(m_Path))
                             {
-                                string sMgs = FileHelper.ReadText(m_ConfigPath);
-                                if (sMgs.Equals(ApplicationInfo.version))
+                                string sSavedVersion = FileHelper.ReadText(m_ConfigPath);
+                                if (sSavedVersion.Equals(ApplicationInfo.version))
                                 {
                                     FileHelper.DeleteFile(m_ConfigPath);
                                 }
-                                else if (!string.IsNullOrEmpty(sMgs))
+                                else if (!string.IsNullOrEmpty(sSavedVersion))
                                 {
                                     if (OnUpdateFailed != null)
                                         OnUpdateFailed();
