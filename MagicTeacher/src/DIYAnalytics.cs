@@ -20,7 +20,7 @@ public class DIYAnalytics : IClientPost
         oJD["type"] = "getLocationCode";
         oJD["phone"] = LocalUserInfoController.Instance.localUserInfo.phoneNum;
         oJD["userId"] = LocalUserInfoController.Instance.localUserInfo.appUserID;
-        string sData = oJD.ToJson().ToString();
+        string sData = oJD.ToJson();
         ClientToServer.Instance.SendMsg(sPhoneURL, sData, this);
     }
 

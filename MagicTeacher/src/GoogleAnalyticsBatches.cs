@@ -227,7 +227,7 @@ public class GoogleAnalyticsBatches : IClientPost
 			string text7 = date.Year + "/" + date.Month + "/" + date.Day + " " + date.Hour + ":" + date.Minute + ":" + date.Second;
 			jsonData["sessionData"][sIndex]["date"] = text7;
 		}
-		string sMsg = jsonData.ToJson().ToString();
+		string sMsg = jsonData.ToJson();
 		ClientToServer.Instance.SendMsg(sUploadUrl, sMsg, this, null);
 	}
 

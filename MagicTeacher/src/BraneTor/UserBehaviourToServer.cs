@@ -41,7 +41,7 @@ namespace BraneTor
             }
 
             // This payload is posted unsigned, unlike the SMS requests.
-            string sData = jd.ToJson().ToString();
+            string sData = jd.ToJson();
             ClientToServer.Instance.SendMsg(ChangeToServerUrl.UserBehaviourUrl(), sData, this);
         }
 
