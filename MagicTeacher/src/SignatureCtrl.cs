@@ -36,7 +36,6 @@ public class SignatureCtrl
         LitJson.JsonData oJD1 = LitJson.JsonMapper.ToObject(oJD.ToJson());
         oJD1["appsecret"] = GetAppSecret();
         string sSource = LitJson.JsonSort.SortJson(oJD1.ToJson());
-        string sRes = MD5Code.MD5Encrypt32(sSource);
-        return sRes;
+        return MD5Code.MD5Encrypt32(sSource);
     }
 }

@@ -29,9 +29,7 @@ namespace BraneTor
         {
             get
             {
-                string surl = ChangeToServerUrl.GetNewUrl();
-
-                return surl;
+                return ChangeToServerUrl.GetNewUrl();
             }
         }
 

@@ -123,8 +123,7 @@ namespace BraneTor {
 #if WINDOWS_PHONE8
             deviceName = "WP" + ApplicationInfo.deviceName+"-Pad";
 #else
-            string s = ApplicationInfo.deviceName + "-PC";
-            deviceName = s;
+            deviceName = ApplicationInfo.deviceName + "-PC";
 #endif
             password = s_Password;
             phoneNum = s_PhoneNum;

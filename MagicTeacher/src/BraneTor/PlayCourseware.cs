@@ -203,26 +203,22 @@ namespace BraneTor
                     // is reused and no new queue is built.
                     if (item.state == MagicTeacher.DownloadState.Downloading)
                     {
-                        DownloadResourcesCtr newCtr = item.combinedwareDownloadCtr.curCombinedwareDldType.downloadResourcesCtr;
-                        this.SetDownloadResourcesCtr(newCtr);
+                        this.SetDownloadResourcesCtr(item.combinedwareDownloadCtr.curCombinedwareDldType.downloadResourcesCtr);
                         m_IsHasLoading = true;
                     }
                     else
                     {
-                        DownloadResourcesCtr newCtr = new DownloadResourcesCtr();
-                        this.SetDownloadResourcesCtr(newCtr);
+                        this.SetDownloadResourcesCtr(new DownloadResourcesCtr());
                     }
                 }
                 else
                 {
-                    DownloadResourcesCtr newCtr = new DownloadResourcesCtr();
-                    this.SetDownloadResourcesCtr(newCtr);
+                    this.SetDownloadResourcesCtr(new DownloadResourcesCtr());
                 }
             }
             else
             {
-                DownloadResourcesCtr newCtr = new DownloadResourcesCtr();
-                this.SetDownloadResourcesCtr(newCtr);
+                this.SetDownloadResourcesCtr(new DownloadResourcesCtr());
             }
             
             //关闭素材库

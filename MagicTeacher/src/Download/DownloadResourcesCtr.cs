@@ -48,8 +48,7 @@ namespace Download
             get
             {
                 // One-based for display. After the last item finishes, this is resourcesNum + 1.
-                int tmpCurResNum = m_ResourceIndex + 1;
-                return tmpCurResNum;
+                return m_ResourceIndex + 1;
             }
         }
         /// <summary>

@@ -95,9 +95,7 @@ namespace WPFImage
                     this.img.Width = dWidth;
                     this.img.Height = dHeight;
                 }
-                var rect = new System.Windows.Shapes.Rectangle();
-                rect.Margin = new Thickness(0, 0, 0, 0);
-                img.Margin = rect.Margin;
+                img.Margin = new Thickness(0, 0, 0, 0);
                 // The model always starts at the canvas origin; its position changes only through
                 // the drag callback.
                 SetModel(0, 0, dPropWidth, dPorpHeight);
