@@ -139,10 +139,10 @@ public class CoursewareBean
        this.isOtherRes = bIsVideo;
        this.isFree = bIsFree;
        //01/1101/1-1-1-1
-       string[] arrIdParts = this.realID.Split('-');
-       if (arrIdParts.Length == 4)
+       string[] nTemp = this.realID.Split('-');
+       if (nTemp.Length == 4)
        {
-            int nTempInt = int.Parse(arrIdParts[2]);
+            int nTempInt = int.Parse(nTemp[2]);
             this.getCapterNum = nTempInt.ToString();
        }
 

@@ -20,7 +20,7 @@ public class DIYAnalytics : IClientPost
         oJD["type"] = "getLocationCode";
         oJD["phone"] = LocalUserInfoController.Instance.localUserInfo.phoneNum;
         oJD["userId"] = LocalUserInfoController.Instance.localUserInfo.appUserID;
-        string sData = oJD.ToJson();
+        string sData = oJD.ToJson().ToString();
         ClientToServer.Instance.SendMsg(sPhoneURL, sData, this);
     }
 

@@ -91,17 +91,17 @@ public class FileHelper
             // A backslash in a mutex name is read as a namespace prefix, so separators are
             // replaced, e.g. C:\a/b.txt becomes C:_a-b.txt. The name is system-wide, so other
             // processes writing the same path wait on the same lock.
-            string sMutexName = sFileName.Replace(Path.DirectorySeparatorChar, '_');
-            sMutexName = sMutexName.Replace(Path.AltDirectorySeparatorChar, '-');
+            string s1 = sFileName.Replace(Path.DirectorySeparatorChar, '_');
+            s1 = s1.Replace(Path.AltDirectorySeparatorChar, '-');
 
 
-            if (s_MutexDict.ContainsKey(sMutexName))
-                return s_MutexDict[sMutexName];
+            if (s_MutexDict.ContainsKey(s1))
+                return s_MutexDict[s1];
             else
             {
                 // Created unowned; the caller takes it with WaitOne afterwards.
-                Mutex mu = new Mutex(false, sMutexName);
-                s_MutexDict.Add(sMutexName, mu);
+                Mutex mu = new Mutex(false, s1);
+                s_MutexDict.Add(s1, mu);
                 return mu;
             }
         }

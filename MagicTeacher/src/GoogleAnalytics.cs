@@ -19,7 +19,7 @@ public class GoogleAnalytics
 
 	private string m_Version;
 
-	private string m_AppIdentifier;
+	private string m_ide;
 
 	GoogleAnalyticsBatches m_GaB;
 
@@ -52,7 +52,7 @@ public class GoogleAnalytics
 		// The version is publisher name, "-PC-", then app version.
 		m_Version = value + "-PC-" + ApplicationInfo.version;
 
-		m_AppIdentifier = ApplicationInfo.identifier;
+		m_ide = ApplicationInfo.identifier;
 
 		m_GaB = GoogleAnalyticsBatches.Instance;
 	}
@@ -138,7 +138,7 @@ public class GoogleAnalytics
 		stringBuilder.Append("&av=");
 		stringBuilder.Append(m_Version);
 		stringBuilder.Append("&aid=");
-		stringBuilder.Append(m_AppIdentifier);
+		stringBuilder.Append(m_ide);
 		stringBuilder.Append("&cd=");
 		// The cd value is panel type, name and description joined with no separator.
 		stringBuilder.Append(value);

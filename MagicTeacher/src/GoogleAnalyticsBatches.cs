@@ -33,7 +33,7 @@ public class GoogleAnalyticsBatches : IClientPost
 
 	private string m_Version;
 
-	private string m_AppIdentifier;
+	private string m_ide;
 
 	private StringBuilder m_SbMsg;
 
@@ -84,8 +84,8 @@ public class GoogleAnalyticsBatches : IClientPost
 		// The client id is the device identifier, so every hit from this machine shares one cid.
 		m_Head = "v=1&tid=UA-XXXXXXXXX-1&cid=" + ApplicationInfo.deviceUniqueIdentifier;
 		m_Version = ChangeToServerUrl.PublisherType.ToString() + "-PC-" + ApplicationInfo.version;
-		m_AppIdentifier = ApplicationInfo.identifier;
-		m_GAMsgNotReachable = new GAMsgNotReachable(m_Url);
+		m_ide = ApplicationInfo.identifier;
+		m_GAMsgNotReachable = new GAMsgNotReachable("http://www.google-analytics.com/batch?");
 		// Unsent hits and the session file are only saved when the app raises its exit event.
 		MagicTeacher.App.instence.OnAppOnExit += QuitSave;
 		m_PathDirectory = EnvironmentPath.persistentDataPath + "/DIYGACollection/";
@@ -154,17 +154,17 @@ public class GoogleAnalyticsBatches : IClientPost
 	/// </summary>
 	private void WriteToLocal(string sData)
 	{
-		string sFilePath = m_PathDirectory + m_FileName;
-		LogHelper.LogError("下载的路径是  =" + sFilePath);
-		if (FileHelper.FileExists(sFilePath))
+		string text = m_PathDirectory + m_FileName;
+		LogHelper.LogError("下载的路径是  =" + text);
+		if (FileHelper.FileExists(text))
 		{
-			File.Delete(sFilePath);
+			File.Delete(text);
 		}
 		if (!Directory.Exists(m_PathDirectory))
 		{
 			Directory.CreateDirectory(m_PathDirectory);
 		}
-		StreamWriter streamWriter = File.CreateText(sFilePath);
+		StreamWriter streamWriter = File.CreateText(text);
 		streamWriter.WriteLine(sData);
 		streamWriter.Close();
 	}
@@ -175,25 +175,25 @@ public class GoogleAnalyticsBatches : IClientPost
 	/// </summary>
 	public void DealSessionDataPrepareSend()
 	{
-		string sSaved = FileHelper.ReadText(m_PathDirectory + m_FileName);
-		if (string.IsNullOrEmpty(sSaved))
+		string text = FileHelper.ReadText(m_PathDirectory + m_FileName);
+		if (string.IsNullOrEmpty(text))
 		{
 			return;
 		}
-		SessionDataRootClass sessionDataRootClass = JsonConvert.DeserializeObject<SessionDataRootClass>(sSaved);
+		SessionDataRootClass sessionDataRootClass = JsonConvert.DeserializeObject<SessionDataRootClass>(text);
 		if (sessionDataRootClass == null || !JudgeDataIsValid(sessionDataRootClass))
 		{
 			return;
 		}
-		string sUploadUrl = ChangeToServerUrl.GetServerUrl() + "/api/UsingInfo/add";
+		string text2 = ChangeToServerUrl.GetServerUrl() + "/api/UsingInfo/add";
 		// The endpoint depends on the publisher.
 		if (ChangeToServerUrl.isTorravioPublisher)
 		{
-			sUploadUrl = "http://userbehavior.example:83/api/userBehavior/torravio/add";
+			text2 = "http://userbehavior.example:83/api/userBehavior/torravio/add";
 		}
 		else
 		{
-			sUploadUrl = "http://userbehavior.example:83/api/userBehavior/pep/add";
+			text2 = "http://userbehavior.example:83/api/userBehavior/pep/add";
 		}
 		LitJson.JsonData jsonData = new LitJson.JsonData();
 		jsonData["type"] = "addUserBehavior";
@@ -212,23 +212,23 @@ public class GoogleAnalyticsBatches : IClientPost
 		List<SessionDataClass> sessionDataList = sessionDataRootClass.sessionDataList;
 		for (int i = 0; i < sessionDataList.Count; i++)
 		{
-			string sIndex = i.ToString();
-			jsonData["sessionData"][sIndex] = new LitJson.JsonData();
+			string text3 = i.ToString();
+			jsonData["sessionData"][text3] = new LitJson.JsonData();
 			DateTime beginTime = sessionDataList[i].beginTime;
 			// The date parts are not zero-padded, so 9:05:07 is sent as 9:5:7.
 			string text4 = beginTime.Year + "/" + beginTime.Month + "/" + beginTime.Day + " " + beginTime.Hour + ":" + beginTime.Minute + ":" + beginTime.Second;
-			jsonData["sessionData"][sIndex]["beginTime"] = text4;
+			jsonData["sessionData"][text3]["beginTime"] = text4;
 			DateTime endTime = sessionDataList[i].endTime;
 			string text5 = endTime.Year + "/" + endTime.Month + "/" + endTime.Day + " " + endTime.Hour + ":" + endTime.Minute + ":" + endTime.Second;
-			jsonData["sessionData"][sIndex]["endTime"] = text5;
+			jsonData["sessionData"][text3]["endTime"] = text5;
 			string text6 = sessionDataList[i].totalSecond.ToString();
-			jsonData["sessionData"][sIndex]["duration"] = text6;
+			jsonData["sessionData"][text3]["duration"] = text6;
 			DateTime date = sessionDataList[i].date;
 			string text7 = date.Year + "/" + date.Month + "/" + date.Day + " " + date.Hour + ":" + date.Minute + ":" + date.Second;
-			jsonData["sessionData"][sIndex]["date"] = text7;
+			jsonData["sessionData"][text3]["date"] = text7;
 		}
-		string sMsg = jsonData.ToJson();
-		ClientToServer.Instance.SendMsg(sUploadUrl, sMsg, this, null);
+		string sMsg = jsonData.ToJson().ToString();
+		ClientToServer.Instance.SendMsg(text2, sMsg, this, null);
 	}
 
 	/// <summary>
@@ -309,15 +309,15 @@ public class GoogleAnalyticsBatches : IClientPost
 	private void DealSessionDataCollection()
 	{
 		m_CurrentClickTime = DateTime.Now;
-		int nSpanSeconds = CalcSpanSeconds(m_LastClickTime, m_CurrentClickTime);
+		int num = CalcSpanSeconds(m_LastClickTime, m_CurrentClickTime);
 		// Only a gap of more than 1800 s between clicks is stored. With the cap, stored gaps range
 		// from 1801 to 7200.
-		if (nSpanSeconds > m_CheckSessionLength)
+		if (num > m_CheckSessionLength)
 		{
 			SessionDataClass sessionDataClass = new SessionDataClass();
 			sessionDataClass.beginTime = m_LastClickTime;
 			sessionDataClass.endTime = m_CurrentClickTime;
-			sessionDataClass.totalSecond = nSpanSeconds;
+			sessionDataClass.totalSecond = num;
 			sessionDataClass.date = DateTime.Today;
 			m_AllSessionDataList.Add(sessionDataClass);
 		}
@@ -332,11 +332,11 @@ public class GoogleAnalyticsBatches : IClientPost
 	private void DealSessionDataCollectionEnd()
 	{
 		m_ExitTime = DateTime.Now;
-		int nSpanSeconds = CalcSpanSeconds(m_LoginTime, m_ExitTime);
+		int num = CalcSpanSeconds(m_LoginTime, m_ExitTime);
 		SessionDataClass sessionDataClass = new SessionDataClass();
 		sessionDataClass.beginTime = m_LoginTime;
 		sessionDataClass.endTime = m_ExitTime;
-		sessionDataClass.totalSecond = nSpanSeconds;
+		sessionDataClass.totalSecond = num;
 		sessionDataClass.date = DateTime.Today;
 		m_AllSessionDataList.Add(sessionDataClass);
 		SessionDataRootClass sessionDataRootClass = new SessionDataRootClass();
@@ -356,10 +356,10 @@ public class GoogleAnalyticsBatches : IClientPost
 		sessionDataRootClass.versionId = "2";
 		sessionDataRootClass.userIsBind = (localUserInfo.hasBinding ? "2" : "1");
 		sessionDataRootClass.sessionDataList = m_AllSessionDataList;
-		string sJson = JsonConvert.SerializeObject(sessionDataRootClass);
-		if (!string.IsNullOrEmpty(sJson))
+		string text = JsonConvert.SerializeObject(sessionDataRootClass);
+		if (!string.IsNullOrEmpty(text))
 		{
-			WriteToLocal(sJson);
+			WriteToLocal(text);
 		}
 	}
 
@@ -394,7 +394,7 @@ public class GoogleAnalyticsBatches : IClientPost
 	{
 		mEnterPageTime = DateTime.Now;
 		mEnterScreen = true;
-		string sPanelName = PanelTypeConversionGAStr.Conversion(panelType);
+		string text = PanelTypeConversionGAStr.Conversion(panelType);
 		mHadEnterPanelType = panelType;
 		mHadEnterPanelName = panelName;
 		mHadEnterPanelSupplimentalDes = supplimentalDescription;
@@ -409,9 +409,9 @@ public class GoogleAnalyticsBatches : IClientPost
 		m_SbMsg.Append("&av=");
 		m_SbMsg.Append(m_Version);
 		m_SbMsg.Append("&aid=");
-		m_SbMsg.Append(m_AppIdentifier);
+		m_SbMsg.Append(m_ide);
 		m_SbMsg.Append("&cd=");
-		m_SbMsg.Append(sPanelName);
+		m_SbMsg.Append(text);
 		// The converted type, panel name and description are joined with no separator and no URL
 		// encoding.
 		m_SbMsg.Append(panelName);
@@ -439,7 +439,7 @@ public class GoogleAnalyticsBatches : IClientPost
 		// next append starts a new builder.
 		if (m_SumNum == BatchNum)
 		{
-			HttpPost(m_Url, m_SbMsg.ToString());
+			HttpPost("http://www.google-analytics.com/batch?", m_SbMsg.ToString());
 			m_SumNum = 0;
 		}
 	}

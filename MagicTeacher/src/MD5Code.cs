@@ -10,15 +10,15 @@ public class MD5Code
     public static string MD5Encrypt16(string password)
     {
         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-        string sHash = BitConverter.ToString(md5.ComputeHash(Encoding.Default.GetBytes(password)), 4, 8);
-        sHash = sHash.Replace("-", "");
-        return sHash;
+        string t2 = BitConverter.ToString(md5.ComputeHash(Encoding.Default.GetBytes(password)), 4, 8);
+        t2 = t2.Replace("-", "");
+        return t2;
     }
 
     public static string MD5Encrypt32(string sMsg)
     {
         string sMsg1 = sMsg;
-        string sHex = "";
+        string sMsg2 = "";
 
         MD5 md5 = MD5.Create();
 
@@ -26,10 +26,10 @@ public class MD5Code
 
         foreach (byte b in bytes)
         {
-            sHex += b.ToString("x2");
+            sMsg2 += b.ToString("x2");
         }
 
-        return sHex;
+        return sMsg2;
 
     }
 
@@ -43,8 +43,8 @@ public class MD5Code
         string cl = password;
         MD5 md5 = MD5.Create();//实例化一个md5对像
         // 加密后是一个字节类型的数组，这里要注意编码UTF8/Unicode等的选择　
-        byte[] arrHash = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(cl));
-        return Convert.ToBase64String(arrHash);
+        byte[] s = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(cl));
+        return Convert.ToBase64String(s);
     }
     
 }

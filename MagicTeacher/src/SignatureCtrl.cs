@@ -36,6 +36,7 @@ public class SignatureCtrl
         LitJson.JsonData oJD1 = LitJson.JsonMapper.ToObject(oJD.ToJson());
         oJD1["appsecret"] = GetAppSecret();
         string sSource = LitJson.JsonSort.SortJson(oJD1.ToJson());
-        return MD5Code.MD5Encrypt32(sSource);
+        string sRes = MD5Code.MD5Encrypt32(sSource);
+        return sRes;
     }
 }

@@ -48,8 +48,8 @@ internal class TestNetwork
 	/// </summary>
 	public void Test()
 	{
-		string sTempFile = Path.GetTempFileName();
-		string arguments = string.Format("FOR/F \"tokens=3\" %I IN('CSCRIPT %WINDIR%\\SYSTEM64\\SLMGR.VBS /DTI') DO ECHO %I > {0}", sTempFile);
+		string text = Path.GetTempFileName();
+		string arguments = string.Format("FOR/F \"tokens=3\" %I IN('CSCRIPT %WINDIR%\\SYSTEM64\\SLMGR.VBS /DTI') DO ECHO %I > {0}", text);
 		Process process = new Process();
 		process.StartInfo.FileName = "CMD.exe";
 		process.StartInfo.UseShellExecute = false;
@@ -64,8 +64,8 @@ internal class TestNetwork
 		process.StandardInput.AutoFlush = true;
 		process.WaitForExit();
 		process.Close();
-		string sOutput = File.ReadAllText(sTempFile).TrimEnd().Replace("\r\n", "");
-		File.Delete(sTempFile);
+		string text2 = File.ReadAllText(text).TrimEnd().Replace("\r\n", "");
+		File.Delete(text);
 	}
 
 	/// <summary>

@@ -15,11 +15,12 @@ namespace UploadManage
         /// Returns the public URL on HTTP 200, otherwise an empty string. On a cover upload the old
         /// file is deleted only after the new upload succeeds.
         /// </summary>
-        public string ResumableUpload(string sUpLoadFile, QiniuEnv oQiniuParam, string oUserPrefix, Config oConfig, bool bIsCover, string sOldUrl)
+        public string ResumableUpLoadingTest(string sUpLoadFile, QiniuEnv oQiniuParam, string oUserPrefix, Config oConfig, bool bIsCover, string sOldUrl)
         {
             // Every QiniuEnv instance carries the same fixed credentials, bucket and domain, and
             // the setters are private, so outside code cannot change them.
-            Stream stream = File.OpenRead(sUpLoadFile);
+            string FilePath = sUpLoadFile;
+            Stream stream = File.OpenRead(FilePath);
 
             //生成文件名
             string sFileName = Path.GetFileName(sUpLoadFile);
@@ -37,7 +38,7 @@ namespace UploadManage
             string token = Auth.CreateUploadToken(mac, putPolicy.ToJsonString());
 
             PutExtra extraPut = new PutExtra();
-            extraPut.ResumeRecordFile = ResumeHelper.GetDefaultRecordKey(sUpLoadFile, key);
+            extraPut.ResumeRecordFile = ResumeHelper.GetDefaultRecordKey(FilePath, key);
             // Relative path, so the record file is resolved against the working directory and is
             // shared by files of the same name.
             extraPut.ResumeRecordFile = sFileName + ".progress";

@@ -84,7 +84,7 @@ namespace UploadManage
                 {
                     oUploader.OnUploadProgress += oUploadInfo;
                 }
-                string sFileUrl = oUploader.ResumableUpload(sUploadFile, s_QiniuParam, sUserPrefix, oConfig, bIsCover, sOldURL);
+                string sFileUrl = oUploader.ResumableUpLoadingTest(sUploadFile, s_QiniuParam, sUserPrefix, oConfig, bIsCover, sOldURL);
                 // Fires even when the URL is empty.
                 if (oOnUploadRes != null)
                 {

@@ -46,7 +46,7 @@ namespace Animation
         /// <summary>
         /// 图片旋转(针对canvas)
         /// </summary>
-        public static void BeginRotation(Canvas oCanvas)
+        public static void BeginRotation(Canvas oImage)
         {
             // Same rotation as the Image overload, applied to a Canvas.
             var stb = new Storyboard();
@@ -60,14 +60,14 @@ namespace Animation
 
             RotateTransform rotate = new RotateTransform();
             //设置图片的动画
-            oCanvas.RenderTransform = rotate;
-            Storyboard.SetTarget(myDoubleAnimation, oCanvas);
+            oImage.RenderTransform = rotate;
+            Storyboard.SetTarget(myDoubleAnimation, oImage);
             //旋转对象（这里是对角度）
             Storyboard.SetTargetProperty(myDoubleAnimation, new PropertyPath("RenderTransform.Angle"));
 
             stb.Children.Add(myDoubleAnimation);
 
-            stb.Begin(oCanvas);
+            stb.Begin(oImage);
         }
     }
 }

@@ -60,21 +60,21 @@ namespace BraneTor
         {
             if (!string.IsNullOrEmpty(sRes))
             {
-                LitJson.JsonData oResJD = null;
+                LitJson.JsonData KjProject = null;
                 try
                 {
-                    oResJD = LitJson.JsonMapper.ToObject(sRes);
+                    KjProject = LitJson.JsonMapper.ToObject(sRes.ToString());
                 }
                 catch (Exception)
                 {
-                    oResJD = null;
+                    KjProject = null;
                 }
-                if (oResJD == null)
+                if (KjProject == null)
                     return;
-                string code = oResJD["code"].ToString();
+                string code = (string)KjProject["code"].ToString();
                 // Only code "0" deletes the file. After any other reply, or no reply, it is kept
                 // and the next call sends its whole content again.
-                if (oResJD["code"].ToString() == "0")
+                if (KjProject["code"].ToString() == "0")
                 {
                     FileHelper.DeleteFile(
                         HistoryManager.m_IncrementInfoFile);

@@ -73,10 +73,10 @@ namespace BraneTor
 			{
 				// Books without a BookBean in BookInfoList are left out, so the list can be
 				// shorter than the dictionary.
-				var oBookBean = BookInfoList.GetInstance().GetBookBean(val.Key);
-				if (oBookBean != null)
+				var oTemp = BookInfoList.GetInstance().GetBookBean(val.Key);
+				if (oTemp != null)
 				{
-					list.Add(oBookBean);
+					list.Add(oTemp);
 				}
 			}
 
@@ -88,21 +88,21 @@ namespace BraneTor
 		/// </summary>
 		public CoursewareBean GetCourseware(string sCoursewareID)
 		{
-			CoursewareBean oCoursewareBean = null;
+			CoursewareBean oTemp = null;
 			var oBookInfoList = GetBookAllMessageDic();
 			BookInfo oBookInfo;
 			// The first book holding the id wins. The result is null when no book has it.
 			foreach (var val in oBookInfoList)
 			{
 				oBookInfo = val.Value;
-				oCoursewareBean = oBookInfo.GetCoursewareBean(sCoursewareID);
-				if (oCoursewareBean != null)
+				oTemp = oBookInfo.GetCoursewareBean(sCoursewareID);
+				if (oTemp != null)
 				{
 					break;
 				}
 			}
 
-			return oCoursewareBean;
+			return oTemp;
 		}
 
 		/// <summary>
@@ -157,15 +157,15 @@ namespace BraneTor
 				m_IsLocal = true;
 			}
 
-			var sBookFile = GetBookDirectoryPath() + "book.json";
+			var url = GetBookDirectoryPath() + "book.json";
 
 			// With no cached book.json, the lists and dictionaries stay as they were.
-			if (!FileHelper.FileExists(sBookFile))
+			if (!FileHelper.FileExists(url))
 			{
 				return;
 			}
 			{
-				var str = FileHelper.ReadText(sBookFile);
+				var str = FileHelper.ReadText(url);
 				var oJD = JsonMapper.ToObject(str);
 				Instance.AddBookVerInfo(oJD);
 				LoadCourseware();
@@ -205,12 +205,12 @@ namespace BraneTor
 			var oBookInfo = new BookInfo(sBookName, sID, sTimeStamp);
 
 			var sJson = oJD["chapters"].ToJson();
-			var oChapters = JsonConvert.DeserializeObject(sJson) as JObject;
+			var oJOjb = JsonConvert.DeserializeObject(sJson) as JObject;
 			var chapterCount = oJD["chapters"].Count;
 			// Chapter keys come from the JObject in document order, so listKey[index] is assumed
 			// to line up with the LitJson chapter at the same index.
 			var listKey = new List<string>(chapterCount);
-			foreach (var item in oChapters.Properties().ToArray())
+			foreach (var item in oJOjb.Properties().ToArray())
 			{
 				var key = item.Name;
 				listKey.Add(key);
@@ -294,21 +294,21 @@ namespace BraneTor
 					var instance2 = ReadChaptersJson(chapterItem, "instance2");
 
 
-					var oCoursewareBean = new CoursewareBean(nameMsg, sceneID, isAr, isEasyARBool, isCameraAr, page, url,
+					var ourceInfo = new CoursewareBean(nameMsg, sceneID, isAr, isEasyARBool, isCameraAr, page, url,
 						versionNum, order, isVideoBool, isFreeBool, realCode);
 
 					// The tag keys are read only when knowledgeTitle is present. Then all nine
 					// keys in DoAddSpecialTags must exist.
 					if(oJD["chapters"][index][j].Contains("knowledgeTitle"))
-						DoAddSpecialTags(oCoursewareBean, oJD["chapters"][index][j]);
+						DoAddSpecialTags(ourceInfo, oJD["chapters"][index][j]);
 
-					oCoursewareBean.SetNewVariable(qnumber, keyword, icon, isPerfect, resId, resUrl, isNew);
-					oCoursewareBean.SetNewVariable2(schemer, instance, instance2);
+					ourceInfo.SetNewVariable(qnumber, keyword, icon, isPerfect, resId, resUrl, isNew);
+					ourceInfo.SetNewVariable2(schemer, instance, instance2);
 
 					// This uses the bookId from the JSON, not the dictionary key sBookId.
-					oCoursewareBean.SetInitValue(sID);
-					oBookInfo.GetCoursewareBeanList().Add(oCoursewareBean);
-					capter.CoursewareBeanAdd(oCoursewareBean);
+					ourceInfo.SetInitValue(sID);
+					oBookInfo.GetCoursewareBeanList().Add(ourceInfo);
+					capter.CoursewareBeanAdd(ourceInfo);
 				}
 				oBookInfo.SetCapterMsg(oJD["chapters"][index]["capterName"].ToString(), nCoursewareCountIn, capter);
 			}

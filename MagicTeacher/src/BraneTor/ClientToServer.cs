@@ -29,7 +29,9 @@ namespace BraneTor
         {
             get
             {
-                return ChangeToServerUrl.GetNewUrl();
+                string surl = ChangeToServerUrl.GetNewUrl();
+
+                return surl;
             }
         }
 

@@ -26,7 +26,8 @@ namespace BraneTor
             jd["type"] = sType;
             jd["data"] = new JsonData();
             jd["data"]["couId"] = oCoursewareBean.realID;
-            jd["data"]["appUserPhone"] = UserMsgToServer.Instance.userInfo.phoneNum;
+            var cu = UserMsgToServer.Instance.userInfo.phoneNum;
+            jd["data"]["appUserPhone"] = cu;
             jd["data"]["unionID"] = UserMsgToServer.Instance.userInfo.unionID;//如果有推荐人要传入推荐人的ID
 
             string sSignature = "coursePagePc=" + jd.ToJson();

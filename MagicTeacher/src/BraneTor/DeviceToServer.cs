@@ -112,7 +112,7 @@ namespace BraneTor
         {
             if (oJD["type"].ToString().Equals("getDeviceList"))
             {
-                Console.WriteLine("拿到的绑定设备信息 DeviceListRes============="+ oJD.ToJson());
+                Console.WriteLine("拿到的绑定设备信息 DeviceListRes============="+ oJD.ToJson().ToString());
                 string sCode = oJD["code"].ToString();
                 if (sCode.Equals("0"))
                 {

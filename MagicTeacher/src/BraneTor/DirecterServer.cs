@@ -39,10 +39,10 @@ namespace BraneTor
         //客户端Socket列表
         private List<Socket> m_ClientSocketList;
         //客户端接受消息Buffer
-        private byte[] m_ReceiveBuffer = new byte[1024];
+        private byte[] m_Result = new byte[1024];
         private Thread m_ReceiveThread;//负责接受客户端消息的线程
 
-        private Thread m_ListenThread;//监听客户端连接请求的线程
+        private Thread myThread;//监听客户端连接请求的线程
 
         //定义委托名称
         public delegate void CoursewarePlayerMsg(string sMsg);
@@ -91,12 +91,12 @@ namespace BraneTor
                 return;
             }
             // Background threads, so neither keeps the process alive after the UI exits.
-            m_ListenThread = new Thread(ListenClientConnect);
-            m_ListenThread.IsBackground = true;
-            m_ListenThread.Start();
-            Thread oHeartThread = new Thread(SendHeart);
-            oHeartThread.IsBackground = true;
-            oHeartThread.Start();
+            myThread = new Thread(ListenClientConnect);
+            myThread.IsBackground = true;
+            myThread.Start();
+            Thread myThread2 = new Thread(SendHeart);
+            myThread2.IsBackground = true;
+            myThread2.Start();
 
         }
 
@@ -125,18 +125,18 @@ namespace BraneTor
 
         }
         ///发送消息给客户端
-        /// <param name="sMsg"></param>
-        private void SendToAllClients(string sMsg)
+        /// <param name="ms"></param>
+        private void AllSendMs(string ms)
         {
             for (int i = 0; i < m_ClientSocketList.Count; i++)
             {
                 try
                 {
-                    byte[] arrBytes = System.Text.Encoding.ASCII.GetBytes(sMsg);
+                    byte[] sThebytes = System.Text.Encoding.ASCII.GetBytes(ms);
 
-                    m_ClientSocketList[i].Send(arrBytes, 0, arrBytes.Length, SocketFlags.None);
-                    m_ClientSocketList[i].SendBufferSize = arrBytes.Length;// 以字节为单位的发送缓冲大小  
-                    LogHelper.Log("fasong:" + sMsg);
+                    m_ClientSocketList[i].Send(sThebytes, 0, sThebytes.Length, SocketFlags.None);
+                    m_ClientSocketList[i].SendBufferSize = sThebytes.Length;// 以字节为单位的发送缓冲大小  
+                    LogHelper.Log("fasong:" + ms);
                 }
                 catch (Exception ex)//移除有异常的客户端Socket
                 {
@@ -156,7 +156,7 @@ namespace BraneTor
             // Messages are silently dropped while no client is connected.
             if (isConnect)
             {
-                SendToAllClients(sMsg);
+                AllSendMs(sMsg);
             }
         }
         //接受客户端发送过来的消息
@@ -167,7 +167,7 @@ namespace BraneTor
             {
                 while (true)
                 {
-                    int receiveNumber = myClientSocket.Receive(m_ReceiveBuffer);
+                    int receiveNumber = myClientSocket.Receive(m_Result);
                     LogHelper.Log("收到消息了");
                     // A zero-byte read means the peer closed. The code also treats a socket that
                     // polls readable within 100 microseconds with no data available as disconnected.
@@ -186,7 +186,7 @@ namespace BraneTor
                     }
                     else
                     {
-                        ReadReceiveMsg(Encoding.ASCII.GetString(m_ReceiveBuffer, 0, receiveNumber));
+                        ReadReceiveMsg(Encoding.ASCII.GetString(m_Result, 0, receiveNumber));
                     }
                 }
             }
@@ -240,10 +240,10 @@ namespace BraneTor
                     serverSocket.Shutdown(SocketShutdown.Both);
                     serverSocket.Close();
                 }
-                if (m_ListenThread != null || m_ReceiveThread != null)
+                if (myThread != null || m_ReceiveThread != null)
                 {
-                    m_ListenThread.Interrupt();
-                    m_ListenThread.Abort();
+                    myThread.Interrupt();
+                    myThread.Abort();
                     m_ReceiveThread.Interrupt();
                     m_ReceiveThread.Abort();
                 }

@@ -92,9 +92,9 @@ namespace BraneTor
         /// </summary>
         private void StartMGPC()
         {
-             Process  oCurrentProcess = Process.GetCurrentProcess();
+             Process  _Process = Process.GetCurrentProcess();
             string sApplicationPath = Process.GetCurrentProcess().MainModule.FileName;
-            string sPlayerExePath = FileHelper.GetDirectoryName(sApplicationPath) + @"\Unity\" + playerName + ".exe";
+            string _strApplicationPath = FileHelper.GetDirectoryName(sApplicationPath) + @"\Unity\" + playerName + ".exe";
             m_MGPCPlayer = Get();
             if (m_MGPCPlayer != null)
             {
@@ -105,17 +105,17 @@ namespace BraneTor
                 m_MGPCPlayer = null;
                 // The current process does not exit here, so this call waits up to 100 ms after
                 // the kill.
-                oCurrentProcess.WaitForExit(100);
+                _Process.WaitForExit(100);
             }
             // Written even when the player exe is missing. The content is null when no courseware
             // is set.
             SaveFirstMsg();
-            if (FileHelper.FileExists(sPlayerExePath))
+            if (FileHelper.FileExists(_strApplicationPath))
             {
                 if (m_MGPCPlayer == null)
                 {
                     m_MGPCPlayer = new Process();
-                    m_MGPCPlayer.StartInfo.FileName = sPlayerExePath;
+                    m_MGPCPlayer.StartInfo.FileName = _strApplicationPath;
                     //Unity4.2不支持Net4.0之前的版本，在此处会报错。C35[故不然unity调用参考UnityHelper类]
                     m_MGPCPlayer.StartInfo.UseShellExecute = false;
                     DoRunPlayerSafely();

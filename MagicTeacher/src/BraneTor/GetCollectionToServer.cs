@@ -99,31 +99,31 @@ namespace BraneTor
         {
             if (!string.IsNullOrEmpty(sRes))
             {
-                LitJson.JsonData oResJD = null;
+                LitJson.JsonData KjProject = null;
                 try
                 {
-                    oResJD = LitJson.JsonMapper.ToObject(sRes);
+                    KjProject = LitJson.JsonMapper.ToObject(sRes.ToString());
                 }
                 catch (Exception)
                 {
-                    oResJD = null;
+                    KjProject = null;
                 }
                 // An unparsable reply returns here without raising OnLoadEnd, while an empty reply
                 // still raises it.
-                if (oResJD == null)
+                if (KjProject == null)
                 {
                     return;
                 }
-                if (oResJD["code"].ToString() == "0" && oResJD["data"]["isUpdate"].ToString() == "1")
+                if (KjProject["code"].ToString() == "0" && KjProject["data"]["isUpdate"].ToString() == "1")
                 {
                     // The new stamp is saved before the lists are merged and written, and the next
                     // request sends it as update.
-                    FileHelper.WriteText(m_ConfigFile, oResJD["data"]["update"].ToString());
+                    FileHelper.WriteText(m_ConfigFile, KjProject["data"]["update"].ToString());
                     LitJson.JsonData item = new LitJson.JsonData();
-                    List<CollectionBean> courseList = JsonConvert.DeserializeObject<List<CollectionBean>>(oResJD["data"]["course"].ToJson());
-                    List<CollectionBean> microCourseList = JsonConvert.DeserializeObject<List<CollectionBean>>(oResJD["data"]["microCourse"].ToJson());
-                    List<CollectionBean> pptList = JsonConvert.DeserializeObject<List<CollectionBean>>(oResJD["data"]["ppt"].ToJson());
-                    List<CollectionBean> resourcesList = JsonConvert.DeserializeObject<List<CollectionBean>>(oResJD["data"]["userResources"].ToJson());
+                    List<CollectionBean> courseList = JsonConvert.DeserializeObject<List<CollectionBean>>(KjProject["data"]["course"].ToJson());
+                    List<CollectionBean> microCourseList = JsonConvert.DeserializeObject<List<CollectionBean>>(KjProject["data"]["microCourse"].ToJson());
+                    List<CollectionBean> pptList = JsonConvert.DeserializeObject<List<CollectionBean>>(KjProject["data"]["ppt"].ToJson());
+                    List<CollectionBean> resourcesList = JsonConvert.DeserializeObject<List<CollectionBean>>(KjProject["data"]["userResources"].ToJson());
                     // Local changes are applied only when the increment file exists. IncrementInfo
                     // must then hold all four keys, or the indexer throws KeyNotFoundException.
                     if (FileHelper.FileExists(CollectionManager.m_IncrementInfoFile))

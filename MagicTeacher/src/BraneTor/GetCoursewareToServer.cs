@@ -53,27 +53,27 @@ namespace BraneTor
 		{
 			add
 			{
-				BookMsgWaiting oSeen = m_BookMsgWaiting;
-				BookMsgWaiting oExpected;
+				BookMsgWaiting bookMsgWaiting = m_BookMsgWaiting;
+				BookMsgWaiting bookMsgWaiting2;
 				do
 				{
-					oExpected = oSeen;
-					var oCombined = (BookMsgWaiting)Delegate.Combine(oExpected, value);
-                    oSeen = Interlocked.CompareExchange<BookMsgWaiting>(ref m_BookMsgWaiting, oCombined, oExpected);
+					bookMsgWaiting2 = bookMsgWaiting;
+					var value2 = (BookMsgWaiting)Delegate.Combine(bookMsgWaiting2, value);
+                    bookMsgWaiting = Interlocked.CompareExchange<BookMsgWaiting>(ref m_BookMsgWaiting, value2, bookMsgWaiting2);
 				}
-				while (oSeen != oExpected);
+				while (bookMsgWaiting != bookMsgWaiting2);
 			}
 			remove
 			{
-				BookMsgWaiting oSeen = m_BookMsgWaiting;
-				BookMsgWaiting oExpected;
+				BookMsgWaiting bookMsgWaiting = m_BookMsgWaiting;
+				BookMsgWaiting bookMsgWaiting2;
 				do
 				{
-					oExpected = oSeen;
-					var oCombined = (BookMsgWaiting)Delegate.Remove(oExpected, value);
-                    oSeen = Interlocked.CompareExchange<BookMsgWaiting>(ref m_BookMsgWaiting, oCombined, oExpected);
+					bookMsgWaiting2 = bookMsgWaiting;
+					var value2 = (BookMsgWaiting)Delegate.Remove(bookMsgWaiting2, value);
+                    bookMsgWaiting = Interlocked.CompareExchange<BookMsgWaiting>(ref m_BookMsgWaiting, value2, bookMsgWaiting2);
 				}
-				while (oSeen != oExpected);
+				while (bookMsgWaiting != bookMsgWaiting2);
 			}
 		}
 

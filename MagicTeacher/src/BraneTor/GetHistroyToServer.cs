@@ -97,33 +97,33 @@ namespace BraneTor
         {
             if (!string.IsNullOrEmpty(sRes))
             {
-                LitJson.JsonData oResJD = null;
+                LitJson.JsonData KjProject = null;
                 try
                 {
-                    oResJD = LitJson.JsonMapper.ToObject(sRes);
+                    KjProject = LitJson.JsonMapper.ToObject(sRes.ToString());
                 }
                 catch (Exception)
                 {
-                    oResJD = null;
+                    KjProject = null;
                 }
                 // An unparsable reply returns without raising OnLoadEnd, while an empty reply
                 // still raises it.
-                if (oResJD == null)
+                if (KjProject == null)
                 {
                     return;
                 }
-                if (oResJD["code"].ToString() == "0" && oResJD["data"]["isUpdate"].ToString() == "1")
+                if (KjProject["code"].ToString() == "0" && KjProject["data"]["isUpdate"].ToString() == "1")
                 {
                     // The stamp is written before the merge, so if a later step throws, the next
                     // request still sends this stamp.
-                    string updateTime = oResJD["data"]["update"].ToString();
+                    string updateTime = KjProject["data"]["update"].ToString();
                     FileHelper.WriteText(m_ConfigFile,updateTime);
 
                     LitJson.JsonData item = new LitJson.JsonData();
-                    List<HistoryTypeBean> courseList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(oResJD["data"]["course"].ToJson());
-                    List<HistoryTypeBean> microCourseList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(oResJD["data"]["microCourse"].ToJson());
-                    List<HistoryTypeBean> pptList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(oResJD["data"]["ppt"].ToJson());
-                    List<HistoryTypeBean> resourcesList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(oResJD["data"]["userResources"].ToJson());
+                    List<HistoryTypeBean> courseList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(KjProject["data"]["course"].ToJson());
+                    List<HistoryTypeBean> microCourseList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(KjProject["data"]["microCourse"].ToJson());
+                    List<HistoryTypeBean> pptList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(KjProject["data"]["ppt"].ToJson());
+                    List<HistoryTypeBean> resourcesList = JsonConvert.DeserializeObject<List<HistoryTypeBean>>(KjProject["data"]["userResources"].ToJson());
                     // IncrementInfo must hold all four HistoryType keys, or the indexer throws
                     // KeyNotFoundException.
                     if (FileHelper.FileExists(HistoryManager.m_IncrementInfoFile))

@@ -27,10 +27,10 @@ namespace BraneTor
 
         public void GetMsgPost()
         {
-            string sMaxUpdateTime = BookInfoList.GetInstance().maxUpdateTime;
+            string burl = BookInfoList.GetInstance().maxUpdateTime;
             JsonData jd = new JsonData();
             jd["type"] = "getCourseUnitList";
-            jd["maxUpdateTime"] = sMaxUpdateTime;//数据库中所有年级册和单元的最大时间
+            jd["maxUpdateTime"] = BookInfoList.GetInstance().maxUpdateTime;//数据库中所有年级册和单元的最大时间
             string sSignature = SignatureCtrl.GetSignature(ref jd);
             string sUrl = ClientToServer.Instance.url + "getCourseUnitList";
 

@@ -123,7 +123,8 @@ namespace BraneTor {
 #if WINDOWS_PHONE8
             deviceName = "WP" + ApplicationInfo.deviceName+"-Pad";
 #else
-            deviceName = ApplicationInfo.deviceName + "-PC";
+            string s = ApplicationInfo.deviceName + "-PC";
+            deviceName = s;
 #endif
             password = s_Password;
             phoneNum = s_PhoneNum;
@@ -184,16 +185,16 @@ namespace BraneTor {
         public string GetBindEarlyBindTime()
         {
             string sRes = "";
-            DateTime oDateTime, oEarliestTime;
-            oEarliestTime = DateTime.MaxValue;
+            DateTime oDateTime, oMaxTime;
+            oMaxTime = DateTime.MaxValue;
             for (int i = 0; i < bindInfoList.Count; i++)
             {
                 if (GetDateTime(bindInfoList[i].ac_endTime, out oDateTime))
                 {
-                    if (oDateTime < oEarliestTime)
+                    if (oDateTime < oMaxTime)
                     {
-                        oEarliestTime = oDateTime;
-                        sRes = oEarliestTime.ToString();
+                        oMaxTime = oDateTime;
+                        sRes = oMaxTime.ToString();
                     }
                 }
             }

@@ -203,22 +203,26 @@ namespace BraneTor
                     // is reused and no new queue is built.
                     if (item.state == MagicTeacher.DownloadState.Downloading)
                     {
-                        this.SetDownloadResourcesCtr(item.combinedwareDownloadCtr.curCombinedwareDldType.downloadResourcesCtr);
+                        DownloadResourcesCtr newCtr = item.combinedwareDownloadCtr.curCombinedwareDldType.downloadResourcesCtr;
+                        this.SetDownloadResourcesCtr(newCtr);
                         m_IsHasLoading = true;
                     }
                     else
                     {
-                        this.SetDownloadResourcesCtr(new DownloadResourcesCtr());
+                        DownloadResourcesCtr newCtr = new DownloadResourcesCtr();
+                        this.SetDownloadResourcesCtr(newCtr);
                     }
                 }
                 else
                 {
-                    this.SetDownloadResourcesCtr(new DownloadResourcesCtr());
+                    DownloadResourcesCtr newCtr = new DownloadResourcesCtr();
+                    this.SetDownloadResourcesCtr(newCtr);
                 }
             }
             else
             {
-                this.SetDownloadResourcesCtr(new DownloadResourcesCtr());
+                DownloadResourcesCtr newCtr = new DownloadResourcesCtr();
+                this.SetDownloadResourcesCtr(newCtr);
             }
             
             //关闭素材库

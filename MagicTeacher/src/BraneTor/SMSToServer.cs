@@ -56,8 +56,8 @@ namespace BraneTor
             // was rejected, and any other code means failure. The callback runs only on "0".
             if (oJD["type"].ToString().Equals("sendSms"))
             {
-                string sCode= oJD["code"].ToString();
-                if (sCode.Equals("0"))
+                string sdata= oJD["code"].ToString();
+                if (sdata.Equals("0"))
                 {
                     if (m_ReturnMsg != null)
                     {
@@ -66,7 +66,7 @@ namespace BraneTor
                     //短信发送成功！
                     PromptingUser.Instance.ShowImageLine("发送成功！", 3);
                 } 
-                else if (sCode.Equals("2"))
+                else if (sdata.Equals("2"))
                 {
                     PromptingUser.Instance.ShowImageLine("输入的手机号有误", 3);
                 } 

@@ -101,9 +101,9 @@ namespace BraneTor
                 m_LostSum = 0;
                 string sPages = id.Remove(0, 4);
                 string sBookCode = id[3].ToString();
-                int nGrade = int.Parse(id[2].ToString());
-                string sBookId = "torravio-sx-"+nGrade+"-"+sBookCode;
-                GetCoursewareMsg(sBookId, sPages);
+                int sBookType = int.Parse(id[2].ToString());
+                string sTempBookName = "torravio-sx-"+sBookType+"-"+sBookCode;
+                GetCoursewareMsg(sTempBookName, sPages);
             }
         }
         /// <summary>
@@ -179,15 +179,15 @@ namespace BraneTor
             }
             if (jd["type"].ToString().Equals("scanRes"))
             {
-                int nCount = jd["data"]["result"].Count;
-                string[] _sCoursewares = new string[nCount];
+                int larg = jd["data"]["result"].Count;
+                string[] _sCoursewares = new string[larg];
                 string _sBookName = "";
 
-                for (int i = 0; i < nCount; i++)
+                for (int i = 0; i < larg; i++)
                 {
-                    string sCourseId = jd["data"]["result"][i].ToString();
-                    _sBookName="torravio-sx-"+ sCourseId.Substring(0, 3);
-                    _sCoursewares[i] = sCourseId;
+                    string str = jd["data"]["result"][i].ToString();
+                    _sBookName="torravio-sx-"+ str.Substring(0, 3);
+                    _sCoursewares[i] = str;
                 }
                 m_ScanningBook.CreatCourseware2(_sBookName, _sCoursewares);
                 return;
@@ -205,8 +205,9 @@ namespace BraneTor
             parameters.Add("filetype", "zip");
             FileParameter oFileParameter = new FileParameter(arrImage);
             parameters.Add("imgpath", oFileParameter);
+            string sPostUrl = sUrl;
             string sUserAgent = "Someone";
-            HttpWebResponse webResponse = MultipartFormDataPost(sUrl, sUserAgent, parameters);
+            HttpWebResponse webResponse = MultipartFormDataPost(sPostUrl, sUserAgent, parameters);
 
             if (webResponse != null)
             {

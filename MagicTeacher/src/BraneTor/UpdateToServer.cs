@@ -199,12 +199,12 @@ namespace BraneTor
                         {
                             if (FileHelper.FileExists(m_Path))
                             {
-                                string sSavedVersion = FileHelper.ReadText(m_ConfigPath);
-                                if (sSavedVersion.Equals(ApplicationInfo.version))
+                                string sMgs = FileHelper.ReadText(m_ConfigPath);
+                                if (sMgs.Equals(ApplicationInfo.version))
                                 {
                                     FileHelper.DeleteFile(m_ConfigPath);
                                 }
-                                else if (!string.IsNullOrEmpty(sSavedVersion))
+                                else if (!string.IsNullOrEmpty(sMgs))
                                 {
                                     if (OnUpdateFailed != null)
                                         OnUpdateFailed();

@@ -41,7 +41,7 @@ namespace BraneTor
             }
 
             // This payload is posted unsigned, unlike the SMS requests.
-            string sData = jd.ToJson();
+            string sData = jd.ToJson().ToString();
             ClientToServer.Instance.SendMsg(ChangeToServerUrl.UserBehaviourUrl(), sData, this);
         }
 

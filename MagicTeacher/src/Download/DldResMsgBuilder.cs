@@ -183,7 +183,7 @@ namespace Download
                 string sUrl = oNewJD[i]["url"].ToString();
                 string sName = FileHelper.FileNameFromUrl(sUrl);
                 // Stays true only if no local entry has the same URL.
-                bool bNotInLocalList = true;
+                bool isExit = true;
                 LogHelper.Log("sLocalMsgNUL" + i.ToString());
                 // A null local list ends the method on the first entry, with nothing queued.
                 if (oLocalJD == null)
@@ -198,7 +198,7 @@ namespace Download
                     string sLocalUrl = oLocalJD[j]["url"].ToString();
                     if (sUrl.Equals(sLocalUrl))
                     {
-                        bNotInLocalList = false;
+                        isExit = false;
                         if (nNewVer > nLocalVer)
                         {
                             AddDownloadMessage(new DownloadInfo(sUrl, m_DirPath + sName, "CoursewareResources"));
@@ -212,7 +212,7 @@ namespace Download
                         }
                     }
                 }
-                if (bNotInLocalList)
+                if (isExit)
                 {
                     AddDownloadMessage(new DownloadInfo(sUrl, m_DirPath + sName, "CoursewareResources"));
                 }                     

@@ -48,7 +48,8 @@ namespace Download
             get
             {
                 // One-based for display. After the last item finishes, this is resourcesNum + 1.
-                return m_ResourceIndex + 1;
+                int tmpCurResNum = m_ResourceIndex + 1;
+                return tmpCurResNum;
             }
         }
         /// <summary>

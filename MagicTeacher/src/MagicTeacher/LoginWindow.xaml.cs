@@ -470,10 +470,10 @@ namespace MagicTeacher
             WebLoadCtr.LoadWebLoadCtr();
             if (WebLoadCtr.isFirst)
             {
-                CNPlatfromWindow oPlatformWindow = new CNPlatfromWindow();
-                oPlatformWindow.Owner = this;
-                oPlatformWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                oPlatformWindow.Show();
+                CNPlatfromWindow windlowVice = new CNPlatfromWindow();
+                windlowVice.Owner = this;
+                windlowVice.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                windlowVice.Show();
             }
         }
 

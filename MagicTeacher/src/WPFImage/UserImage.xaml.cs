@@ -95,7 +95,9 @@ namespace WPFImage
                     this.img.Width = dWidth;
                     this.img.Height = dHeight;
                 }
-                img.Margin = new Thickness(0, 0, 0, 0);
+                var rect = new System.Windows.Shapes.Rectangle();
+                rect.Margin = new Thickness(0, 0, 0, 0);
+                img.Margin = rect.Margin;
                 // The model always starts at the canvas origin; its position changes only through
                 // the drag callback.
                 SetModel(0, 0, dPropWidth, dPorpHeight);

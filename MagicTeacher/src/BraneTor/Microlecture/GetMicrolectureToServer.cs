@@ -42,27 +42,27 @@ namespace BraneTor.Microlecture
         {
             add
             {
-                MicrolectureDataEnd oSeen = this.m_MicrolectureDataEnd;
-                MicrolectureDataEnd oExpected;
+                MicrolectureDataEnd mdataEnd = this.m_MicrolectureDataEnd;
+                MicrolectureDataEnd mdataEnd2;
                 do
                 {
-                    oExpected = oSeen;
-                    MicrolectureDataEnd oCombined = (MicrolectureDataEnd)Delegate.Combine(oExpected, value);
-                    oSeen = System.Threading.Interlocked.CompareExchange<MicrolectureDataEnd>(ref this.m_MicrolectureDataEnd, oCombined, oExpected);
+                    mdataEnd2 = mdataEnd;
+                    MicrolectureDataEnd value2 = (MicrolectureDataEnd)Delegate.Combine(mdataEnd2, value);
+                    mdataEnd = System.Threading.Interlocked.CompareExchange<MicrolectureDataEnd>(ref this.m_MicrolectureDataEnd, value2, mdataEnd2);
                 }
-                while (oSeen != oExpected);
+                while (mdataEnd != mdataEnd2);
             }
             remove
             {
-                MicrolectureDataEnd oSeen = this.m_MicrolectureDataEnd;
-                MicrolectureDataEnd oExpected;
+                MicrolectureDataEnd mdataEnd = this.m_MicrolectureDataEnd;
+                MicrolectureDataEnd mdataEnd2;
                 do
                 {
-                    oExpected = oSeen;
-                    MicrolectureDataEnd oCombined = (MicrolectureDataEnd)Delegate.Remove(oExpected, value);
-                    oSeen = System.Threading.Interlocked.CompareExchange<MicrolectureDataEnd>(ref this.m_MicrolectureDataEnd, oCombined, oExpected);
+                    mdataEnd2 = mdataEnd;
+                    MicrolectureDataEnd value2 = (MicrolectureDataEnd)Delegate.Remove(mdataEnd2, value);
+                    mdataEnd = System.Threading.Interlocked.CompareExchange<MicrolectureDataEnd>(ref this.m_MicrolectureDataEnd, value2, mdataEnd2);
                 }
-                while (oSeen != oExpected);
+                while (mdataEnd != mdataEnd2);
             }
         }
 

@@ -159,11 +159,11 @@ namespace MagicTeacher.CombinedWare
         {
             get
             {
-                return openFlag == IsOpen;
+                return openFlag == 1;
             }
             private set
             {
-                openFlag = value == true ? IsOpen : IsPrivate;
+                openFlag = value == true ? 1 : 2;
             }
         }
 

@@ -493,7 +493,8 @@ namespace MagicTeacher.MyResources
         /// </summary>
         public MyResourcesElementType GetResourcesType(int nType)
         {
-            switch (nType)
+            int nResID = nType;
+            switch (nResID)
             {
                 case 1:
                     return MyResourcesElementType.Microlecture;

@@ -27,12 +27,12 @@ namespace MagicTeacher.Views
         private string m_ShowCode;  //图形验证码值
         private string m_MessageCode;   //短信验证码值
 
-        event RegisterDelegate OnToLogin;
+        event RegisterDelegate lx;
         public event RegisterDelegate ToLogin    //添加事件
         {
-            // Subscribers are stored in OnToLogin. Raising the event goes through OnToLogin.
-            add { OnToLogin = (RegisterDelegate)Delegate.Combine(OnToLogin, value); }
-            remove { OnToLogin = (RegisterDelegate)Delegate.Remove(OnToLogin, value); }
+            // Subscribers are stored in lx. Raising the event goes through lx.
+            add { lx = (RegisterDelegate)Delegate.Combine(lx, value); }
+            remove { lx = (RegisterDelegate)Delegate.Remove(lx, value); }
         }
      
         //构造方法
@@ -57,10 +57,10 @@ namespace MagicTeacher.Views
 
         private void btnToLogin_Click(object sender, RoutedEventArgs e)
         {
-            if (OnToLogin != null)
+            if (lx != null)
             {
                 // The phone number typed so far is handed to the sign-in subscribers.
-                OnToLogin(tbPhoneNum.Text);
+                lx(tbPhoneNum.Text);
             }
         }
 
@@ -198,9 +198,9 @@ namespace MagicTeacher.Views
             // The button is disabled first so repeated clicks cannot post the registration again.
             // It is re-enabled only through CheckIsCanResetting.
             btnRegister.IsEnabled = false;
-            UserInfo oUserInfo = new UserInfo(null, null, null, tbPhoneNum.Text, m_UserPassWord,"", null); //填写用户信息
+            UserInfo m_UserInfo = new UserInfo(null, null, null, tbPhoneNum.Text, m_UserPassWord,"", null); //填写用户信息
             PromptingUser.Instance.SetCurText(tbErrorHint1, tbPhoneNum);   //弹出提示框显示位置
-            UserMsgToServer.Instance.PhoneNumRegisterPost(oUserInfo);  //调用服务器的注册方法
+            UserMsgToServer.Instance.PhoneNumRegisterPost(m_UserInfo);  //调用服务器的注册方法
             PromptingUser.Instance.ShowImageCirle("注册中", 3);
 
             //GoogleAnalytics

@@ -618,8 +618,8 @@ namespace MagicTeacher.Views.CombinedWare
             this.gEmptyDesign.Visibility = this.m_DesignUploadState == FileUploadState.EmptyState ? Visibility.Visible : Visibility.Collapsed;
             
             //2.2)选择了文件待确认样，以及正在上传状态
-            bool bConfirmingOrUploading = (m_DesignUploadState == FileUploadState.ConfirmState || m_DesignUploadState == FileUploadState.UploadingState);
-            this.gUploadDesign.Visibility = bConfirmingOrUploading ? Visibility.Visible : Visibility.Collapsed;
+            bool bConform4Or5 = (m_DesignUploadState == FileUploadState.ConfirmState || m_DesignUploadState == FileUploadState.UploadingState);
+            this.gUploadDesign.Visibility = bConform4Or5 ? Visibility.Visible : Visibility.Collapsed;
             //2.2.1)待确认
             this.spConfirmUploadDesign.Visibility =  m_DesignUploadState == FileUploadState.ConfirmState ? Visibility.Visible : Visibility.Collapsed;
             //2.2.2)正在上传
@@ -723,9 +723,9 @@ namespace MagicTeacher.Views.CombinedWare
             //2.1)空白状态
             this.gEmptyVideo.Visibility = this.m_VideoUploadState == FileUploadState.EmptyState ? Visibility.Visible : Visibility.Collapsed;
             //2.2)选择了文件待确认样，以及正在上传状态
-            bool bConfirmingOrUploading = (m_VideoUploadState == FileUploadState.ConfirmState || m_VideoUploadState == FileUploadState.UploadingState);
-            this.gUploadVideo.Visibility = bConfirmingOrUploading ? Visibility.Visible : Visibility.Collapsed;
-            if(bConfirmingOrUploading)
+            bool bConform4Or5 = (m_VideoUploadState == FileUploadState.ConfirmState || m_VideoUploadState == FileUploadState.UploadingState);
+            this.gUploadVideo.Visibility = bConform4Or5 ? Visibility.Visible : Visibility.Collapsed;
+            if(bConform4Or5)
             {
                 //2.2.1)待确认
                 this.spConfirmUploadVideo.Visibility = m_VideoUploadState == FileUploadState.ConfirmState ? Visibility.Visible : Visibility.Collapsed;
@@ -821,10 +821,11 @@ namespace MagicTeacher.Views.CombinedWare
         private void meVideo_MediaOpened(object sender, RoutedEventArgs e)
         {
             LogHelper.Log("我的视频打开了");
+            double val = meVideo.NaturalDuration.TimeSpan.TotalMilliseconds;
             double totalSeconds = meVideo.NaturalDuration.TimeSpan.TotalSeconds;
             // The slider range is the duration in milliseconds, matching the
             // Position.TotalMilliseconds written on each 500 ms tick.
-            SldTimeline.Maximum = meVideo.NaturalDuration.TimeSpan.TotalMilliseconds;
+            SldTimeline.Maximum = val;
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
             dispatcherTimer.Start();

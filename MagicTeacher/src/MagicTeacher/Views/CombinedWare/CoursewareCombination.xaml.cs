@@ -75,7 +75,7 @@ namespace MagicTeacher.Views.CombinedWare
         /// The values match the Tag of the two title radio buttons in the XAML. Any value other
         /// than 1 makes GetCurDataCntr use the owned container.
         /// </summary>
-        private int                         m_CoursewareTypeTag = SharedCombinedWareTag; //默认为共享，1对应的是共享组合课件，2对应是自有的
+        private int                         m_CoursewareTypeTag = 1; //默认为共享，1对应的是共享组合课件，2对应是自有的
         /// <summary>
         /// The values match the Tag of rbIsShared (1) and rbNotShared (2). When an existing
         /// combination is edited, this takes its openFlag and is passed straight to the new bean on
@@ -760,16 +760,16 @@ namespace MagicTeacher.Views.CombinedWare
             m_CurrentChooseAllChapterDic.Clear();
             CombinedWareBookBean oCombinedWareBookBean = GetCurDataCntr().GetBook(m_CurrentBookID);
 
-            bool bHasChapters = false;
+            bool bIsIsEmpty = false;
             bool bIsEmptyCombinationWareBean = true;
             string targetChapterId = "";
             List<CombinedWareChapterBean> oCombinedWareChapterBean = oCombinedWareBookBean.chapters;
-            // bHasChapters becomes true when the book has at least one chapter.
+            // bIsIsEmpty becomes true when the book has at least one chapter.
             if (oCombinedWareBookBean != null && oCombinedWareChapterBean != null && oCombinedWareChapterBean.Count > 0)
             {
-                bHasChapters = true;
+                bIsIsEmpty = true;
             }
-            if (bHasChapters)
+            if (bIsIsEmpty)
             {
                 // The chapter dictionary is keyed by chapter ID, as in the ref overload; the widget
                 // gets the names.
@@ -804,7 +804,7 @@ namespace MagicTeacher.Views.CombinedWare
             {
                 DoShowDIYCombinedware(true);
             }
-            else if (!bHasChapters && oBooks != null && oBooks.Count > 0)
+            else if (!bIsIsEmpty && oBooks != null && oBooks.Count > 0)
             {
                 for (int i = 0; i < oBooks.Count; i++)
                 {
@@ -1017,31 +1017,31 @@ namespace MagicTeacher.Views.CombinedWare
             CombinedWareBookBean oCombinedWareBookBean = GetCurDataCntr().GetBook(m_CurrentBookID);
             string targetChapterId = "";
 
-            bool bHasChapters = false;
+            bool bIsEmpty = false;
             // The chapters are read only when the book exists, so a missing book leaves this null
-            // and bHasChapters false.
+            // and bIsEmpty false.
             List<CombinedWareChapterBean> oCombinedWareChapterBean = oCombinedWareBookBean != null ? oCombinedWareBookBean.chapters : null;
             if (oCombinedWareBookBean != null && oCombinedWareChapterBean != null && oCombinedWareChapterBean.Count > 0)
             {
-                bHasChapters = true;
+                bIsEmpty = true;
             }
             bool bIsEmptyCombinationWareBean = true;
 
-            List<string> oGetUnitList = GetChapterIdListByBookId(sBookID);
-            if (bHasChapters)
+            List<string> oGetUnitList = GetUnitChapterNameListByBookId(sBookID);
+            if (bIsEmpty)
             {
                 for (int i = 0; i < oCombinedWareChapterBean.Count; i++)
                 {
                     CombinedWareChapterBean oCombinedWareChapter = oCombinedWareChapterBean[i];
-                    string sChapterId = oCombinedWareChapter.id.ToString();
+                    string targetChapterId2 = oCombinedWareChapter.id.ToString();
                     List<CombinedWareBean> oCombinedWareBean = oCombinedWareChapter.combinedWares;
-                    if (m_CurrentChooseAllChapterDic.ContainsKey(sChapterId))
+                    if (m_CurrentChooseAllChapterDic.ContainsKey(targetChapterId2))
                     {
-                        m_CurrentChooseAllChapterDic[sChapterId] = oCombinedWareBean;
+                        m_CurrentChooseAllChapterDic[targetChapterId2] = oCombinedWareBean;
                     }
                     else
                     {
-                        m_CurrentChooseAllChapterDic.Add(sChapterId, oCombinedWareBean);
+                        m_CurrentChooseAllChapterDic.Add(targetChapterId2, oCombinedWareBean);
                     }
                 }
                 for (int i = 0; i < oGetUnitList.Count; i++)
@@ -1064,7 +1064,7 @@ namespace MagicTeacher.Views.CombinedWare
             {
                 DoShowDIYCombinedware(true);
             }
-            else if (!bHasChapters && oBooks != null && oBooks.Count > 0)
+            else if (!bIsEmpty && oBooks != null && oBooks.Count > 0)
             {
                 oUnitList.Clear();
                 string sCurBookID = oBooks[0].bookId;
@@ -1093,7 +1093,7 @@ namespace MagicTeacher.Views.CombinedWare
                     }
                 }
 
-                oGetUnitList = GetChapterIdListByBookId(sCurBookID);
+                oGetUnitList = GetUnitChapterNameListByBookId(sCurBookID);
                 for (int i = 0; i < oGetUnitList.Count; i++)
                 {
                     oUnitList.Add(oGetUnitList[i]);
@@ -1135,7 +1135,7 @@ namespace MagicTeacher.Views.CombinedWare
         /// The list holds chapter IDs converted to strings, in container order. An unknown book
         /// gives an empty list.
         /// </summary>
-        private List<string> GetChapterIdListByBookId(string sBookId)
+        private List<string> GetUnitChapterNameListByBookId(string sBookId)
         {
             List<string> oUnitList = new List<string>();
             CombinedWareBookBean oCombinedWareBookBean = GetCurDataCntr().GetBook(sBookId);
@@ -1941,18 +1941,18 @@ namespace MagicTeacher.Views.CombinedWare
                     {
                         // 课件的话，优先检查本地文件是否已存在。
                         string fileUrl = lessonMaterial.courseware.iconUrl;
-                        string sIconDir = EnvironmentPath.persistentCoursewarePath + "/" + lessonMaterial.courseware.realID + "/";
+                        string path2 = EnvironmentPath.persistentCoursewarePath + "/" + lessonMaterial.courseware.realID + "/";
                         string fileName = FileHelper.FileNameFromUrl(fileUrl);
-                        string sLocalIconFile = sIconDir + "/" + fileName;
-                        if (FileHelper.FileExists(sLocalIconFile))
+                        string fileUrl2 = path2 + "/" + fileName;
+                        if (FileHelper.FileExists(fileUrl2))
                         {
-                            Uri fileUri = new Uri(sLocalIconFile, UriKind.Absolute);
+                            Uri fileUri = new Uri(fileUrl2, UriKind.Absolute);
                             bool bIsLocalFound = true;
                             try
                             {
                                 var image = new BitmapImage();
                                 image.BeginInit();
-                                image.UriSource = new Uri(sLocalIconFile, UriKind.Absolute);
+                                image.UriSource = new Uri(fileUrl2, UriKind.Absolute);
                                 image.EndInit();
                             }
                             catch
@@ -2351,7 +2351,7 @@ namespace MagicTeacher.Views.CombinedWare
                 // Tag 1 is the shared tab. Checking the "my works" tab raises
                 // TitleRadioBtn_Checked with Tag 2, which switches the data container and reloads
                 // the owned list so the new combination is visible.
-                if (m_CoursewareTypeTag == SharedCombinedWareTag)
+                if (m_CoursewareTypeTag == 1)
                 {
                     //自有没有 手动转
                     this.btnMicroCourse.IsChecked = true;

@@ -155,17 +155,17 @@ namespace MagicTeacher.Views.CombinedWare
 				FormattedText formattedText = new FormattedText(text, Thread.CurrentThread.CurrentCulture, textBlock.FlowDirection, typeface, textBlock.FontSize, textBlock.Foreground);
 				if (size.Width < formattedText.Width)
 				{
-					string sShownText = textBlock.Text;
-					int nHeadCount = TextHelper.FindPosition(sShownText, typeface, textBlock);
-					char[] source = sShownText.ToCharArray();
+					string text2 = textBlock.Text;
+					int num = TextHelper.FindPosition(text2, typeface, textBlock);
+					char[] source = text2.ToCharArray();
 					// The text is reversed so that FindPosition counts how many trailing
 					// characters fit.
-					string sReversedText = new string(source.Reverse<char>().ToArray<char>());
-					int nTailCount = TextHelper.FindPosition(sReversedText, typeface, textBlock);
+					string text3 = new string(source.Reverse<char>().ToArray<char>());
+					int num2 = TextHelper.FindPosition(text3, typeface, textBlock);
 					// Head and tail counts are measured on the displayed text but cut from the
 					// title.
-					string sResult = text.Substring(0, nHeadCount) + "..." + text.Substring(text.Length - nTailCount, nTailCount);
-					this.tbLessonMatericalName.Text = sResult;
+					string text4 = text.Substring(0, num) + "..." + text.Substring(text.Length - num2, num2);
+					this.tbLessonMatericalName.Text = text4;
 					return;
 				}
 				if (!string.IsNullOrEmpty(text))

@@ -107,7 +107,7 @@ namespace MagicTeacher.Views.Courseware
         /// Shows "已加入" when the warehouse holds a courseware entry whose id equals realID as a
         /// string. The scan runs under a lock on the materials list.
         /// </summary>
-        private void LessonMaterialWarehouse_OnDataChange()
+        private void MicrolectureVideoView_OnDataChange()
         {
             lock (LessonMaterialWarehouse.GetInstance().materials)
             {
@@ -250,7 +250,7 @@ namespace MagicTeacher.Views.Courseware
         {
             m_BookID = sBookId;
             m_CoursewareBean = oBean;
-            LessonMaterialWarehouse.GetInstance().OnDataChange += LessonMaterialWarehouse_OnDataChange;
+            LessonMaterialWarehouse.GetInstance().OnDataChange += MicrolectureVideoView_OnDataChange;
             LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_CoursewareBean, btnAddLessonMaterial);
             CollectionManager.Instance.DoOnClickCollection += DoOnClickCollection;
 
@@ -265,11 +265,11 @@ namespace MagicTeacher.Views.Courseware
             // used without a null check.
             lblGrade.Content = "章节：" + BookInfoList.GetInstance().GetBookBean(sBookId).bookName;
             lblUnit.Content = BookMessage.Instance.GetBookInfo(sBookId).GetChapterName(oBean.realID);
-            String sSectionText = "";
+            String sTemp = "";
 
             if (oBean.subSectionTitle != String.Empty)
             {
-                sSectionText = sSectionText + oBean.subSectionTitle;
+                sTemp = sTemp + oBean.subSectionTitle;
             }
             else
             {
@@ -277,37 +277,37 @@ namespace MagicTeacher.Views.Courseware
                 lblInterval2.Visibility = System.Windows.Visibility.Collapsed;
             }
 
-            lblSectionTitle.Content = sSectionText;
+            lblSectionTitle.Content = sTemp;
 
             // 知识点
-            String sKnowledgeText = "";
+            String sTemp2 = "";
             if (oBean.knowledgeTitle != String.Empty)
             {
-                sKnowledgeText = sKnowledgeText + "知识点：" + oBean.knowledgeTitle;
+                sTemp2 = sTemp2 + "知识点：" + oBean.knowledgeTitle;
             }
-            if (sKnowledgeText == "")
+            if (sTemp2 == "")
             {
                 lblKnowledgeTitle.Visibility = System.Windows.Visibility.Collapsed;
             }
             else
             {
-                lblKnowledgeTitle.Content = sKnowledgeText;
+                lblKnowledgeTitle.Content = sTemp2;
             }
-            String sPageText = "";
+            String sTemp1 = "";
             if (oBean.page != String.Empty)
             {
                 // Page "12" with qNumber "3" gives "第12页  第3题". A blank or "0" question number
                 // leaves "第12页  ".
-                sPageText = sPageText  + "第" + oBean.page + "页  ";
+                sTemp1 = sTemp1  + "第" + oBean.page + "页  ";
 
                 String sQNumber = oBean.qNumber.Trim();
                 if(sQNumber != String.Empty && sQNumber != "0")
                 {
-                    sPageText = sPageText + "第" + oBean.qNumber + "题";
+                    sTemp1 = sTemp1 + "第" + oBean.qNumber + "题";
                 }
             }
 
-            lblPage.Content = sPageText;
+            lblPage.Content = sTemp1;
             // The label is hidden rather than collapsed when page is null, empty or "0", so the
             // row keeps its space. Text may still have been built for "0".
             Boolean bIsShowPage = (!string.IsNullOrEmpty(oBean.page))

@@ -65,20 +65,20 @@ namespace MagicTeacher.Views.Microlecture
                 m_AnimStory.RepeatBehavior = RepeatBehavior.Forever;
             }
 
-            DoubleAnimation oSlideAnimation = new DoubleAnimation();
+            DoubleAnimation strlobo = new DoubleAnimation();
 
             // The image is 253 wide and 125 + 1.5 = 126.5 is half of that, so the strip slides
             // from half outside the left edge of the clipped canvas to half outside the right
             // edge.
-            oSlideAnimation.From = -(125 + 1.5);
-            oSlideAnimation.To = 125 + 1.5;
+            strlobo.From = -(125 + 1.5);
+            strlobo.To = 125 + 1.5;
 
-            Storyboard.SetTarget(oSlideAnimation, imgAniamtion);
-            Storyboard.SetTargetProperty(oSlideAnimation, new PropertyPath(Canvas.LeftProperty));
+            Storyboard.SetTarget(strlobo, imgAniamtion);
+            Storyboard.SetTargetProperty(strlobo, new PropertyPath(Canvas.LeftProperty));
 
-            oSlideAnimation.Duration = new Duration(TimeSpan.FromSeconds(2));
+            strlobo.Duration = new Duration(TimeSpan.FromSeconds(2));
 
-            m_AnimStory.Children.Add(oSlideAnimation);
+            m_AnimStory.Children.Add(strlobo);
 
             m_AnimStory.Begin();
 

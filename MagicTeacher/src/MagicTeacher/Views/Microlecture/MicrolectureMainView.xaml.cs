@@ -83,11 +83,11 @@ namespace MagicTeacher.Views.Microlecture
             {
                 return;
             }
-            List<MicrolectureChapterBean> oChapterBeans = oBook.chapterBeans;
-            for (int i = 0; i < oChapterBeans.Count; i++)
+            List<MicrolectureChapterBean> chpBeanCll = oBook.chapterBeans;
+            for (int i = 0; i < chpBeanCll.Count; i++)
             {
                 // Unit ids are chapter ids, in chapter order.
-                oUnitList.Add(oChapterBeans[i].id.ToString());
+                oUnitList.Add(chpBeanCll[i].id.ToString());
             }
             LogHelper.Log("------" + oUnitList.Count);
             this.m_MicrolectureListView.InitData(oBook);

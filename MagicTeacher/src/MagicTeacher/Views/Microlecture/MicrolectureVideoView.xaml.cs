@@ -91,16 +91,16 @@ namespace MagicTeacher.Views.Microlecture
                 m_AnimStory = new Storyboard();
                 m_AnimStory.RepeatBehavior = RepeatBehavior.Forever;
             }
-            DoubleAnimation oSlideAnimation;
-            oSlideAnimation = new DoubleAnimation();
+            DoubleAnimation oDaWidth;
+            oDaWidth = new DoubleAnimation();
             // The 126.5-wide image slides in a 253-wide clipped canvas. It goes from fully hidden
             // on the left to flush with the right edge every 2 s.
-            oSlideAnimation.From = -126.5;
-            oSlideAnimation.To = 126.5;
-            Storyboard.SetTarget(oSlideAnimation, imgAniamtion);
-            Storyboard.SetTargetProperty(oSlideAnimation, new PropertyPath(Canvas.LeftProperty));
-            oSlideAnimation.Duration = new Duration(TimeSpan.FromSeconds(2));
-            m_AnimStory.Children.Add(oSlideAnimation);
+            oDaWidth.From = -126.5;
+            oDaWidth.To = 126.5;
+            Storyboard.SetTarget(oDaWidth, imgAniamtion);
+            Storyboard.SetTargetProperty(oDaWidth, new PropertyPath(Canvas.LeftProperty));
+            oDaWidth.Duration = new Duration(TimeSpan.FromSeconds(2));
+            m_AnimStory.Children.Add(oDaWidth);
             m_AnimStory.Begin();
         }
 
@@ -258,19 +258,19 @@ namespace MagicTeacher.Views.Microlecture
         private void InitVedioSpans(int nTotalSecond)
         {
             tbCurPos.Text = "00:00";
-            int nHour = 0;
-            // Splits whole seconds into hours, minutes and seconds, and nHour holds the hours.
+            int minutes1 = 0;
+            // Splits whole seconds into hours, minutes and seconds, and minutes1 holds the hours.
             // 3725 gives 1, 2, 5, shown as "01:02:05". 125 gives 0, 2, 5, shown as "02:05".
-            int nSecond = (nTotalSecond % 60);
-            int nMinute = nTotalSecond / 60;
-            if (nMinute > 0)
+            int seconds1 = (nTotalSecond % 60);
+            int minutes_total = nTotalSecond / 60;
+            if (minutes_total > 0)
             {
-                nHour = nMinute / 60;
-                nMinute = nMinute % 60;
+                minutes1 = minutes_total / 60;
+                minutes_total = minutes_total % 60;
             }
-            TimeSpan span = new TimeSpan(nHour, nMinute, nSecond);
+            TimeSpan span = new TimeSpan(minutes1, minutes_total, seconds1);
 
-            if (nHour > 0)
+            if (minutes1 > 0)
             {
                 tbTotalPos.Text = span.ToString(@"hh\:mm\:ss");
             }

@@ -97,19 +97,19 @@ namespace MagicTeacher.Views.MyResources
             if (!this.m_IsLoaded)
             {
                 m_IsLoaded = true;
-                int nChapterIndex = 0;
+                int index2 = 0;
                 for (int i = 0; i < this.cboSelectChapter.Items.Count; i++)
                 {
-                    UnitBean oUnit = this.cboSelectChapter.Items[i] as UnitBean;
-                    if (null != m_Bean && int.Parse(oUnit.unitId) == m_Bean.chapter.id)
+                    UnitBean oBook = this.cboSelectChapter.Items[i] as UnitBean;
+                    if (null != m_Bean && int.Parse(oBook.unitId) == m_Bean.chapter.id)
                     {
-                        nChapterIndex = i;
+                        index2 = i;
                         break;
                     }
                 }
 
-                this.cboSelectChapter.SelectedIndex = nChapterIndex;
-                m_UnitId = m_BookInfoList.bookList[m_BookIndex].unitList[nChapterIndex].unitId;
+                this.cboSelectChapter.SelectedIndex = index2;
+                m_UnitId = m_BookInfoList.bookList[m_BookIndex].unitList[index2].unitId;
             }
         }
 

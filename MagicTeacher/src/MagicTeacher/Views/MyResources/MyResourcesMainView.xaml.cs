@@ -177,9 +177,9 @@ namespace MagicTeacher.Views.MyResources
 				oUnitList.Add(lstChapter[i].id.ToString());
 			}
             //获取配套PPT章节资源集合
-            List<MyResourcesChapterBean> lstChapters = GetChaptersInUnitOrder(oBook);
+            List<MyResourcesChapterBean> lstPptChapter = GetCompanionPptChapterBean(oBook);
             //当切换到一个没有配套资源的版本就不继续初始化，切换到上一个有配套资源的版本
-            if (lstChapters.Count == 0&&MyResourcesContainer.Instance.GetBookBeanList().Count!=0) {
+            if (lstPptChapter.Count == 0&&MyResourcesContainer.Instance.GetBookBeanList().Count!=0) {
                 wdgBookUnit.InitGrade(MyResourcesContainer.Instance.GetBookBeanList()[0].bookId);
                 // The resource view is not added back and the book id is not saved to the user
                 // record.
@@ -192,34 +192,34 @@ namespace MagicTeacher.Views.MyResources
 		}
 
         //获取配套ppt所在的章节列表
-        public List<MyResourcesChapterBean> GetChaptersInUnitOrder(MyResourcesBookBean oBook) {
+        public List<MyResourcesChapterBean> GetCompanionPptChapterBean(MyResourcesBookBean oBook) {
             List<UnitBean> list = BookInfoList.GetInstance().GetBookBean(oBook.bookId).unitList;
 
 
             List<MyResourcesChapterBean> chapterBeans = oBook.chapterBeans;
-            List<MyResourcesChapterBean> lstMatched = new List<MyResourcesChapterBean>();
+            List<MyResourcesChapterBean> chapterBeansTemp = new List<MyResourcesChapterBean>();
             //带有章节资源id集合
-            List<string> lstUnitIds = new List<string>();
+            List<string> listDataUnitName = new List<string>();
             //接口返回的章节Id集合
-            List<string> lstChapterIds = new List<string>();
+            List<string> m_lstUnitId = new List<string>();
             for(int i = 0; i < chapterBeans.Count; i++){
-                lstChapterIds.Add(chapterBeans[i].id.ToString());
+                m_lstUnitId.Add(chapterBeans[i].id.ToString());
 			}
             //构造配套ppt章节资源id
             for(int i=0;i<list.Count;i++){
-                lstUnitIds.Add(list[i].unitId);
+                listDataUnitName.Add(list[i].unitId);
             }
             //筛选章节资源id
-            for (int a = 0; a < lstUnitIds.Count; a++) {
-                for (int i = 0; i < lstChapterIds.Count; i++) {
-                    if(lstUnitIds[a].Equals(lstChapterIds[i])){
-                        lstMatched.Add(chapterBeans[i]);
+            for (int a = 0; a < listDataUnitName.Count; a++) {
+                for (int i = 0; i < m_lstUnitId.Count; i++) {
+                    if(listDataUnitName[a].Equals(m_lstUnitId[i])){
+                        chapterBeansTemp.Add(chapterBeans[i]);
                     }
                 }
             }
             // Order follows the unit list from BookInfoList, and a repeated id in either list
             // gives a repeated chapter.
-            return lstMatched;
+            return chapterBeansTemp;
         }
 
 		#region 处理传输列表

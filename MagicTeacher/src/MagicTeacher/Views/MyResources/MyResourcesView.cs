@@ -105,7 +105,8 @@ namespace MagicTeacher.Views.MyResources
                             // unit.
                             this.m_CurUnitID = sUnitID;
                             this.m_ScrollBarChanging = true;
-                            double transform = VisualHelper.GetTransformValue(block, v, true);
+                            bool bsub = true;
+                            double transform = VisualHelper.GetTransformValue(block, v, bsub);
                             v.ScrollToVerticalOffset(v.VerticalOffset + transform);
                             this.m_ScrollBarChanging = false;
                             v.UpdateLayout();
@@ -126,7 +127,7 @@ namespace MagicTeacher.Views.MyResources
             }
             this.m_ChapterDic.Clear();
             // The returned list is used without a null check.
-            List<MyResourcesChapterBean> list = this.m_Parent.GetChaptersInUnitOrder(this.m_BookBean);
+            List<MyResourcesChapterBean> list = this.m_Parent.GetCompanionPptChapterBean(this.m_BookBean);
             if (list.Count == 0)
             {
                 this.IsHaveRes(false);
@@ -244,7 +245,8 @@ namespace MagicTeacher.Views.MyResources
                         if (block.Tag != null)
                         {
                             string tag = block.Tag.ToString();
-                            double transform = VisualHelper.GetTransformValue(block, viewer, true);
+                            bool bsub = true;
+                            double transform = VisualHelper.GetTransformValue(block, viewer, bsub);
                             // The first title within ScrollDelta that differs from the current
                             // unit wins; the break stops any further UnitChanged calls in this
                             // pass.

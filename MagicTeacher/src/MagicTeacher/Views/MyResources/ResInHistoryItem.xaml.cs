@@ -96,7 +96,7 @@ namespace MagicTeacher.Views.MyResources
             ShowDownloadBtnStyle();
 
             //设置是否加入备课
-            CombinedWare.LessonMaterialWarehouse.GetInstance().OnDataChange += LessonMaterialWarehouse_OnDataChange;
+            CombinedWare.LessonMaterialWarehouse.GetInstance().OnDataChange += ResourcesView_OnDataChange;
             //是否加入备课啦
             CombinedWare.LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_Bean, btnGetInfo);
         }
@@ -133,7 +133,7 @@ namespace MagicTeacher.Views.MyResources
         /// <summary>
         /// 获取是否加入备课
         /// </summary>
-        private void LessonMaterialWarehouse_OnDataChange()
+        private void ResourcesView_OnDataChange()
         {
             List<CombinedWare.LessonMaterial> materials = CombinedWare.LessonMaterialWarehouse.GetInstance().materials;
             // The list is read again inside the lock so the scan sees the instance that is locked.

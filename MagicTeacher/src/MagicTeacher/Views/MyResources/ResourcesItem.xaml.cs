@@ -78,7 +78,7 @@ namespace MagicTeacher.Views.MyResources
            
             //加入备课
             ShowDownloadBtnStyle();
-            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(LessonMaterialWarehouse_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(ResourcesView_OnDataChange);
             LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_Bean, this.btnGetInfo);
         }
 
@@ -118,7 +118,7 @@ namespace MagicTeacher.Views.MyResources
             tbSize.Text = (long)(oBean.size / 1024 / 1024) + "G";
         }
 
-        private void LessonMaterialWarehouse_OnDataChange()
+        private void ResourcesView_OnDataChange()
         {
             List<LessonMaterial> oList;
             // Lock on the shared list so it is not changed while it is scanned. The early return
@@ -713,22 +713,22 @@ namespace MagicTeacher.Views.MyResources
                 if (size.Width < txtTmp.Width)
                 {
                     //找到头部截断位置
-                    string sShownText = tbrNameTmp.Text;
-                    int nHeadCount = TextHelper.FindPosition(sShownText, typeFaceTmp, tbrNameTmp);
+                    string StrTmpOddTail = tbrNameTmp.Text;
+                    int odd = TextHelper.FindPosition(StrTmpOddTail, typeFaceTmp, tbrNameTmp);
 
                     //找到尾部截断位置
-                    char[] array = sShownText.ToCharArray();
+                    char[] array = StrTmpOddTail.ToCharArray();
                     // Measuring the reversed text finds how many characters fit from the tail.
-                    string sReversedText = new string(array.Reverse().ToArray());
+                    string StrTmpOddTailRe = new string(array.Reverse().ToArray());
 
-                    int nTailCount =
-                        TextHelper.FindPosition(sReversedText, typeFaceTmp, tbrNameTmp);
+                    int reverse =
+                        TextHelper.FindPosition(StrTmpOddTailRe, typeFaceTmp, tbrNameTmp);
 
-                    // nHeadCount and nTailCount are used as character counts. For example, with
-                    // "ABCDEFGHIJ", nHeadCount 3 and nTailCount 2 give "ABC...IJ".
-                    string sResult = strAll.Substring(0, nHeadCount) + "..."
-                        + strAll.Substring(strAll.Length - nTailCount, nTailCount);
-                    tbRecourcesName.Text = sResult;
+                    // odd and reverse are used as character counts. For example, with
+                    // "ABCDEFGHIJ", odd 3 and reverse 2 give "ABC...IJ".
+                    string strTmpResult = strAll.Substring(0, odd) + "..."
+                        + strAll.Substring(strAll.Length - reverse, reverse);
+                    tbRecourcesName.Text = strTmpResult;
                 }
                 else
                 {

@@ -39,10 +39,10 @@ namespace MagicTeacher.Views.MyResources
             this.InitializeComponent();
             
             //挂接当前进度控件
-            pbTransport.DataContext = m_ProgressBinding;
+            pbTransport.DataContext = pdd;
             //挂接当前进度文本
-            tbSize.DataContext = m_SpeedBinding;
-            tbTransportSize.DataContext = m_SizeBinding;
+            tbSize.DataContext = tb;
+            tbTransportSize.DataContext = oTBR;
 
             m_UploadInfo = oUpload;
             if (m_UploadInfo == null) return;
@@ -97,10 +97,10 @@ namespace MagicTeacher.Views.MyResources
             float nPer = (float)nUploadSize / (float)nTotalSize * 100.0f;
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                m_ProgressBinding.BarBindingVal = nPer;
+                pdd.BarBindingVal = nPer;
                 Random rad = new Random();
-                m_SpeedBinding.TBBindingVal = rad.Next(97, 128) + "kb/s";
-                m_SizeBinding.TBBindingValR = Math.Round(nUploadSize / 1024.0 / 1024.0, 2) + "MB/" + Math.Round(nTotalSize / 1024.0 / 1024.0, 2) + "MB";
+                tb.TBBindingVal = rad.Next(97, 128) + "kb/s";
+                oTBR.TBBindingValR = Math.Round(nUploadSize / 1024.0 / 1024.0, 2) + "MB/" + Math.Round(nTotalSize / 1024.0 / 1024.0, 2) + "MB";
             }));
         }
 
@@ -125,9 +125,9 @@ namespace MagicTeacher.Views.MyResources
 
         #region 声明计算上传文件大小所需的变量
 
-        ProgressBarBinding m_ProgressBinding = new ProgressBarBinding();
-        TextBlockBinding m_SpeedBinding = new TextBlockBinding();
-        TextBlockRightBinding m_SizeBinding = new TextBlockRightBinding();
+        ProgressBarBinding pdd = new ProgressBarBinding();
+        TextBlockBinding tb = new TextBlockBinding();
+        TextBlockRightBinding oTBR = new TextBlockRightBinding();
 
         #endregion
     }

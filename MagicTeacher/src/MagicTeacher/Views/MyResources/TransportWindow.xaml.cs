@@ -62,12 +62,12 @@ namespace MagicTeacher.Views.MyResources
             }
             m_BookInfoList = BookInfoList.GetInstance();
             cboSelectBook.ItemsSource = m_BookInfoList.bookList;
-            int nBookIndex = 0;
+            int m_BookIndex = 0;
             if (!string.IsNullOrEmpty(MyResourcesMainView.GetInstance().GetBook()))
             {
-                nBookIndex = BookInfoHelper.GetBookIndexFromID(MyResourcesMainView.GetInstance().GetBook());
+                m_BookIndex = BookInfoHelper.GetBookIndexFromID(MyResourcesMainView.GetInstance().GetBook());
             }
-            cboSelectBook.SelectedIndex = nBookIndex;
+            cboSelectBook.SelectedIndex = m_BookIndex;
 
             // Starts as agreed, so the agreement image begins visible.
             m_IsAgreeRule = true;
@@ -330,7 +330,8 @@ namespace MagicTeacher.Views.MyResources
                 UpLoadInfo myResInfo = new UpLoadInfo(); // 当前上传的资源信息
                 string m_File = filedialog.FileName;
                 string m_CurrentName = FileHelper.FileNameFromUrl(m_File);
-                size = new FileInfo(m_File).Length;
+                long fileLen = new FileInfo(m_File).Length;
+                size = fileLen;
                 if (size == 0)
                 {
                     PromptingUser.Instance.ShowImageLine("资源大小为零，无法上传哦~", 3);

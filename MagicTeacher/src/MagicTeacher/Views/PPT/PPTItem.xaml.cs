@@ -85,7 +85,7 @@ namespace MagicTeacher.Views.PPT {
             this.tbSize.Text = Math.Round((double)oCompanionPptBean.sizeInKb / 1024, 2) + "M";
             this.ShowDownloadBtnStyle();
             //备课
-            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(this.LessonMaterialWarehouse_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(this.MicrolectureVideoView_OnDataChange);
             // Sets the button's starting state. Later changes arrive through OnDataChange.
             LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_CompanionPptBean, this.btnAddLessionMaterial);
         }
@@ -127,7 +127,7 @@ namespace MagicTeacher.Views.PPT {
         /// <summary>
         /// 刷新备课状态
         /// </summary>
-        private void LessonMaterialWarehouse_OnDataChange() {
+        private void MicrolectureVideoView_OnDataChange() {
             // Other code that touches materials must lock the same list. The early return leaves
             // the label "已加入", and only a full miss falls through to "加入备课".
             lock (LessonMaterialWarehouse.GetInstance().materials) {

@@ -207,9 +207,10 @@ namespace MagicTeacher.Views.Widgets
         //去除手机号中的空格
         private void tbPhoneNum_LostFocus(object sender, RoutedEventArgs e)
         {
+            string pwd = tbPhoneNum.Text;
             // All whitespace is removed before the length check, e.g. "138 0000 0000" becomes 11
             // digits.
-            tbPhoneNum.Text = Regex.Replace(tbPhoneNum.Text, @"\s", "");
+            tbPhoneNum.Text = Regex.Replace(pwd, @"\s", "");
             // Three states: 11 characters is valid (1), empty is neutral (0) with no hint, any
             // other length is invalid (-1) with the hint shown.
             if (tbPhoneNum.Text.Length == 11) //如果长度等于11  代表输入正确

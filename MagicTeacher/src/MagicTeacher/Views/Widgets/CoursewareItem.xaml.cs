@@ -35,16 +35,16 @@ namespace MagicTeacher.Views.Widgets
             {
                 return;
             }
-            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(LessonMaterialWarehouse_OnDataChange);
-            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(LessonMaterialWarehouse_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(MicrolectureVideoView_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(MicrolectureVideoView_OnDataChange);
             PlayCourseware.Instance.DoCoursewareOpen -= new PlayCourseware.CoursewareOpen(DownloadEnd);
             PlayCourseware.Instance.DoCoursewareOpen += new PlayCourseware.CoursewareOpen(DownloadEnd);
-            LessonMaterialWarehouse_OnDataChange();
+            MicrolectureVideoView_OnDataChange();
         }
 
         private void CoursewareItem_Unloaded(object sender, RoutedEventArgs e)
         {
-            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(LessonMaterialWarehouse_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(MicrolectureVideoView_OnDataChange);
             PlayCourseware.Instance.DoCoursewareOpen -= new PlayCourseware.CoursewareOpen(DownloadEnd);
         }
 
@@ -128,7 +128,7 @@ namespace MagicTeacher.Views.Widgets
         /// <summary>
         /// 加入备课回调
         /// </summary>
-        void LessonMaterialWarehouse_OnDataChange()
+        void MicrolectureVideoView_OnDataChange()
         {
             // Locks the shared list itself so the scan does not overlap other code that locks the
             // same list.
@@ -277,8 +277,8 @@ namespace MagicTeacher.Views.Widgets
             WPFDowloadManager.GetInstance().DownloadImage(this, sSaveImgPath, this.imgIcon, sSaveImgFolder);
 
             // Each call replaces the handler; it is removed when the item is unloaded.
-            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(LessonMaterialWarehouse_OnDataChange);
-            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(LessonMaterialWarehouse_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange -= new DataChangeHandler(MicrolectureVideoView_OnDataChange);
+            LessonMaterialWarehouse.GetInstance().OnDataChange += new DataChangeHandler(MicrolectureVideoView_OnDataChange);
             LessonMaterialWarehouse.GetInstance().GetBtnDefult(m_CoursewareBean, btnAddLessonMaterail);
 
             // Every item hears every open; DownloadEnd filters by realID.

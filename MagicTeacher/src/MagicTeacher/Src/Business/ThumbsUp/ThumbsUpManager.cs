@@ -132,7 +132,7 @@ namespace MagicTeacher.Src.Business.ThumbsUp
             }
 
             // Example: four likes today gives true, five gives false.
-            return (nTodayCount < Max_Daliy_Count);
+            return (nTodayCount < 5);
         }
 
         private static void Serialize(Dictionary<string, List<ThumbsUpBean>> oList, string sPath)

@@ -191,12 +191,12 @@ namespace MagicTeacher.Views.Other.Login
             m_Timer.Enabled = false;
             WebLoadCtr.password = tbPhoneNum.Text;
             WebLoadCtr.phoneNum = tbPhoneNum.Text;      
-            PlatformFirstToServer oPlatformFirstToServer=new PlatformFirstToServer();
+            PlatformFirstToServer oPHTS=new PlatformFirstToServer();
             // The handler is subscribed before the post so that a success reply reaches DoOnLogin,
             // which runs after this window has closed.
-            oPlatformFirstToServer.OnChangeResultSuccessEvent += new PlatformFirstToServer.ChangeResult(DoOnLogin);
-            oPlatformFirstToServer.OnChangeResultFailedEvent += new PlatformFirstToServer.ChangeResult(DoOnLoginFailed);
-            oPlatformFirstToServer.ChangePasswordPost();          
+            oPHTS.OnChangeResultSuccessEvent += new PlatformFirstToServer.ChangeResult(DoOnLogin);
+            oPHTS.OnChangeResultFailedEvent += new PlatformFirstToServer.ChangeResult(DoOnLoginFailed);
+            oPHTS.ChangePasswordPost();          
             LoginWindow.instence.SetHitVisible(true);
             Close();
         }

@@ -180,15 +180,15 @@ namespace MagicTeacher.Views.Other.Tools
 
         private void DoPlayCountDown()
         {
-            StreamResourceInfo oSoundInfo = Application.GetResourceStream(new Uri("pack://application:,,,/Resource/Sound/CountDown.wav", UriKind.RelativeOrAbsolute));
+            StreamResourceInfo sri_only_one = Application.GetResourceStream(new Uri("pack://application:,,,/Resource/Sound/CountDown.wav", UriKind.RelativeOrAbsolute));
 
             // 播放.wav
-            if (oSoundInfo != null && oSoundInfo.Stream != null)
+            if (sri_only_one != null && sri_only_one.Stream != null)
             {
-                SoundPlayer oSoundPlayer = new SoundPlayer(oSoundInfo.Stream);
+                SoundPlayer sp_only_one = new SoundPlayer(sri_only_one.Stream);
                 // SoundPlayer.Play returns at once and plays on another thread, so the tick
                 // handler is not held up.
-                oSoundPlayer.Play();
+                sp_only_one.Play();
             }
         }
 

@@ -190,19 +190,19 @@ namespace MagicTeacher.Src.Business.Other.Animation
                 oTargetPointCurrent = new Point(0, 0);
             }
 
-            double dDistance = Math.Sqrt(Math.Pow(oTargetPointCurrent.X - oItemPointCurrent.X, 2) + Math.Pow(oTargetPointCurrent.Y - oItemPointCurrent.Y, 2));
+            double ndb = Math.Sqrt(Math.Pow(oTargetPointCurrent.X - oItemPointCurrent.X, 2) + Math.Pow(oTargetPointCurrent.Y - oItemPointCurrent.Y, 2));
             // The duration in ms is distance / 1000 * 500 * Scale_Speed. For example, 600 px gives
             // 600 ms.
-            double dDurationMs = dDistance / 1000.0f * 500 * Scale_Speed;
+            double ndbSenond = ndb / 1000.0f * 500 * Scale_Speed;
             // Clamped to at least 1 ms, so a zero distance still gives a positive duration and
             // Completed still fires.
-            dDurationMs = dDurationMs < 1 ? 1 : dDurationMs;
+            ndbSenond = ndbSenond < 1 ? 1 : ndbSenond;
 
             #region //2.3 Story Board编写
             Storyboard rectStoryboard = new Storyboard();
 
             //X轴方向
-            DoubleAnimation oXAnimation = new DoubleAnimation(oItemPointCurrent.X, oTargetPointCurrent.X, new Duration(TimeSpan.FromMilliseconds(dDurationMs)));
+            DoubleAnimation oXAnimation = new DoubleAnimation(oItemPointCurrent.X, oTargetPointCurrent.X, new Duration(TimeSpan.FromMilliseconds(ndbSenond)));
             // X eases in while Y eases out over the same duration, so the icon follows a curve
             // rather than a straight line.
             oXAnimation.EasingFunction = new CircleEase
@@ -216,7 +216,7 @@ namespace MagicTeacher.Src.Business.Other.Animation
             rectStoryboard.Children.Add(oXAnimation);
 
             //Y轴方向
-            DoubleAnimation oYAnimation = new DoubleAnimation(oItemPointCurrent.Y, oTargetPointCurrent.Y, new Duration(TimeSpan.FromMilliseconds(dDurationMs)));
+            DoubleAnimation oYAnimation = new DoubleAnimation(oItemPointCurrent.Y, oTargetPointCurrent.Y, new Duration(TimeSpan.FromMilliseconds(ndbSenond)));
             oYAnimation.EasingFunction = new CircleEase
             {
                 EasingMode = EasingMode.EaseOut

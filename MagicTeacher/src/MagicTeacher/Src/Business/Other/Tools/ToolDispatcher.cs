@@ -151,9 +151,10 @@ namespace MagicTeacher.Src.Business.Other.Tools
             if (!this.m_ToolOpened)
             {
                 ToolScreenMode mode;
-                if (this.DoParseMsg(sMsg))
+                bool flag = this.DoParseMsg(sMsg);
+                if (flag)
                 {
-                    if (this.m_ToolFlag == s_TimerFlag)
+                    if (this.m_ToolFlag == 5)
                     {
                         mode = ToolScreenMode.TimerMode;
                     }
@@ -167,7 +168,7 @@ namespace MagicTeacher.Src.Business.Other.Tools
                     int toolFlag = this.m_ToolFlag;
                     switch (toolFlag)
                     {
-                        case s_PainterFlag:
+                        case 1:
                         {
                             // The flag is set before the window exists, because creation is only
                             // queued on the dispatcher, so a message that arrives in between is
@@ -176,19 +177,19 @@ namespace MagicTeacher.Src.Business.Other.Tools
                             this.DoStartPainter();
                             break;
                         }
-                        case s_BoardFlag:
+                        case 2:
                         {
                             this.m_ToolOpened = true;
                             this.DoStartBoard();
                             break;
                         }
-                        case s_CaptureFlag:
+                        case 3:
                         {
                             this.m_ToolOpened = true;
                             this.DoStartCapture();
                             break;
                         }
-                        case s_ComparePicFlag:
+                        case 4:
                         {
                             this.m_ToolOpened = true;
                             this.DoStartComparePic();
@@ -196,7 +197,7 @@ namespace MagicTeacher.Src.Business.Other.Tools
                         }
                         default:
                         {
-                            if (toolFlag == s_TimerFlag)
+                            if (toolFlag == 5)
                             {
                                 this.DoStartTimer();
                             }
