@@ -118,7 +118,7 @@ namespace MagicTeacher.Tests
         [Fact]
         public void Download_Queue_SavesPackageAndMarksItDownloaded()
         {
-            using (Loopback oServer = Serve(new Dictionary<string, string> { { "/pkg/scene-a.b", "package-bytes" } }))
+            using (Loopback oServer = Serve(new Dictionary<string, string> { { "/pkg/scene-a.b", "package-bytes" }, { "/chunked/scene-c.b", "chunked-bytes" } }))
             using (ManualResetEvent oDone = new ManualResetEvent(false))
             {
                 CoursewareBean oBean = Bean("scene-a", oServer.Url + "pkg/scene-a.b");
@@ -145,6 +145,12 @@ namespace MagicTeacher.Tests
                 oCtr.CreatDownloadMsg(oBean);
                 Assert.True(oDone.WaitOne(0));
                 Assert.Equal(1, nStarts);
+
+                // A package sent in chunks, with no length given, is saved too.
+                oDone.Reset();
+                oCtr.CreatDownloadMsg(Bean("scene-c", oServer.Url + "chunked/scene-c.b"));
+                Assert.True(oDone.WaitOne(15000));
+                Assert.Equal("chunked-bytes", File.ReadAllText(CoursewareCache.GetCoursewareCacheDirectory() + "scene-c/scene-c.b"));
             }
         }
 

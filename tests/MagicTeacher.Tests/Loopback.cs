@@ -9,7 +9,7 @@ using System.Threading;
 namespace MagicTeacher.Tests
 {
     /// <summary>
-    /// A content server on 127.0.0.1 for one test: answers each request with reply(path, body), a null reply as 404, and keeps the requests.
+    /// A content server on 127.0.0.1 for one test: answers each request with reply(path, body), a null reply as 404, a path holding /chunked/ without a length, and keeps the requests.
     /// </summary>
     public sealed class Loopback : IDisposable
     {
@@ -50,7 +50,10 @@ namespace MagicTeacher.Tests
                 oContext.Response.StatusCode = sReply == null ? 404 : 200;
                 byte[] oReply = Encoding.UTF8.GetBytes(sReply ?? "");
                 oContext.Response.ContentType = "application/json";
-                oContext.Response.ContentLength64 = oReply.Length;
+                if (sPath.Contains("/chunked/"))
+                    oContext.Response.SendChunked = true;
+                else
+                    oContext.Response.ContentLength64 = oReply.Length;
                 oContext.Response.OutputStream.Write(oReply, 0, oReply.Length);
                 oContext.Response.Close();
             }

@@ -75,10 +75,17 @@ namespace MagicTeacher.Tests
             MicrolectureContainer oCntr = MicrolectureContainer.Instance;
             ClearFolder(EnvironmentPath.persistentMicrolecturePath);
             string sBase = null;
+            bool bBookFails = true;
             using (Loopback oServer = TestData.Serve((sPath, sBody) =>
-                sPath == "/api/getMicroConfig" ? Catalogue(5, "mt-g1", sBase + "books/mt-g1.json") : LectureBook(710, 7101, sBase)))
+                sPath == "/api/getMicroConfig" ? Catalogue(5, "mt-g1", sBase + "books/mt-g1.json") : bBookFails ? null : LectureBook(710, 7101, sBase)))
             {
                 sBase = oServer.Url;
+                // A book that fails to arrive keeps the old catalogue, so the next start asks for it again.
+                SyncLectures();
+                Assert.Equal(-1, oCntr.GetMaxVersionID());
+                oServer.Next();
+                oServer.Next();
+                bBookFails = false;
                 SyncLectures();
 
                 JsonData oRequest = JsonMapper.ToObject(oServer.Next().Item2);
@@ -132,8 +139,9 @@ namespace MagicTeacher.Tests
             CompanionPptContainer oCntr = CompanionPptContainer.Instance;
             ClearFolder(EnvironmentPath.persistentCompanionPptPath);
             string sBase = null;
+            bool bBookFails = true;
             using (Loopback oServer = TestData.Serve((sPath, sBody) =>
-                sPath == "/api/getCoursePptConfig" ? Catalogue(3, "pt-g1", sBase + "books/pt-g1.json") : DeckBook(810, 8101)))
+                sPath == "/api/getCoursePptConfig" ? Catalogue(3, "pt-g1", sBase + "books/pt-g1.json") : bBookFails ? null : DeckBook(810, 8101)))
             {
                 sBase = oServer.Url;
                 ManualResetEvent oEnd = new ManualResetEvent(false);
@@ -141,6 +149,14 @@ namespace MagicTeacher.Tests
                 CompanionPptToServer.Instance.OnPptDataEnd += oHandler;
                 try
                 {
+                    // A deck book that fails to arrive keeps the old catalogue, so the next start asks for it again.
+                    CompanionPptToServer.Instance.PrepareData();
+                    Assert.True(oEnd.WaitOne(20000));
+                    Assert.Equal(-1, oCntr.GetMaxVersionID());
+                    oServer.Next();
+                    oServer.Next();
+                    bBookFails = false;
+                    oEnd.Reset();
                     CompanionPptToServer.Instance.PrepareData();
                     Assert.True(oEnd.WaitOne(20000));
                 }

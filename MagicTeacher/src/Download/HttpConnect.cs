@@ -201,8 +201,8 @@ namespace Download
                         this.m_FileStream.Write(m_ReadBuffer, 0, iReadSize);
                         m_WriteLen += iReadSize;
                         // Fraction of the expected length. For example, 30720 of 102400 bytes
-                        // gives 0.3.
-                        this.progress = (float)m_WriteLen / m_FileLen;
+                        // gives 0.3. Without a Content-Length it stays 0.
+                        this.progress = m_FileLen > 0 ? (float)m_WriteLen / m_FileLen : 0;
                         if (this.OnDownloadProgressChanged != null)
                         {
                             this.OnDownloadProgressChanged(this.progress);
@@ -219,9 +219,10 @@ namespace Download
                 m_WebStream.Close();
                 m_WebStream.Dispose();
                 oResponse.Close();
-                // Only an exact match with ContentLength counts as success. Only then is the temp
-                // file moved, so a partial file never replaces the target.
-                if (m_WriteLen == m_FileLen)
+                // Only an exact match with ContentLength counts as success, or, when the server
+                // sent none (-1), a body read to its end. Only then is the temp file moved, so a
+                // partial file never replaces the target.
+                if (m_WriteLen == m_FileLen || (m_FileLen < 0 && !this.stopConnect && httpState != HttpConnectState.Error))
                 {
                     RenameFile();
 

@@ -124,7 +124,6 @@ namespace BraneTor.Microlecture
                     if (maxId != 0 && maxId > m_DataCntr.GetMaxVersionID())
                     {
                         LoadBookInfoFromNetwork(jd);
-                        m_DataCntr.SaveBookInfo(this.m_ResponData);
                         DownloadBookJsonData();
                         m_HasUpdate = true;
                     }
@@ -147,6 +146,7 @@ namespace BraneTor.Microlecture
         {
             m_DownBookNum = 0;
             m_BookCount = 0;
+            m_DownloadTextResults.Clear();
             List<MicrolectureBookBean> updatedBooks = m_DataCntr.GetUpdatedBooks();
             // Valid books are counted first, so m_BookCount is final before any download callback
             // compares against it.
@@ -168,10 +168,11 @@ namespace BraneTor.Microlecture
                     m_DownloadManager.StartHttpGetString(microlectureBookBean.url, m_DataCntr.GetBookConfigFile(microlectureBookBean), item, new DownloadEnd(DoDownloadEnd));
                 }
             }
-            // If every updated book is invalid, no callback will come, so the local load runs
-            // here. The same holds with no updated books at all.
+            // If every updated book is invalid, no callback will come, so the new config is saved
+            // and the local load runs here. The same holds with no updated books at all.
             if (m_BookCount == 0)
             {
+                m_DataCntr.SaveBookInfo(this.m_ResponData);
                 LoadFromLocalFile();
             }
         }
@@ -183,8 +184,12 @@ namespace BraneTor.Microlecture
             {
                 return;
             }
-            // Once the last download finishes, every valid book is read from disk, the freshly
-            // downloaded ones included.
+            // The new config is saved only when every book arrived, so the next start asks for a
+            // failed one again. Then every valid book is read from disk, the fresh ones included.
+            if (m_DownloadTextResults.TrueForAll(oResult => oResult.value != null))
+            {
+                m_DataCntr.SaveBookInfo(this.m_ResponData);
+            }
             LoadFromLocalFile();
         }
 

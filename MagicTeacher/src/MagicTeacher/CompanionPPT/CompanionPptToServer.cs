@@ -123,11 +123,14 @@ namespace MagicTeacher.CompanionPPT
                     if (nMaxVersion != 0 && nMaxVersion > m_DataCntr.GetMaxVersionID())
                     {
                         LoadBookInfoFromNetwork(oJsonData);
-                        // The raw reply becomes the new config file, so the next start reads the
-                        // new version.
-                        m_DataCntr.SaveBookInfo(m_ResponData);
                         DownloadBookJsonData();
                         m_HasUpdate = m_BookCount > 0;
+                        // The raw reply becomes the new config file, so the next start reads the
+                        // new version; with books to fetch, that waits until all of them arrive.
+                        if (!m_HasUpdate)
+                        {
+                            m_DataCntr.SaveBookInfo(m_ResponData);
+                        }
                     }
                 }
                 else
@@ -151,6 +154,7 @@ namespace MagicTeacher.CompanionPPT
         {
             m_DownBookNum = 0;
             m_BookCount = 0;
+            m_DownloadTextResults.Clear();
 
             List<CompanionPptBookBean> booksInfo = m_DataCntr.GetUpdatedBooks();
 
@@ -185,6 +189,11 @@ namespace MagicTeacher.CompanionPPT
             m_DownBookNum++;
             if (m_DownBookNum == m_BookCount)
             {
+                // A failed book keeps the old version, so the next start fetches it again.
+                if (m_DownloadTextResults.TrueForAll(oResult => oResult.value != null))
+                {
+                    m_DataCntr.SaveBookInfo(m_ResponData);
+                }
                 LoadFromLocalFile();
             }
         }

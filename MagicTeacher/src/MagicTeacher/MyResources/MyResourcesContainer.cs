@@ -223,10 +223,12 @@ namespace MagicTeacher.MyResources
                 else if (oRes.ContainsKey((int)HttpUploader.RetCode.Fail))
                 {
                     BraneTor.PromptingUser.Instance.ShowImageLine(oRes[(int)HttpUploader.RetCode.Fail], 3f);
+                    oItem.UploadFailure();
                 }
                 else
                 {
                     BraneTor.PromptingUser.Instance.ShowImageLine("没有网络", 3f);
+                    oItem.UploadFailure();
                 }
             }
             

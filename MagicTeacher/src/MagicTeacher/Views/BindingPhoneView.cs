@@ -265,7 +265,7 @@ namespace MagicTeacher.Views
                 }
             }
             // The binding button is not updated here; it waits for DoReturnMsg or LostFocus.
-            this.m_MessageCodeIsOk = !string.IsNullOrEmpty(this.tbVerificationCode.Text) && (this.tbVerificationCode.Text == this.m_MessageCode);
+            this.m_MessageCodeIsOk = false;
         }
 
         //验证码输入是否正确处理

@@ -124,7 +124,7 @@ namespace MagicTeacher.Views.CombinedWare
             WindowStyle = WindowStyle.None;
             MaterialLibraryView.GetInstance()?.ShowOrHidePanel();
             m_CombinedWareBean = oCombinedWareBean;
-            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_智汇组合, " 播放 " + this.m_CombinedWareBean.bookId, " " + BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum + " " + this.m_CombinedWareBean.title);
+            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_智汇组合, " 播放 " + this.m_CombinedWareBean.bookId, " " + this.m_CombinedWareBean.title);
             UpdateShowData();
         }
 

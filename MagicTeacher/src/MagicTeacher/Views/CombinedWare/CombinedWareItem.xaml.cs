@@ -147,8 +147,7 @@ namespace MagicTeacher.Views.CombinedWare
             }
 
             // Logged even when the daily limit stopped the request.
-            string phoneNum = LocalUserInfoController.Instance.localUserInfo.phoneNum;
-            GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 点赞组合课件 " + m_CombinedBean.bookId + " " + phoneNum + " " + m_CombinedBean.title);
+            GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 点赞组合课件 " + m_CombinedBean.bookId + " " + m_CombinedBean.title);
 		}
 
         /// <summary>
@@ -235,8 +234,7 @@ namespace MagicTeacher.Views.CombinedWare
 			oDelWin.InitData(m_CombinedBean);
 			oDelWin.ShowDialog();
 
-			string phoneNum = LocalUserInfoController.Instance.localUserInfo.phoneNum;
-			GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课  删除组合课件 " + m_CombinedBean.bookId + " " + phoneNum + " " + m_CombinedBean.title);
+			GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课  删除组合课件 " + m_CombinedBean.bookId + " " + m_CombinedBean.title);
 		}
 
 		#endregion
@@ -260,8 +258,7 @@ namespace MagicTeacher.Views.CombinedWare
 					CombinedwarePlayer.Instance.ShowFullScreen(m_CombinedBean);
 					break;
 			}
-			string phoneNum = LocalUserInfoController.Instance.localUserInfo.phoneNum;
-			GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课  播放组合课件 " + m_CombinedBean.bookId + " " + phoneNum + " " + m_CombinedBean.title);
+			GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课  播放组合课件 " + m_CombinedBean.bookId + " " + m_CombinedBean.title);
 		}
 
 

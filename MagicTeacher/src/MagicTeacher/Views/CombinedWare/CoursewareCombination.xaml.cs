@@ -645,7 +645,7 @@ namespace MagicTeacher.Views.CombinedWare
         {
             m_InsideCtrBookChanged = true;
             this.DoOnBookChanged(sBookID, ref oUnitList);
-            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_智汇组合, " 列表 " + sBookID, " " + BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum);
+            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_智汇组合, " 列表 " + sBookID, "");
             m_InsideCtrBookChanged = false;
         }
 
@@ -1398,7 +1398,7 @@ namespace MagicTeacher.Views.CombinedWare
             {
                 m_NewCreateCombinationCouresewareBookId = m_InitCombinedWareBean.bookId;
                 m_CurrentEditState = EditCombinedCoursewareState.ModificateCourseware;
-                m_InitEditCombinedWareBeanList = m_InitCombinedWareBean.elements;
+                m_InitEditCombinedWareBeanList = new List<LessonMaterial>(m_InitCombinedWareBean.elements);
                 MaterialLibraryView.GetInstance().UpdateEditProgress(true);
                 this.InitBookAndChapterComboBox();
                 string sTitle = m_InitCombinedWareBean.title;
@@ -2073,8 +2073,7 @@ namespace MagicTeacher.Views.CombinedWare
             }
             else
             {
-                string sPhoneNumber = BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum;
-                GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 二次编辑并取消备课 " + m_InitCombinedWareBean.bookId + " " + sPhoneNumber + " " + m_InitCombinedWareBean.title);
+                GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 二次编辑并取消备课 " + m_InitCombinedWareBean.bookId + " " + m_InitCombinedWareBean.title);
             }
         }
         #endregion
@@ -2269,7 +2268,6 @@ namespace MagicTeacher.Views.CombinedWare
 
                 oBean.unitName = Edit_ChooseChapterComboBox.SelectedItem.ToString();
 
-                string sPhoneNumber = BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum;
 
                 tbPreviewHintText.Text = "关闭预览";
 
@@ -2288,7 +2286,7 @@ namespace MagicTeacher.Views.CombinedWare
                     SetNewCreateCombinationCouresewareBookId(oBean.bookId);
                     oToServer.OnSuccess += OToServer_OnSuccess;
                     oToServer.OnFailed += OToServer_OnFailed;
-                    GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 保存备新课 " + oBean.bookId + " " + sPhoneNumber + " " + oBean.title);
+                    GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 保存备新课 " + oBean.bookId + " " + oBean.title);
                     oToServer.PublishCombinedWareToServer(oBean, true);
                 }
                 else
@@ -2296,14 +2294,14 @@ namespace MagicTeacher.Views.CombinedWare
                     CombinedWareEditorToServer oToServer = new CombinedWareEditorToServer();
                     oToServer.OnSuccess += OToServer_OnSuccessForEdit;
                     oToServer.OnFailed += OToServer_OnFailedForEdit;
-                    GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 二次编辑并保存备课 " + oBean.bookId + " " + sPhoneNumber + " " + oBean.title);
+                    GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 二次编辑并保存备课 " + oBean.bookId + " " + oBean.title);
                     oToServer.PublishCombinedWareToServer(oBean, true);
                 }
 
                 // The sync request goes out right after the publish call returns. It does not wait
                 // for OnSuccess or OnFailed.
                 this.DoSyncRelatedBooks(oBean, sPreBookId, bGradeChanged, bIsPublic);
-                GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_智汇组合, " 信息编辑页 " + gradeNameStr, " " + BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum + " " + coursewareName);
+                GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_智汇组合, " 信息编辑页 " + gradeNameStr, " " + coursewareName);
             }
             finally
             {

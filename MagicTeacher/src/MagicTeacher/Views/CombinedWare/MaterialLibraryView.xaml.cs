@@ -167,9 +167,7 @@ namespace MagicTeacher.Views.CombinedWare
                 }
 				LogHelper.LogError("这个有点坑呀，每个年级不一样？哈哈");
             }
-            string sPhoneNum = BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum;
-            // The phone number is part of the event label.
-            GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 备课资料夹选资料备新课 " + sPhoneNum);
+            GoogleAnalytics.Instance.LogEventBatch("PC2.1_智汇备课 备课资料夹选资料备新课 ");
         }
 
         private void btnNewCombinedWareDisable_Click(object sender, RoutedEventArgs e)

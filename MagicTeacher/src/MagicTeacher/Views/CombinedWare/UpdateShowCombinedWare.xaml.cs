@@ -194,8 +194,8 @@ namespace MagicTeacher.Views.CombinedWare
                             // at the top.
                             double offset = UIHelper.VisualHelper.GetTransformValue(lblTitle, theScrollViewer, true);
                             theScrollViewer.ScrollToVerticalOffset(theScrollViewer.VerticalOffset + offset);
-                            this.m_ScrollBarChanging = false;
                             theScrollViewer.UpdateLayout();
+                            this.m_ScrollBarChanging = false;
                             break;
                         }
                     }

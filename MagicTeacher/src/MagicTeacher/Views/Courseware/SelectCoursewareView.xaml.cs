@@ -109,9 +109,9 @@ namespace MagicTeacher.Views.Courseware
                         // The returned value is added to the current offset: offset 200 plus a
                         // value of 150 scrolls to 350.
                         scroll.ScrollToVerticalOffset(scroll.VerticalOffset + dOffset);
-                        this.m_ScrollBarChanging = false;
-
                         scroll.UpdateLayout();
+
+                        this.m_ScrollBarChanging = false;
                         break;
                     }
                 }

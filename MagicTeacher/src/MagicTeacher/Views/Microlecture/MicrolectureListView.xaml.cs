@@ -83,8 +83,8 @@ namespace MagicTeacher.Views.Microlecture
                             // dOffset is the label's distance from the viewport top, so adding it
                             // to the current offset brings the label to the top.
                             svItems.ScrollToVerticalOffset(svItems.VerticalOffset + dOffset);
-                            m_ScrollBarChanging = false;
                             svItems.UpdateLayout();
+                            m_ScrollBarChanging = false;
 
                             return;
                         }

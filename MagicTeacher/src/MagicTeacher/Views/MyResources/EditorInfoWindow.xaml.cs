@@ -174,11 +174,10 @@ namespace MagicTeacher.Views.MyResources
             ChangeMyResourceToServer.Instance.OnSuccess += new ChangeMyResourceToServer.ChangeMyResourceSuccess(DoOnSuccess);
             ChangeMyResourceToServer.Instance.ChangeInfoFromServer(changeInfoList, m_Bean.bookId);
 
-            string phonenum = LocalUserInfoController.Instance.localUserInfo.phoneNum;
             // Type 0 is logged as a video; every other type is logged as PPT.
             string type = 0 == this.m_Bean.type ? "视频" : "PPT";
             GoogleAnalytics.Instance.LogEventBatch("PC2.1_我的资源 编辑 " + m_UnitId + "原为" + m_OriginalBookId 
-                + " " + phonenum + " " + type + " " + this.m_Bean.title);
+                + " " + type + " " + this.m_Bean.title);
 
             this.Close();
         }

@@ -108,8 +108,8 @@ namespace MagicTeacher.Views.MyResources
                             bool bsub = true;
                             double transform = VisualHelper.GetTransformValue(block, v, bsub);
                             v.ScrollToVerticalOffset(v.VerticalOffset + transform);
-                            this.m_ScrollBarChanging = false;
                             v.UpdateLayout();
+                            this.m_ScrollBarChanging = false;
                             return;
                         }
                     }
@@ -176,8 +176,7 @@ namespace MagicTeacher.Views.MyResources
                 item3.Height = 0.0;
                 item3.Width = 0.0;
                 this.stpLoadItem.Children.Add(item3);
-                // This reads localUserInfo.phoneNum, so localUserInfo must be loaded by now.
-                GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_我的资源, " 列表 " + this.m_BookBean.bookId, " -" + BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum);
+                GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_我的资源, " 列表 " + this.m_BookBean.bookId, "");
             }
         }
 

@@ -316,7 +316,7 @@ namespace MagicTeacher.Views.MyResources
         private void OpenPpt(string sPath)
         {
             PptOperator.GetInstance().OpenFile(sPath, false);
-            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_我的资源, " 播放 " + m_Bean.bookId, " " + BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum + "-PPT-" + m_Bean.title);
+            GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_我的资源, " 播放 " + m_Bean.bookId, "-PPT-" + m_Bean.title);
 
         }
 
@@ -340,7 +340,7 @@ namespace MagicTeacher.Views.MyResources
                 FullScreenWindow oVideoPlayWindow = new FullScreenWindow();
                 oVideoPlayWindow.Owner = MainWindow.instance;
                 oVideoPlayWindow.ShowAsFullScreen(sVideoUrl, sLocalVideoPath, false, 0d, true);//false是否增加上传时间
-                GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_我的资源, " 播放 " + m_Bean.bookId, " " + BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum + "-视频-" + m_Bean.title);
+                GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(PanelType.PC_我的资源, " 播放 " + m_Bean.bookId, "-视频-" + m_Bean.title);
             }
         }
 

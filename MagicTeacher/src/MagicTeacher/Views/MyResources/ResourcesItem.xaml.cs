@@ -344,7 +344,7 @@ namespace MagicTeacher.Views.MyResources
             GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(
                 PanelType.PC_我的资源,
                 " 播放 " + m_Bean.bookId,
-                " " + LocalUserInfoController.Instance.localUserInfo.phoneNum + "-PPT-" + m_Bean.title);
+                "-PPT-" + m_Bean.title);
         }
 
         private void PlayVideo(string sVideoUrl, string sLocalVideoPath)
@@ -371,7 +371,7 @@ namespace MagicTeacher.Views.MyResources
                 GoogleAnalytics.Instance.LeaveAndEnterScreenBatch(
                     PanelType.PC_我的资源,
                     " 播放 " + m_Bean.bookId,
-                    " " + LocalUserInfoController.Instance.localUserInfo.phoneNum + "-视频-" + m_Bean.title);
+                    "-视频-" + m_Bean.title);
             }
         }
 

@@ -270,7 +270,6 @@ namespace MagicTeacher.Views.MyResources
 
             MyResourcesMainView.GetInstance().ClickBtnUpLoadList();
 
-            String phone = BraneTor.LocalUserInfoController.Instance.localUserInfo.phoneNum;
             for (int i = 0; i < oUpLoadInfoList.Count; i++)
             {
                 // Any type other than "2" is logged as video.
@@ -285,7 +284,7 @@ namespace MagicTeacher.Views.MyResources
                 }
 
                 string fileSource = oUpLoadInfoList[i].sTitle;
-                GoogleAnalytics.Instance.LogEventBatch("PC2.1_我的资源 上传 " + m_BookId + " " + phone + " " + fileType + " " + fileSource);
+                GoogleAnalytics.Instance.LogEventBatch("PC2.1_我的资源 上传 " + m_BookId + " " + fileType + " " + fileSource);
             }
 
             this.Close();

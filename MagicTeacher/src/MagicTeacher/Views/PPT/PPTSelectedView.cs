@@ -102,8 +102,8 @@ namespace MagicTeacher.Views.PPT
                             // to bring the title to the top. For example, an offset of 300 with
                             // the title 120 below gives 420.
                             oContentSV.ScrollToVerticalOffset(oContentSV.VerticalOffset + dScrollValue);
-                            this.m_ScrollBarChanging = false;
                             oContentSV.UpdateLayout();
+                            this.m_ScrollBarChanging = false;
                             break;
                         }
                     }

@@ -262,8 +262,8 @@ namespace MagicTeacher.Views.Widgets
                 {
                     this.lstSelectChapter.ItemsSource = m_UnitList;
                 }
+                m_BookSelectionChanging = false;
             }));
-            m_BookSelectionChanging = false;
         }
         #endregion
 
