@@ -2268,7 +2268,6 @@ namespace MagicTeacher.Views.CombinedWare
 
                 oBean.unitName = Edit_ChooseChapterComboBox.SelectedItem.ToString();
 
-
                 tbPreviewHintText.Text = "关闭预览";
 
                 // This can only be true for an edit whose book changed, since sPreBookId is empty
